@@ -1,0 +1,1115 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+internal unsafe partial class Module1
+{
+    private const int SeekSet = 0;
+    private const int SeekCur = 1;
+    private const int SeekEnd = 2;
+
+    internal static StandardLibrary.qu.qw* cph(StandardLibrary.qu* s, StandardLibrary.qu.qw* t)
+    {
+        cqp(t, s->c, s);
+        return t;
+    }
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool cpi(StandardLibrary.qu* s)
+    {
+        int dwReturnStatus;
+        if (s->d == 0)
+        {
+            dwReturnStatus = 1;
+        }
+        else
+        {
+            dwReturnStatus = 0;
+        }
+        bool t = (bool)(dwReturnStatus != 0);
+        return t;
+    }
+    internal static StandardLibrary.qu.qv* cpj(StandardLibrary.qu.qv* s)
+    {
+        cpq(&s->ri);
+        s->b = 0;
+        return s;
+    }
+    internal static StandardLibrary.qx* cpk(StandardLibrary.qu.qv* s)
+    {
+        StandardLibrary.qx* t = cqn(s);
+        return t;
+    }
+    internal static StandardLibrary.qu.qv* cpl(StandardLibrary.qu.qv* s)
+    {
+        if (!ajw(&s->ri))
+        {
+            _invalid_parameter_noinfo();
+        }
+        if (s->b == ((StandardLibrary.qu*)aju(&s->ri))->c)
+        {
+            _invalid_parameter_noinfo();
+        }
+        s->b = *daldelor(s->b);
+        return s;
+    }
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool cpm(StandardLibrary.qu.qv* s, StandardLibrary.qu.qv* _Right)
+    {
+        int dwReturnStatus;
+        if (!cqo(s, _Right))
+        {
+            dwReturnStatus = 1;
+        }
+        else
+        {
+            dwReturnStatus = 0;
+        }
+        bool t = (bool)(dwReturnStatus != 0);
+        return t;
+    }
+    internal static void cpn(StandardLibrary.ra* s)
+    {
+        cpr(&s->rj);
+    }
+    internal static StandardLibrary.rb* cpo(StandardLibrary.rb* s)
+    {
+        cps(&s->rk);
+        return s;
+    }
+    internal static void cpp(StandardLibrary.rh* s)
+    {
+        cpt(&s->rl);
+    }
+    internal static StandardLibrary.ri* cpq(StandardLibrary.ri* s)
+    {
+        cpu(&s->rm);
+        return s;
+    }
+    internal static void cpr(StandardLibrary.rj* s)
+    {
+        cpv(&s->rn);
+    }
+    internal static StandardLibrary.rk* cps(StandardLibrary.rk* s)
+    {
+        ajs(&s->ri);
+        return s;
+    }
+    internal static void cpt(StandardLibrary.rl* s)
+    {
+        cpw(&s->ro);
+    }
+    internal static StandardLibrary.rm* cpu(StandardLibrary.rm* s)
+    {
+        ajs(&s->ri);
+        return s;
+    }
+    internal static void cpv(StandardLibrary.rn* s)
+    {
+        bcb(&s->ng);
+    }
+    internal static void cpw(StandardLibrary.ro* s)
+    {
+        cql(&s->rp);
+    }
+    internal static StandardLibrary.rn._Node** cpx(StandardLibrary.rn._Node* _Pnode)
+    {
+        StandardLibrary.rn._Node** t = &_Pnode->_Next;
+        return t;
+    }
+    internal static StandardLibrary.qr.qt* cpz(StandardLibrary.qr* s, StandardLibrary.qr.qt* t)
+    {
+        cqf(t, s->c, s);
+        return t;
+    }
+    internal static void cqc(StandardLibrary.qr* s)
+    {
+        cqs(s);
+        cqz(&s->rr, cpx(s->c));
+        cqz(&s->rr, cqq(s->c));
+        cqw(&s->rq, s->c, 1);
+        s->c = null;
+    }
+    internal static tagUPDATE_ID* cqe(StandardLibrary.qr.qs* s)
+    {
+        if (!ajw(&s->ri))
+        {
+            _invalid_parameter_noinfo();
+        }
+        if (s->b == ((StandardLibrary.qr*)aju(&s->ri))->c)
+        {
+            _invalid_parameter_noinfo();
+        }
+        tagUPDATE_ID* t = cqr((StandardLibrary.rn._Node*)s->b);
+        return t;
+    }
+    internal static StandardLibrary.qr.qt* cqf(StandardLibrary.qr.qt* s, StandardLibrary.rn._Node* _Pnode, StandardLibrary.qr* _Plist)
+    {
+        cpa((StandardLibrary.qr.qs*)s, _Pnode, _Plist);
+        return s;
+    }
+    internal static tagUPDATE_ID* cqg(StandardLibrary.qr.qt* s)
+    {
+        tagUPDATE_ID* t = cqe((StandardLibrary.qr.qs*)s);
+        return t;
+    }
+    internal static StandardLibrary.ro._Node** daldelor(StandardLibrary.ro._Node* _Pnode)
+    {
+        StandardLibrary.ro._Node** t = &_Pnode->_Next;
+        return t;
+    }
+    internal static void cqj(StandardLibrary.qu* s)
+    {
+        crd(s);
+        cri(&s->rt, daldelor(s->c));
+        cri(&s->rt, crb(s->c));
+        crf(&s->rs, s->c, 1);
+        s->c = null;
+    }
+    internal static StandardLibrary.RcCopier* cqm(StandardLibrary.RcCopier* s)
+    {
+        return s;
+    }
+    [SpecialName]
+    internal static StandardLibrary.RcCopier* cqm(StandardLibrary.RcCopier* s, StandardLibrary.RcCopier* t)
+    {
+        return s;
+    }
+    internal static StandardLibrary.qx* cqn(StandardLibrary.qu.qv* s)
+    {
+        if (!ajw(&s->ri))
+        {
+            _invalid_parameter_noinfo();
+        }
+        if (s->b == ((StandardLibrary.qu*)aju(&s->ri))->c)
+        {
+            _invalid_parameter_noinfo();
+        }
+        StandardLibrary.qx* t = crc((StandardLibrary.ro._Node*)s->b);
+        return t;
+    }
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool cqo(StandardLibrary.qu.qv* s, StandardLibrary.qu.qv* _Right)
+    {
+        if (!ajw(&s->ri) || !ajv(&s->ri, &_Right->ri))
+        {
+            _invalid_parameter_noinfo();
+        }
+        int dwReturnStatus;
+        if (s->b == _Right->b)
+        {
+            dwReturnStatus = 1;
+        }
+        else
+        {
+            dwReturnStatus = 0;
+        }
+        bool t = (bool)(dwReturnStatus != 0);
+        return t;
+    }
+    internal static StandardLibrary.qu.qw* cqp(StandardLibrary.qu.qw* s, StandardLibrary.ro._Node* _Pnode, StandardLibrary.qu* _Plist)
+    {
+        cpj((StandardLibrary.qu.qv*)s, _Pnode, _Plist);
+        return s;
+    }
+    internal static StandardLibrary.rn._Node** cqq(StandardLibrary.rn._Node* _Pnode)
+    {
+        StandardLibrary.rn._Node** t = (StandardLibrary.rn._Node**)(((byte*)_Pnode) + 4);
+        return t;
+    }
+    internal static tagUPDATE_ID* cqr(StandardLibrary.rn._Node* _Pnode)
+    {
+        tagUPDATE_ID* t = (tagUPDATE_ID*)(((byte*)_Pnode) + 8);
+        return t;
+    }
+    internal static void cqs(StandardLibrary.qr* s)
+    {
+        StandardLibrary.rn._Node* i = *cpx(s->c);
+        *cpx(s->c) = s->c;
+        *cqq(s->c) = s->c;
+        s->d = 0;
+        while (i != s->c)
+        {
+            StandardLibrary.rn._Node* _Pnode = *cpx(i);
+            crm(&s->rq, i);
+            cqw(&s->rq, i, 1);
+            i = _Pnode;
+        }
+    }
+    internal static void cqw(StandardLibrary.rq* s, StandardLibrary.rn._Node* _Ptr, uint __unnamed001)
+    {
+        delete((void*)_Ptr);
+    }
+    internal static StandardLibrary.rn._Node* cqx(StandardLibrary.rq* s, uint _Count)
+    {
+        StandardLibrary.rn._Node* t = crt(_Count, 0);
+        return t;
+    }
+    internal static void cqy(StandardLibrary.rr* s, StandardLibrary.rn._Node** _Ptr, StandardLibrary.rn._Node** _Val)
+    {
+        cru(_Ptr, _Val);
+    }
+    internal static void cqz(StandardLibrary.rr* s, StandardLibrary.rn._Node** _Ptr)
+    {
+        crv(_Ptr);
+    }
+    internal static StandardLibrary.qr.qs* cpa(StandardLibrary.qr.qs* s, StandardLibrary.rn._Node* _Pnode, StandardLibrary.qr* _Plist)
+    {
+        cpo((StandardLibrary.rb*)s);
+        s->b = _Pnode;
+        if (_Plist == null)
+        {
+            _invalid_parameter_noinfo();
+        }
+        ajt(&s->ri, (StandardLibrary._Container_base_aux*)_Plist);
+        return s;
+    }
+    internal static StandardLibrary.rn._Node* cra(StandardLibrary.qr.qs* s)
+    {
+        StandardLibrary.rn._Node* t = (StandardLibrary.rn._Node*)s->b;
+        return t;
+    }
+    internal static StandardLibrary.ro._Node** crb(StandardLibrary.ro._Node* _Pnode)
+    {
+        StandardLibrary.ro._Node** t = (StandardLibrary.ro._Node**)(((byte*)_Pnode) + 4);
+        return t;
+    }
+    internal static StandardLibrary.qx* crc(StandardLibrary.ro._Node* _Pnode)
+    {
+        StandardLibrary.qx* t = (StandardLibrary.qx*)(((byte*)_Pnode) + 8);
+        return t;
+    }
+    internal static void crd(StandardLibrary.qu* s)
+    {
+        StandardLibrary.ro._Node* i = *daldelor(s->c);
+        *daldelor(s->c) = s->c;
+        *crb(s->c) = s->c;
+        s->d = 0;
+        while (i != s->c)
+        {
+            StandardLibrary.ro._Node* _Pnode = *daldelor(i);
+            crp(&s->rs, i);
+            crf(&s->rs, i, 1);
+            i = _Pnode;
+        }
+    }
+    internal static void crf(StandardLibrary.rs* s, StandardLibrary.ro._Node* _Ptr, uint __unnamed001)
+    {
+        delete((void*)_Ptr);
+    }
+    internal static StandardLibrary.ro._Node* crg(StandardLibrary.rs* s, uint _Count)
+    {
+        StandardLibrary.ro._Node* t = crx(_Count, 0);
+        return t;
+    }
+    internal static void crh(StandardLibrary.rt* s, StandardLibrary.ro._Node** _Ptr, StandardLibrary.ro._Node** _Val)
+    {
+        cry(_Ptr, _Val);
+    }
+    internal static void cri(StandardLibrary.rt* s, StandardLibrary.ro._Node** _Ptr)
+    {
+        crz(_Ptr);
+    }
+    internal static StandardLibrary.qu.qv* cpj(StandardLibrary.qu.qv* s, StandardLibrary.ro._Node* _Pnode, StandardLibrary.qu* _Plist)
+    {
+        cpq((StandardLibrary.ri*)s);
+        s->b = _Pnode;
+        if (_Plist == null)
+        {
+            _invalid_parameter_noinfo();
+        }
+        ajt(&s->ri, (StandardLibrary._Container_base_aux*)_Plist);
+        return s;
+    }
+    internal static uint crj(StandardLibrary.qr* s)
+    {
+        uint t = bqx((StandardLibrary.NativeRecordKb*)(((byte*)s) + 16));
+        return t;
+    }
+    internal static void crm(StandardLibrary.rq* s, StandardLibrary.rn._Node* _Ptr)
+    {
+        csb(_Ptr);
+    }
+    internal static StandardLibrary.qr.qs* crn(StandardLibrary.qr.qs* s)
+    {
+        if (!ajw(&s->ri))
+        {
+            _invalid_parameter_noinfo();
+        }
+        s->b = *cqq(s->b);
+        if (s->b == ((StandardLibrary.qr*)aju(&s->ri))->c)
+        {
+            _invalid_parameter_noinfo();
+        }
+        return s;
+    }
+    internal static void crp(StandardLibrary.rs* s, StandardLibrary.ro._Node* _Ptr)
+    {
+        csd(_Ptr);
+    }
+    internal static StandardLibrary.rr* crs(StandardLibrary.rr* s, StandardLibrary.NativeRecordKb* t)
+    {
+        return s;
+    }
+    internal static void cru(StandardLibrary.rn._Node** _Ptr, StandardLibrary.rn._Node** _Val)
+    {
+        StandardLibrary.rn._Node** _Ptr2 = (StandardLibrary.rn._Node**)@new(4u, (void*)_Ptr);
+        if (_Ptr2 != null)
+        {
+            *_Ptr2 = *_Val;
+        }
+    }
+    internal static void crv(StandardLibrary.rn._Node** _Ptr)
+    {
+    }
+    internal static StandardLibrary.rt* crw(StandardLibrary.rt* s, StandardLibrary.RcCopier* t)
+    {
+        return s;
+    }
+    internal static void cry(StandardLibrary.ro._Node** _Ptr, StandardLibrary.ro._Node** _Val)
+    {
+        StandardLibrary.ro._Node** _Ptr2 = (StandardLibrary.ro._Node**)@new(4u, (void*)_Ptr);
+        if (_Ptr2 != null)
+        {
+            *_Ptr2 = *_Val;
+        }
+    }
+    internal static void crz(StandardLibrary.ro._Node** _Ptr)
+    {
+    }
+    internal static StandardLibrary.rq* csa(StandardLibrary.rq* s, StandardLibrary.NativeRecordKb* t)
+    {
+        return s;
+    }
+    internal static void csb(StandardLibrary.rn._Node* _Ptr)
+    {
+    }
+    internal static StandardLibrary.rs* csc(StandardLibrary.rs* s, StandardLibrary.RcCopier* t)
+    {
+        return s;
+    }
+    internal static void csd(StandardLibrary.ro._Node* _Ptr)
+    {
+    }
+    internal static StandardLibrary.RevisionAux* cse(StandardLibrary.RevisionAux* s, StandardLibrary.RcCopier* t)
+    {
+        return s;
+    }
+    internal static int csf(char* psz, uint cchMax, uint* pcchLength)
+    {
+        int dwResult = 0;
+        int emResult;
+        uint original_cchMax = cchMax;
+        while (cchMax != 0 && *psz != 0)
+        {
+            psz = psz + 1;
+            cchMax -= 1;
+        }
+        if (cchMax == 0)
+        {
+            dwResult = unchecked((int)0x80070057);
+        }
+        if (pcchLength != null)
+        {
+            if (dwResult >= 0)
+            {
+                *pcchLength = original_cchMax - cchMax;
+            }
+            else
+            {
+                *pcchLength = 0;
+            }
+        }
+        emResult = dwResult;
+        return emResult;
+    }
+    internal static int csg(char* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
+    {
+        int dwResult = 0;
+        if (cchDest == 0 || cchDest > cchMax)
+        {
+            dwResult = unchecked((int)0x80070057);
+        }
+        if (pcchDestLength != null)
+        {
+            if (dwResult >= 0)
+            {
+                dwResult = csf(pszDest, cchDest, pcchDestLength);
+            }
+            else
+            {
+                *pcchDestLength = 0;
+            }
+        }
+        return (int)dwResult;
+    }
+
+    internal static int csh(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszSrc, uint cchToCopy)
+    {
+        uint cchNewDestLength;
+        int dwResult = 0;
+        cchNewDestLength = 0;
+        while (cchDest != 0 && cchToCopy != 0 && *pszSrc != 0)
+        {
+            *pszDest = *pszSrc;
+            pszDest = pszDest + 1;
+            pszSrc = pszSrc + 1;
+            cchDest -= 1;
+            cchToCopy -= 1;
+            cchNewDestLength += 1;
+        }
+        if (cchDest == 0)
+        {
+            pszDest = pszDest - 1;
+            cchNewDestLength -= 1;
+            dwResult = unchecked((int)0x80070078);
+        }
+        *pszDest = '\0';
+        if (pcchNewDestLength != null)
+        {
+            *pcchNewDestLength = cchNewDestLength;
+        }
+        return dwResult;
+    }
+    internal static int csi(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszFormat, sbyte* argList)
+    {
+        uint cchMaxPrev;
+        int iRet;
+        uint cchNewDestLength = 0;
+        cchMaxPrev = cchDest - 1;
+        iRet = _vsnwprintf(pszDest, cchMaxPrev, pszFormat, argList);
+        int dwResult;
+        if (iRet < 0 || ((uint)iRet) > cchMaxPrev)
+        {
+            pszDest = pszDest + cchMaxPrev;
+            *pszDest = '\0';
+            cchNewDestLength = cchMaxPrev;
+            dwResult = unchecked((int)0x80070078);
+        }
+        else if (iRet == (int)cchMaxPrev)
+        {
+            pszDest = pszDest + cchMaxPrev;
+            *pszDest = '\0';
+            cchNewDestLength = cchMaxPrev;
+            dwResult = 0;
+        }
+        else
+        {
+            cchNewDestLength = (uint)iRet;
+            dwResult = 0;
+        }
+        if (pcchNewDestLength != null)
+        {
+            *pcchNewDestLength = cchNewDestLength;
+        }
+        return dwResult;
+    }
+    internal static char* wcsrchr(char* _Str, [MarshalAs(UnmanagedType.U2)] char _Ch)
+    {
+        char* emResult = cyc(_Str, _Ch);
+        return emResult;
+    }
+    internal static int csj(sbyte* psz, uint cchMax, uint* pcchLength)
+    {
+        int dwResult = 0;
+        int emResult;
+        uint original_cchMax = cchMax;
+        while (cchMax != 0 && *psz != 0)
+        {
+            psz = psz + 1;
+            cchMax -= 1;
+        }
+        if (cchMax == 0)
+        {
+            dwResult = unchecked((int)0x80070057);
+        }
+        if (pcchLength != null)
+        {
+            if (dwResult >= 0)
+            {
+                *pcchLength = original_cchMax - cchMax;
+            }
+            else
+            {
+                *pcchLength = 0;
+            }
+        }
+        emResult = dwResult;
+        return emResult;
+    }
+
+    internal static int csk(char* psz, uint cchMax, uint* pcchLength)
+    {
+        int dwResult = 0;
+        int emResult;
+        uint original_cchMax = cchMax;
+        while (cchMax != 0 && *psz != 0)
+        {
+            psz = psz + 1;
+            cchMax -= 1;
+        }
+        if (cchMax == 0)
+        {
+            dwResult = unchecked((int)0x80070057);
+        }
+        if (pcchLength != null)
+        {
+            if (dwResult >= 0)
+            {
+                *pcchLength = original_cchMax - cchMax;
+            }
+            else
+            {
+                *pcchLength = 0;
+            }
+        }
+        emResult = dwResult;
+        return emResult;
+    }
+    internal static int csl(sbyte* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
+    {
+        int dwResult = 0;
+        if (cchDest == 0 || cchDest > cchMax)
+        {
+            dwResult = unchecked((int)0x80070057);
+        }
+        if (pcchDestLength != null)
+        {
+            if (dwResult >= 0)
+            {
+                dwResult = csj(pszDest, cchDest, pcchDestLength);
+            }
+            else
+            {
+                *pcchDestLength = 0;
+            }
+        }
+        return (int)dwResult;
+    }
+    internal static int csm(char* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
+    {
+        int dwResult = 0;
+        if (cchDest == 0 || cchDest > cchMax)
+        {
+            dwResult = unchecked((int)0x80070057);
+        }
+        if (pcchDestLength != null)
+        {
+            if (dwResult >= 0)
+            {
+                dwResult = csk(pszDest, cchDest, pcchDestLength);
+            }
+            else
+            {
+                *pcchDestLength = 0;
+            }
+        }
+        return (int)dwResult;
+    }
+
+    internal static int csn(sbyte* pszDest, uint cchDest, uint* pcchNewDestLength, sbyte* pszSrc, uint cchToCopy)
+    {
+        uint cchNewDestLength;
+        int dwResult = 0;
+        cchNewDestLength = 0;
+        while (cchDest != 0 && cchToCopy != 0 && *pszSrc != 0)
+        {
+            *pszDest = *pszSrc;
+            pszDest = pszDest + 1;
+            pszSrc = pszSrc + 1;
+            cchDest -= 1;
+            cchToCopy -= 1;
+            cchNewDestLength += 1;
+        }
+        if (cchDest == 0)
+        {
+            pszDest = pszDest - 1;
+            cchNewDestLength -= 1;
+            dwResult = unchecked((int)0x80070078);
+        }
+        *pszDest = 0;
+        if (pcchNewDestLength != null)
+        {
+            *pcchNewDestLength = cchNewDestLength;
+        }
+        return dwResult;
+    }
+    internal static int cso(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszSrc, uint cchToCopy)
+    {
+        uint cchNewDestLength;
+        int dwResult = 0;
+        cchNewDestLength = 0;
+        while (cchDest != 0 && cchToCopy != 0 && *pszSrc != 0)
+        {
+            *pszDest = *pszSrc;
+            pszDest = pszDest + 1;
+            pszSrc = pszSrc + 1;
+            cchDest -= 1;
+            cchToCopy -= 1;
+            cchNewDestLength += 1;
+        }
+        if (cchDest == 0)
+        {
+            pszDest = pszDest - 1;
+            cchNewDestLength -= 1;
+            dwResult = unchecked((int)0x80070078);
+        }
+        *pszDest = '\0';
+        if (pcchNewDestLength != null)
+        {
+            *pcchNewDestLength = cchNewDestLength;
+        }
+        return dwResult;
+    }
+
+    internal static void Decrypt(byte* pBuffer, int iSize)
+    {
+        int i;
+        byte ucTemp = 0;
+        for (i = 0; i < iSize; i++)
+        {
+            ucTemp = (byte)(pBuffer[i] & 0xF0);
+            ucTemp = (byte)(ucTemp >> 4);
+            pBuffer[i] = (byte)(pBuffer[i] << 4);
+            pBuffer[i] = (byte)(pBuffer[i] | ucTemp);
+        }
+    }
+
+    internal static void Encrypt(byte* pBuffer, int iSize)
+    {
+        int i;
+        byte ucTemp = 0;
+        for (i = 0; i < iSize; i++)
+        {
+            ucTemp = (byte)(pBuffer[i] & 0xF0);
+            ucTemp = (byte)(ucTemp >> 4);
+            pBuffer[i] = (byte)(pBuffer[i] << 4);
+            pBuffer[i] = (byte)(pBuffer[i] | ucTemp);
+        }
+    }
+
+    internal static byte GetModulePathW(char* pwszModulePath, uint dwcchModulePath)
+    {
+        char* pwszslash;
+        byte Result;
+        if (null == pwszModulePath || 0 == dwcchModulePath)
+        {
+            Result = 0;
+        }
+        else
+        {
+            uint dwLength;
+            uint dwError;
+            dwLength = GetModuleFileNameW(0, pwszModulePath, dwcchModulePath);
+            dwError = GetLastError();
+            if (0 == dwLength || (dwLength == dwcchModulePath && 0x7a == dwError))
+            {
+                Result = 0;
+            }
+            else
+            {
+                pwszslash = wcsrchr(pwszModulePath, '\\');
+                if (null != pwszslash)
+                {
+                    pwszslash = pwszslash + 1;
+                    *pwszslash = '\0';
+                }
+                Result = 1;
+            }
+        }
+        return Result;
+    }
+    internal static byte GetRecordById(void* hInfoPm, uint dwRecId, tagCONTACTINFO* pContactInfo)
+    {
+        tagINFO_PM_HANDLE* pHandle = (tagINFO_PM_HANDLE*)hInfoPm;
+        byte Status;
+        int FilePos = _lseek(pHandle->dwFileId, 0, SeekCur);
+        int dwPos = ((int)dwRecId - 1) * 524;
+        _lseek(pHandle->dwFileId, dwPos, SeekSet);
+        int iSize = _read(pHandle->dwFileId, (void*)pContactInfo, 524u);
+        if (iSize != 524)
+        {
+            _lseek(pHandle->dwFileId, FilePos, SeekSet);
+            Status = 0;
+        }
+        else
+        {
+            Decrypt((byte*)pContactInfo, 524);
+            if (dwRecId != pContactInfo->dwRecId)
+            {
+                _lseek(pHandle->dwFileId, FilePos, SeekSet);
+                Status = 0;
+            }
+            else
+            {
+                _lseek(pHandle->dwFileId, FilePos, SeekSet);
+                Status = 1;
+            }
+        }
+        return Status;
+    }
+    internal static void CloseInfoPm(void* hInfoPm)
+    {
+        _close(((tagINFO_PM_HANDLE*)hInfoPm)->dwFileId);
+        delete(hInfoPm);
+    }
+    internal static int DeleteFile(char* lpFileName)
+    {
+        int dwResult = DeleteFileW(lpFileName);
+        return dwResult;
+    }
+    internal static int StringCchLengthW(char* psz, uint cchMax, uint* pcchLength)
+    {
+        int dwResult;
+        if (psz == null || cchMax > 2147483647)
+        {
+            dwResult = unchecked((int)0x80070057);
+        }
+        else
+        {
+            dwResult = csq(psz, cchMax, pcchLength);
+        }
+        if (dwResult < 0 && pcchLength != null)
+        {
+            *pcchLength = 0;
+        }
+        return dwResult;
+    }
+    internal static int csp(sbyte* psz, uint cchMax, uint* pcchLength)
+    {
+        int dwResult = 0;
+        int emResult;
+        uint original_cchMax = cchMax;
+        while (cchMax != 0 && *psz != 0)
+        {
+            psz = psz + 1;
+            cchMax -= 1;
+        }
+        if (cchMax == 0)
+        {
+            dwResult = unchecked((int)0x80070057);
+        }
+        if (pcchLength != null)
+        {
+            if (dwResult >= 0)
+            {
+                *pcchLength = original_cchMax - cchMax;
+            }
+            else
+            {
+                *pcchLength = 0;
+            }
+        }
+        emResult = dwResult;
+        return emResult;
+    }
+
+    internal static int csq(char* psz, uint cchMax, uint* pcchLength)
+    {
+        int dwResult = 0;
+        int emResult;
+        uint original_cchMax = cchMax;
+        while (cchMax != 0 && *psz != 0)
+        {
+            psz = psz + 1;
+            cchMax -= 1;
+        }
+        if (cchMax == 0)
+        {
+            dwResult = unchecked((int)0x80070057);
+        }
+        if (pcchLength != null)
+        {
+            if (dwResult >= 0)
+            {
+                *pcchLength = original_cchMax - cchMax;
+            }
+            else
+            {
+                *pcchLength = 0;
+            }
+        }
+        emResult = dwResult;
+        return emResult;
+    }
+    internal static int csr(sbyte* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
+    {
+        int dwResult = 0;
+        if (cchDest == 0 || cchDest > cchMax)
+        {
+            dwResult = unchecked((int)0x80070057);
+        }
+        if (pcchDestLength != null)
+        {
+            if (dwResult >= 0)
+            {
+                dwResult = csp(pszDest, cchDest, pcchDestLength);
+            }
+            else
+            {
+                *pcchDestLength = 0;
+            }
+        }
+        return (int)dwResult;
+    }
+    internal static int css(char* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
+    {
+        int dwResult = 0;
+        if (cchDest == 0 || cchDest > cchMax)
+        {
+            dwResult = unchecked((int)0x80070057);
+        }
+        if (pcchDestLength != null)
+        {
+            if (dwResult >= 0)
+            {
+                dwResult = csq(pszDest, cchDest, pcchDestLength);
+            }
+            else
+            {
+                *pcchDestLength = 0;
+            }
+        }
+        return (int)dwResult;
+    }
+    internal static int cst(sbyte* pszDest, uint cchDest, uint* pcchNewDestLength, sbyte* pszFormat, sbyte* argList)
+    {
+        uint cchMaxPrev;
+        int iRet;
+        uint cchNewDestLength = 0;
+        cchMaxPrev = cchDest - 1;
+        iRet = _vsnprintf(pszDest, cchMaxPrev, pszFormat, argList);
+        int dwResult;
+        if (iRet < 0 || ((uint)iRet) > cchMaxPrev)
+        {
+            pszDest = pszDest + cchMaxPrev;
+            *pszDest = 0;
+            cchNewDestLength = cchMaxPrev;
+            dwResult = unchecked((int)0x80070078);
+        }
+        else if (iRet == (int)cchMaxPrev)
+        {
+            pszDest = pszDest + cchMaxPrev;
+            *pszDest = 0;
+            cchNewDestLength = cchMaxPrev;
+            dwResult = 0;
+        }
+        else
+        {
+            cchNewDestLength = (uint)iRet;
+            dwResult = 0;
+        }
+        if (pcchNewDestLength != null)
+        {
+            *pcchNewDestLength = cchNewDestLength;
+        }
+        return dwResult;
+    }
+    internal static int csu(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszFormat, sbyte* argList)
+    {
+        uint cchMaxPrev;
+        int iRet;
+        uint cchNewDestLength = 0;
+        cchMaxPrev = cchDest - 1;
+        iRet = _vsnwprintf(pszDest, cchMaxPrev, pszFormat, argList);
+        int dwResult;
+        if (iRet < 0 || ((uint)iRet) > cchMaxPrev)
+        {
+            pszDest = pszDest + cchMaxPrev;
+            *pszDest = '\0';
+            cchNewDestLength = cchMaxPrev;
+            dwResult = unchecked((int)0x80070078);
+        }
+        else if (iRet == (int)cchMaxPrev)
+        {
+            pszDest = pszDest + cchMaxPrev;
+            *pszDest = '\0';
+            cchNewDestLength = cchMaxPrev;
+            dwResult = 0;
+        }
+        else
+        {
+            cchNewDestLength = (uint)iRet;
+            dwResult = 0;
+        }
+        if (pcchNewDestLength != null)
+        {
+            *pcchNewDestLength = cchNewDestLength;
+        }
+        return dwResult;
+    }
+    internal static long csv(tm* _Tm)
+    {
+        long emResult = _mktime64(_Tm);
+        return emResult;
+    }
+    internal static StandardLibrary._Iterator_base_secure* csw(StandardLibrary._Iterator_base_secure* s)
+    {
+        s->_Container = null;
+        return s;
+    }
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool csx(StandardLibrary._Iterator_base_secure* s, StandardLibrary._Iterator_base_secure* _Other)
+    {
+        int dwReturnStatus;
+        if (s->_Container == _Other->_Container)
+        {
+            dwReturnStatus = 1;
+        }
+        else
+        {
+            dwReturnStatus = 0;
+        }
+        bool t = (bool)(dwReturnStatus != 0);
+        return t;
+    }
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool csy(StandardLibrary._Iterator_base_secure* s)
+    {
+        int dwReturnStatus;
+        if (s->_Container != null)
+        {
+            dwReturnStatus = 1;
+        }
+        else
+        {
+            dwReturnStatus = 0;
+        }
+        bool t = (bool)(dwReturnStatus != 0);
+        return t;
+    }
+    internal static int ctd(int iFileId)
+    {
+        int iSize;
+        int iCurPos;
+        int Result;
+        if (-1 == iFileId)
+        {
+            Result = iFileId;
+        }
+        else
+        {
+            iSize = 0;
+            iCurPos = _tell(iFileId);
+            _lseek(iFileId, 0, SeekEnd);
+            iSize = _tell(iFileId);
+            _lseek(iFileId, iCurPos, SeekSet);
+            Result = iSize;
+        }
+        return Result;
+    }
+    internal static int cte(char* pcwszFile)
+    {
+        int Result;
+        int iFileId;
+        if (!(null != pcwszFile))
+        {
+            Result = -1;
+        }
+        else
+        {
+            iFileId = _wopen(pcwszFile, 0x8000, 0);
+            if (-1 == iFileId)
+            {
+                Result = -1;
+            }
+            else
+            {
+                int iSize = ctd(iFileId);
+                _close(iFileId);
+                Result = iSize;
+            }
+        }
+        return Result;
+    }
+    internal static byte ctf(StandardLibrary.WideString* wstrPath)
+    {
+        byte Result;
+        if (cwb(wstrPath))
+        {
+            Result = 0;
+        }
+        else
+        {
+            Result = 1;
+            int iPath = _waccess(GetWideCStr(wstrPath), 0);
+            if (0 != iPath)
+            {
+                int iCreated = CreateDirectoryW(GetWideCStr(wstrPath), 0);
+                if (0 == iCreated)
+                {
+                    Result = 0;
+                }
+            }
+        }
+        return Result;
+    }
+    internal static byte ctj(void* pBlock, uint dwcbSize)
+    {
+        uint i;
+        byte* pucTemp;
+        byte Result;
+        if (null == pBlock || 0 == dwcbSize)
+        {
+            Result = 0;
+        }
+        else
+        {
+            pucTemp = (byte*)pBlock;
+            i = 0;
+            while (i < dwcbSize)
+            {
+                *(byte*)(pucTemp + i) = (byte)ctl(pucTemp[i], 3);
+                i = i + 1;
+            }
+            Result = 1;
+        }
+        return Result;
+    }
+    internal static byte ctk(void* pBlock, uint dwcbSize)
+    {
+        uint i;
+        byte* pucTemp;
+        byte Result;
+        if (null == pBlock || 0 == dwcbSize)
+        {
+            Result = 0;
+        }
+        else
+        {
+            pucTemp = (byte*)pBlock;
+            i = 0;
+            while (i < dwcbSize)
+            {
+                *(byte*)(pucTemp + i) = (byte)ctm(pucTemp[i], 3);
+                i = i + 1;
+            }
+            Result = 1;
+        }
+        return Result;
+    }
+    internal static sbyte ctl(byte uchBuff, int iRotateCount)
+    {
+        byte ucTemp;
+        int i;
+        for (i = 0; i < iRotateCount; i += 1)
+        {
+            ucTemp = uchBuff;
+            ucTemp = (byte)((ucTemp & 0x80) >> 7);
+            uchBuff = (byte)((uint)(uchBuff << 1) | ucTemp);
+        }
+        return (sbyte)uchBuff;
+    }
+    internal static sbyte ctm(byte uchBuff, int iRotateCount)
+    {
+        byte ucTemp = uchBuff;
+        int i;
+        for (i = 0; i < iRotateCount; i += 1)
+        {
+            ucTemp = (byte)(ucTemp & 1);
+            ucTemp = (byte)(ucTemp << 7);
+            uchBuff = (byte)(uchBuff >> 1);
+            uchBuff = (byte)(uchBuff | ucTemp);
+            ucTemp = uchBuff;
+        }
+        return (sbyte)uchBuff;
+    }
+}

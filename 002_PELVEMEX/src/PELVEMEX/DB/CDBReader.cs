@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PMTypes = Microsoft.Windows.UpdateServices.Types;
+using PMTypes;
 using PELVEMEX.Data;
 using System.Threading;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using PMTypes = Microsoft.Windows.UpdateServices.Types;
+using PMTypes;
 using PELVEMEX.Data;
 
 namespace PELVEMEX.DB

@@ -17,7 +17,7 @@ public partial class DBProvider : IDisposable
 
     // ERROR_CODE values (PELVEMEX.Data.ERROR_CODE lives in each program, not here).
     protected const uint ERROR_PELVEMEX_SUCCESS = 0;
-    protected const uint ERROR_PELVEMEX_INVALID_PARAMETER = 101;
+    protected const uint ERROR_PELVEMEX_INVALID_PARAMETER = 0x66;
     protected const uint ERROR_PELVEMEX_EXCEPTION_OCCURED = 114;
     protected const uint ERROR_PELVEMEX_NO_EPS_PM_MAPPING = 1031;
     protected const uint ERROR_PELVEMEX_RECORD_NOT_FOUND = 0xFB4;

@@ -30,7 +30,7 @@ internal unsafe partial class Module1
     internal static StandardLibrary.qu.qv* cpj(StandardLibrary.qu.qv* s)
     {
         cpq(&s->ri);
-        s->b = 0;
+        s->b = null;
         return s;
     }
     internal static StandardLibrary.qx* cpk(StandardLibrary.qu.qv* s)
@@ -460,7 +460,7 @@ internal unsafe partial class Module1
         {
             pszDest = pszDest - 1;
             cchNewDestLength -= 1;
-            dwResult = unchecked((int)0x80070078);
+            dwResult = unchecked((int)0x8007007A);
         }
         *pszDest = '\0';
         if (pcchNewDestLength != null)
@@ -482,7 +482,7 @@ internal unsafe partial class Module1
             pszDest = pszDest + cchMaxPrev;
             *pszDest = '\0';
             cchNewDestLength = cchMaxPrev;
-            dwResult = unchecked((int)0x80070078);
+            dwResult = unchecked((int)0x8007007A);
         }
         else if (iRet == (int)cchMaxPrev)
         {
@@ -623,7 +623,7 @@ internal unsafe partial class Module1
         {
             pszDest = pszDest - 1;
             cchNewDestLength -= 1;
-            dwResult = unchecked((int)0x80070078);
+            dwResult = unchecked((int)0x8007007A);
         }
         *pszDest = 0;
         if (pcchNewDestLength != null)
@@ -650,7 +650,7 @@ internal unsafe partial class Module1
         {
             pszDest = pszDest - 1;
             cchNewDestLength -= 1;
-            dwResult = unchecked((int)0x80070078);
+            dwResult = unchecked((int)0x8007007A);
         }
         *pszDest = '\0';
         if (pcchNewDestLength != null)
@@ -706,7 +706,7 @@ internal unsafe partial class Module1
             }
             else
             {
-                pwszslash = wcsrchr(pwszModulePath, '\\');
+                pwszslash = wcsrchr(pwszModulePath, System.IO.Path.DirectorySeparatorChar);
                 if (null != pwszslash)
                 {
                     pwszslash = pwszslash + 1;
@@ -883,7 +883,7 @@ internal unsafe partial class Module1
             pszDest = pszDest + cchMaxPrev;
             *pszDest = 0;
             cchNewDestLength = cchMaxPrev;
-            dwResult = unchecked((int)0x80070078);
+            dwResult = unchecked((int)0x8007007A);
         }
         else if (iRet == (int)cchMaxPrev)
         {
@@ -916,7 +916,7 @@ internal unsafe partial class Module1
             pszDest = pszDest + cchMaxPrev;
             *pszDest = '\0';
             cchNewDestLength = cchMaxPrev;
-            dwResult = unchecked((int)0x80070078);
+            dwResult = unchecked((int)0x8007007A);
         }
         else if (iRet == (int)cchMaxPrev)
         {

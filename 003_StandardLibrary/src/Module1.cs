@@ -988,7 +988,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe StandardLibrary.qr.qt* Begin(StandardLibrary.qr* s, StandardLibrary.qr.qt* t)
     {
-        cqf(t, *(int*)cpx(*(int*)((byte*)s + 20)), s);
+        cqf(t, *cpx(*(StandardLibrary.rn._Node**)((byte*)s + 20)), s);
         StandardLibrary.qr.qt* @return = t;
         return @return;
     }
@@ -1043,7 +1043,7 @@ internal partial class Module1
             _invalid_parameter_noinfo();
         }
 
-        *(int*)((byte*)s + 4) = *(int*)cpx(*(int*)((byte*)s + 4));
+        *(StandardLibrary.rn._Node**)((byte*)s + 4) = *cpx(*(StandardLibrary.rn._Node**)((byte*)s + 4));
         StandardLibrary.qr.qs* @return = s;
         return @return;
     }
@@ -1056,7 +1056,7 @@ internal partial class Module1
 
     internal static unsafe StandardLibrary.qu.qw* Begin(StandardLibrary.qu* s, StandardLibrary.qu.qw* t)
     {
-        cqp(t, *(int*)daldelor(*(int*)((byte*)s + 20)), s);
+        cqp(t, *daldelor(*(StandardLibrary.ro._Node**)((byte*)s + 20)), s);
         StandardLibrary.qu.qw* @return = t;
         return @return;
     }

@@ -771,7 +771,9 @@ namespace PMTypes
             CATEGORY_TYPE_CLASSIFICATION = 1,
             CATEGORY_TYPE_COMPANY = 2,
             CATEGORY_TYPE_PRODUCT_FAMILY = 3,
-            CATEGORY_TYPE_PRODUCT = 4
+            CATEGORY_TYPE_PRODUCT = 4,
+            cttASPackage = 5,
+            cttProdArchEditionLang = 6
         }
 
         /// <summary>
@@ -813,7 +815,17 @@ namespace PMTypes
         {
             MICROSOFT = 0,
             WSUS = 1,
-            PMS = 2
+            PMS = 2,
+            PMFABRIC = 3
+        }
+
+        /// <summary>
+        /// Why saving sync filters failed (1 to 100 are unused by ERROR_CODE)
+        /// </summary>
+        public enum SyncSettingsRetCode : uint
+        {
+            SyncSettingsRetCode_NOFILTER = 1,
+            SyncSettingsRetCode_GENERAL = 2
         }
         
         /// <summary>
@@ -916,7 +928,8 @@ namespace PMTypes
             INVALID = -1,
             COMPLETED = 0,
             ABORTED = 1,
-            FAILED = 2
+            FAILED = 2,
+            IN_PROGRESS = 3
         }
 
         /// <summary>

@@ -122,14 +122,12 @@ namespace ClientWebService
                 retConfig.LastChange = dateLastChange;
                 retConfig.IsRegistrationRequired = ms_IsRegRequired;
 
-                retConfig.AuthInfo = new wyPMDataLib.AuthPlugInInfo[1];
-                retConfig.AuthInfo[0] = new wyPMDataLib.AuthPlugInInfo();
+                retConfig.AuthInfo = new AuthPlugInInfo[1];
+                retConfig.AuthInfo[0] = new AuthPlugInInfo();
                 retConfig.AuthInfo[0].PlugInID = PLUGIN_ID_STR;
                 retConfig.AuthInfo[0].ServiceUrl = strServiceUrl;
 
-                // The array has five slots, but the loop fills only the first four. The fifth
-                // element stays null.
-                retConfig.Properties = new ConfigurationProperty[5];
+                retConfig.Properties = new ConfigurationProperty[4];
                 for (int iCount = 0; iCount < 4; iCount++)
                     retConfig.Properties[iCount] = new ConfigurationProperty();
 
@@ -660,7 +658,7 @@ namespace ClientWebService
 
                 // The sync type also selects which cache slot is read and written.
                 // SkipSoftwareSync means a driver sync, which requires SystemSpec.
-                eCurSyncType = parameters.SkipSoftwareSync ? EnmSYNC_TYPE.estFirstSyncDriver : EnmSYNC_TYPE.estFirstSyncSoftware;
+                eCurSyncType = parameters.SkipSoftwareSync ? EnmSYNC_TYPE.SYNC_TYPE_DRIVER : EnmSYNC_TYPE.SYNC_TYPE_SOFTWARE;
 
                 using (CDBReader DBAccess = new CDBReader())
                 {
@@ -703,7 +701,7 @@ namespace ClientWebService
 
                     using (SyncAgentProxy SyncAgentProxy = new SyncAgentProxy())
                     {
-                        if (false == SyncAgentProxy.IsWUSyncInProgress(ref bIsWUSyncInProgress, ref dwError))
+                        if (false == SyncAgentProxy.IsWUSyncInProgress(out bIsWUSyncInProgress, out dwError))
                         {
                             SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_INTERNAL,
                                 "Failed to check sync in progress.");
@@ -747,19 +745,19 @@ namespace ClientWebService
                                     SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_INTERNAL, "");
                                 }
                                 // Out-of-scope revisions are removed from the client lists so they
-                                // are not used as prerequisites. ltOutOfScopeRevIds keeps only the
-                                // result for OtherCachedUpdateIDs when both lists are present, and
-                                // that is what the response reports.
+                                // are not used as prerequisites; the response reports those of both lists.
                                 parameters.InstalledNonLeafUpdateIDs = parameters.InstalledNonLeafUpdateIDs.Except(ltOutOfScopeRevIds).ToArray();
                             }
                             if (null != parameters.OtherCachedUpdateIDs)
                             {
+                                List<int> ltOtherOutOfScopeRevIds;
                                 if (false == this.ProcessOutOfScopeRevisions(DBAccess,
-                                    parameters.OtherCachedUpdateIDs, out ltOutOfScopeRevIds))
+                                    parameters.OtherCachedUpdateIDs, out ltOtherOutOfScopeRevIds))
                                 {
                                     SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_INTERNAL, "");
                                 }
-                                parameters.OtherCachedUpdateIDs = parameters.OtherCachedUpdateIDs.Except(ltOutOfScopeRevIds).ToArray();
+                                parameters.OtherCachedUpdateIDs = parameters.OtherCachedUpdateIDs.Except(ltOtherOutOfScopeRevIds).ToArray();
+                                ltOutOfScopeRevIds = (null == ltOutOfScopeRevIds) ? ltOtherOutOfScopeRevIds : ltOutOfScopeRevIds.Union(ltOtherOutOfScopeRevIds).ToList();
                             }
                         }
 
@@ -772,7 +770,7 @@ namespace ClientWebService
                         // This time is stored only in the new cookie. It is compared on the next
                         // request against the derived-update and server sync times.
                         newCookieHandler.ClientLastSyncTime = DateTime.UtcNow;
-                        if (EnmSYNC_TYPE.estFirstSyncDriver == eCurSyncType)
+                        if (EnmSYNC_TYPE.SYNC_TYPE_DRIVER == eCurSyncType)
                         {
                             if (false == DBAccess.GetDriverUpdates(parameters.SystemSpec,
                                 parameters.CachedDriverIDs, out ltPreCachedUpdtIds,
@@ -1072,10 +1070,6 @@ namespace ClientWebService
             return true;
         }
 
-        /// <summary>
-        /// A null input returns true with a null list. The caller passes that null to Except, which
-        /// throws ArgumentNullException and ends up as an internal fault.
-        /// </summary>
         private bool ProcessOutOfScopeRevisions(CDBReader DBAccess, int[] arrRevIds, out List<int> ltOutOfScopeRevIds)
         {
             ltOutOfScopeRevIds = null;
@@ -1330,8 +1324,8 @@ namespace ClientWebService
             // validate the requested XmlUpdateFragmentType
             for (int iFragment = 0; iFragment < infoTypes.Length; iFragment++)
             {
-                if (XmlUpdateFragmentType.xufEULA == infoTypes[iFragment]
-                    || XmlUpdateFragmentType.xufAttribute == infoTypes[iFragment])
+                if (XmlUpdateFragmentType.Eula == infoTypes[iFragment]
+                    || XmlUpdateFragmentType.LocalizedProperties == infoTypes[iFragment])
                 {
                     if (null == locales || 0 == locales.Length)
                     {
@@ -1387,7 +1381,7 @@ namespace ClientWebService
         private bool ClearDBClientCache(string strClientID)
         {
             return this.CacheRevisionToDatabase(strClientID,
-                EnmSYNC_TYPE.estFirstSyncSoftware, null);
+                EnmSYNC_TYPE.SYNC_TYPE_SOFTWARE, null);
         }
 
         /// <summary>

@@ -6,53 +6,20 @@ using System.Security;
 using Microsoft.VisualC;
 
 internal unsafe partial class Module1 {
-    /// <summary>
-    /// ThisCall imports take the native object as the first argument.
-    /// </summary>
-    [DllImport("", CallingConvention=CallingConvention.ThisCall, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern sbyte* GetAnsiCStr(StandardLibrary.AnsiString* p0);
-
-    [DllImport("", CallingConvention=CallingConvention.ThisCall, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern StandardLibrary.AnsiString* AssignAnsi(StandardLibrary.AnsiString* p0, sbyte* p1);
-
-    [DllImport("", CallingConvention=CallingConvention.ThisCall, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void ReserveAnsi(StandardLibrary.AnsiString* p0, uint p1);
-
-    [DllImport("", CallingConvention=CallingConvention.StdCall, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern int MultiByteToWideChar(uint p0, uint p1, sbyte* p2, int p3, char* p4, int p5);
-
-    [DllImport("", CallingConvention=CallingConvention.Cdecl, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void _invalid_parameter_noinfo();
-
-    [DllImport("", CallingConvention=CallingConvention.StdCall, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern int WideCharToMultiByte(uint p0, uint p1, char* p2, int p3, sbyte* p4, int p5, sbyte* p6, int* p7);
-
-    [DllImport("", CallingConvention=CallingConvention.Cdecl, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("libc", CallingConvention=CallingConvention.Cdecl, EntryPoint="free", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void free(void* p0);
 
-    [DllImport("", CallingConvention=CallingConvention.Cdecl, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern int _vsnwprintf(char* p0, uint p1, char* p2, sbyte* p3);
+    [DllImport("libc", CallingConvention=CallingConvention.Cdecl, EntryPoint="memset", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void* memset(void* p0, int p1, nuint p2);
 
-    [DllImport("", CallingConvention=CallingConvention.Cdecl, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void* memset(void* p0, int p1, uint p2);
-
-    [DllImport("", CallingConvention=CallingConvention.ThisCall, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern char* GetWideCStr(StandardLibrary.WideString* p0);
-
-    [DllImport("", CallingConvention=CallingConvention.Cdecl, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("libc", CallingConvention=CallingConvention.Cdecl, EntryPoint="time", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern long _time64(long* p0);
 
-    [DllImport("", CallingConvention=CallingConvention.Cdecl, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("libc", CallingConvention=CallingConvention.Cdecl, EntryPoint="localtime", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern tm* _localtime64(long* p0);
 
-    [DllImport("", CallingConvention=CallingConvention.ThisCall, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern StandardLibrary.WideString* AssignWide(StandardLibrary.WideString* p0, char* p1);
-
-    [DllImport("", CallingConvention=CallingConvention.ThisCall, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void ReserveWide(StandardLibrary.WideString* p0, uint p1);
-
-    [DllImport("", CallingConvention=CallingConvention.Cdecl, EntryPoint="", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void* calloc(uint p0, uint p1);
+    [DllImport("libc", CallingConvention=CallingConvention.Cdecl, EntryPoint="calloc", SetLastError=true), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void* calloc(nuint p0, nuint p1);
 
     internal static unsafe byte IsBlankLine(sbyte* pszLine) {
         int position;
@@ -90,7 +57,7 @@ internal unsafe partial class Module1 {
     }
 
     internal static unsafe StandardLibrary.ContainerHandle* ResetContainerHandle(StandardLibrary.ContainerHandle* container) {
-        ResetBase((StandardLibrary.ContainerBase*)container);
+        ClearBase((StandardLibrary.ContainerBase*)container);
         StandardLibrary.ContainerHandle* retVal = container;
         return retVal;
     }
@@ -113,7 +80,7 @@ internal unsafe partial class Module1 {
         // container, goes to _invalid_parameter_noinfo before any comparison.
         if (*(int*)self != -4)
         {
-            if (!HasContainer((StandardLibrary._Iterator_base_secure*)self) || !IsSameContainer((StandardLibrary._Iterator_base_secure*)self, (StandardLibrary._Iterator_base_secure*)_Right))
+            if (!csy((StandardLibrary._Iterator_base_secure*)self) || !csx((StandardLibrary._Iterator_base_secure*)self, (StandardLibrary._Iterator_base_secure*)_Right))
             {
                 _invalid_parameter_noinfo();
             }
@@ -124,7 +91,7 @@ internal unsafe partial class Module1 {
     }
 
     internal static unsafe StandardLibrary.ProxyBase* ResetProxy(StandardLibrary.ProxyBase* proxy) {
-        ResetIterator((StandardLibrary._Iterator_base_secure*)proxy);
+        csw((StandardLibrary._Iterator_base_secure*)proxy);
         return proxy;
     }
 
@@ -812,7 +779,7 @@ namespace msclr.interop {
         }
     }
 
-    internal class NativeBufferHolder : context_node_base, IDisposable {
+    internal partial class NativeBufferHolder : context_node_base, IDisposable {
         private unsafe sbyte* _ptr;
 
         private void Destroy() {

@@ -167,7 +167,7 @@ namespace pmintsrv
         TimeSpan ExpireTime = new System.TimeSpan(0, m_ciCACHE_ENTRY_EXPIRE_TIME_IN_MINS, 0);
 
         strTokenKey = ConstructCacheKeyFromData(TokenRequestData.strIpAddr);
-        HttpContext.Current.Cache.Add( strTokenKey,
+        HttpRuntime.Cache.Add( strTokenKey,
                                        TokenRequestData.uiOS_ID,
                                        null,
                                        System.Web.Caching.Cache.NoAbsoluteExpiration,
@@ -194,7 +194,7 @@ namespace pmintsrv
       strTokenKey = ConstructCacheKeyFromData(strClientIpAddr);
       try
       {
-        HttpContext.Current.Cache.Remove(strTokenKey);
+        HttpRuntime.Cache.Remove(strTokenKey);
       }
       catch (Exception)
       {
@@ -304,7 +304,7 @@ namespace pmintsrv
 
           OpToken.cookie = null;
           // A machine that already holds a token is accepted again without using another slot.
-          TokenVal = (uint?)HttpContext.Current.Cache.Get(strTokenKey);
+          TokenVal = (uint?)HttpRuntime.Cache.Get(strTokenKey);
           if (null != TokenVal)
           {
             OpToken.grant_type = TOKEN_GRANT_TYPE.TOKEN_GRANT_TYPE_ACCEPTED;
@@ -384,7 +384,7 @@ namespace pmintsrv
             case TOKEN_PULSE_TYPE.TOKEN_PULSE_TYPE_ALIVE:
                         strTokenKey = ConstructCacheKeyFromData(strClientIpAddr);
 
-                        TokenVal = (uint?)HttpContext.Current.Cache.Get(strTokenKey);
+                        TokenVal = (uint?)HttpRuntime.Cache.Get(strTokenKey);
                         if (null == TokenVal)
                         {
                           if (false == GetLock(false))
@@ -509,7 +509,7 @@ namespace pmintsrv
 
         // Only keys carrying the token prefix are listed, so other entries in the shared cache are
         // skipped.
-        System.Collections.IDictionaryEnumerator CacheEnum = HttpContext.Current.Cache.GetEnumerator();
+        System.Collections.IDictionaryEnumerator CacheEnum = HttpRuntime.Cache.GetEnumerator();
 
         if (0 < m_uiCurCacheSize)
         {

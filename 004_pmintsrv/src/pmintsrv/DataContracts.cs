@@ -544,7 +544,7 @@ public class ip_addresses: System.Collections.ObjectModel.Collection<String>
           }
           td.Settings.Hidden = false;
 
-          if (TaskSettings.TaskFrequency == PMTypes.ScheduleFrequency.Weekly)
+          if (TaskSettings.TaskFrequency == PMTypes.ScheduleFrequency.WEEKLY)
           {
             // Create a weekly trigger which will execute once a week
             Microsoft.Win32.TaskScheduler.WeeklyTrigger tt = new Microsoft.Win32.TaskScheduler.WeeklyTrigger(Microsoft.Win32.TaskScheduler.DaysOfTheWeek.Sunday, 1);
@@ -558,7 +558,7 @@ public class ip_addresses: System.Collections.ObjectModel.Collection<String>
             tt.WeeksInterval = 1;
             td.Triggers.Add(tt);
           }
-          else if (PMTypes.ScheduleFrequency.Monthly == TaskSettings.TaskFrequency)
+          else if (PMTypes.ScheduleFrequency.MONTHLY == TaskSettings.TaskFrequency)
           {
             // Create a monthly trigger which will execute once a month.
             Microsoft.Win32.TaskScheduler.MonthlyTrigger tt = new Microsoft.Win32.TaskScheduler.MonthlyTrigger(

@@ -9,10 +9,6 @@ using Microsoft.Win32.TaskScheduler;
 
 using PELVEMEX.Common;
 using PELVEMEX.Data;
-using Patts;
-using TABGETSERVERINFOLib;
-using naiinfs;
-using PELVEMEX.DROP.COMPONENTS;
 
 
 namespace pmintsrv {
@@ -155,9 +151,9 @@ namespace pmintsrv {
             try {
                 String strCacheKey = ConstructCacheKeyFromData(TokenRequestData.strIpAddr);
                 // A duplicate IP already waiting is ignored, so counts rise once per address.
-                if (!((uint?)System.Web.HttpContext.Current.Cache.Get(strCacheKey)).HasValue) {
+                if (!((uint?)System.Web.HttpRuntime.Cache.Get(strCacheKey)).HasValue) {
                     TimeSpan slidingExpiration = new TimeSpan(0, iExpirationTimeInMins, 0);
-                    System.Web.HttpContext.Current.Cache.Add(strCacheKey, TokenRequestData.uiOS_ID, null,
+                    System.Web.HttpRuntime.Cache.Add(strCacheKey, TokenRequestData.uiOS_ID, null,
                                         System.Web.Caching.Cache.NoAbsoluteExpiration, slidingExpiration,
                                         System.Web.Caching.CacheItemPriority.Normal, m_CacheItemCallback);
                     ++m_uiTotalMachineCnt;
@@ -174,8 +170,8 @@ namespace pmintsrv {
             try {
                 String strCacheKey = ConstructCacheKeyFromData(TokenRequestData.strIpAddr);
                 // The counters are not changed here; the removal callback decrements them.
-                if (((uint?)System.Web.HttpContext.Current.Cache.Get(strCacheKey)).HasValue) {
-                    System.Web.HttpContext.Current.Cache.Remove(strCacheKey);
+                if (((uint?)System.Web.HttpRuntime.Cache.Get(strCacheKey)).HasValue) {
+                    System.Web.HttpRuntime.Cache.Remove(strCacheKey);
                 }
             }
             catch (Exception e) {
@@ -187,7 +183,7 @@ namespace pmintsrv {
         public bool GetWaitingMachines(ref ip_addresses IPAddrList) {
             try {
                 String strIPAddr;
-                System.Collections.IDictionaryEnumerator enumerator = System.Web.HttpContext.Current.Cache.GetEnumerator();
+                System.Collections.IDictionaryEnumerator enumerator = System.Web.HttpRuntime.Cache.GetEnumerator();
                 // The enumerator covers the whole application cache, so keys without the "WAIT_"
                 // prefix are filtered out below.
                 if (m_uiTotalMachineCnt > 0) {

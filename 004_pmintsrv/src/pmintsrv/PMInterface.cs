@@ -10,10 +10,8 @@ using System.Web;
 using System.Runtime.InteropServices;
 using System.Net;
 using PELVEMEX.Data;
-using PELVEMEX.Web;
 using PELVEMEX.Common;
 using PELVEMEX.Logging;
-using PELVEMEX.Soap;
 using PMTypes;
 using System.ServiceModel.Activation;
 using System.Security.AccessControl;
@@ -93,8 +91,8 @@ namespace pmintsrv
 
                     // An in-progress sync is reported as a failed last sync, with its time and
                     // error code.
-                    if (LastSyncHist.SyncStatus == EnmSyncStatus.enmSyncStatus_Fail
-                        || LastSyncHist.SyncStatus == EnmSyncStatus.enmSyncStatus_InProgress)
+                    if (LastSyncHist.SyncStatus == EnmSyncStatus.FAILED
+                        || LastSyncHist.SyncStatus == EnmSyncStatus.IN_PROGRESS)
                     {
                         ret.IsLastSyncFailed = true;
                         ret.LastFailSyncTime = LastSyncHist.SyncTime;
@@ -109,7 +107,7 @@ namespace pmintsrv
                         ret.FailedErrorCode = 0;
                     }
 
-                    if (LastSuccessfulSync.SyncStatus == EnmSyncStatus.enmSyncStatus_Success)
+                    if (LastSuccessfulSync.SyncStatus == EnmSyncStatus.COMPLETED)
                     {
                         ret.IsLastSyncSucceeded = true;
                         ret.LastSucceedSyncTime = LastSuccessfulSync.SyncTime;
@@ -199,7 +197,7 @@ namespace pmintsrv
 
                 using (SyncAgentProxy SyncProxy = new SyncAgentProxy())
                 {
-                    if (!SyncProxy.StartWUSync(ref Status))
+                    if (!SyncProxy.StartWUSync(out Status))
                     {
                         ModLogger.WriteLog(MOD_TRACE_LEVEL.ERROR, "Failed to start patch sync, error({0}).", Status);
                         FaultHandler.ThrowFault((ERROR_CODE)Status, "Failed to notify start patch sync.");
@@ -411,7 +409,7 @@ namespace pmintsrv
                     {
                         bUpdSrvrChanged = true;
                     }
-                    else if (USSType.PM == AdminSettings.ParentServerType)
+                    else if (USSType.PMS == AdminSettings.ParentServerType)
                     {
                         // The comparison uses the raw request URL, not the "/"-normalised one. If
                         // the stored URL ends in "/" and the request omits it, this counts as a
@@ -575,7 +573,7 @@ namespace pmintsrv
                     // Categories are read from DateTime.MinValue, not from the change anchor, so
                     // the full category list is returned on every call, while products and
                     // languages are only those changed since the anchor.
-                    if (!DbObj.GetSyncClassificationsFromDate(DateTime.MinValue, ref Cats, ref Status))
+                    if (!DbObj.GetSyncClassificationsFromDate(DateTime.MinValue, out Cats, out Status))
                     {
                         FaultHandler.ThrowFault((ERROR_CODE)Status);
                     }
@@ -829,7 +827,7 @@ namespace pmintsrv
                         FaultHandler.ThrowFault((ERROR_CODE)Status);
                     }
 
-                    if (!DbObj.GetDssServiceUrl(ref Url, ref Status))
+                    if (!DbObj.GetDssServiceUrl(out Url, out Status))
                     {
                         FaultHandler.ThrowFault((ERROR_CODE)Status, "Failed to get Service url from DB.");
                     }
@@ -852,7 +850,7 @@ namespace pmintsrv
                 {
                     PMServerConfig.ParentPMServerGUID = USS_MICROSOFT;
                 }
-                else if (USSType.PM == UssServInfo.ParentServerType)
+                else if (USSType.PMS == UssServInfo.ParentServerType)
                 {
                     PMServerConfig.ParentPMServerGUID = UssServInfo.strServerUrl;
                 }
@@ -1957,10 +1955,9 @@ namespace pmintsrv
                     FaultHandler.ThrowFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_INVALID_PARAMETER, "Sync scheduler settings is empty.");
                 }
 
-                // For Daily, Day must be 1..7; for Monthly, Day must be 0..31. Other frequencies
-                // are not range-checked.
-                if ((AdminSettings.SyncSheduler.RepeatBy == ScheduleFrequency.Daily && (AdminSettings.SyncSheduler.Day < 1 || AdminSettings.SyncSheduler.Day > 7))
-                    || (AdminSettings.SyncSheduler.RepeatBy == ScheduleFrequency.Monthly && (AdminSettings.SyncSheduler.Day < 0 || AdminSettings.SyncSheduler.Day > 31)))
+                // For Weekly, Day must be 1..7; for Monthly, Day must be 0..31.
+                if ((AdminSettings.SyncSheduler.RepeatBy == ScheduleFrequency.WEEKLY && (AdminSettings.SyncSheduler.Day < 1 || AdminSettings.SyncSheduler.Day > 7))
+                    || (AdminSettings.SyncSheduler.RepeatBy == ScheduleFrequency.MONTHLY && (AdminSettings.SyncSheduler.Day < 0 || AdminSettings.SyncSheduler.Day > 31)))
                 {
                     FaultHandler.ThrowFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_INVALID_PARAMETER, "Sync scheduler settings are invalid.");
                 }

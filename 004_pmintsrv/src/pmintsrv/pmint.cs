@@ -5,14 +5,10 @@ using System.Net;  //for HttpStatusCode
 using System.Xml;
 using System.Collections.Generic; //for lists
 using PELVEMEX.Logging;
-using PMConfig;
-using S18N;
-using AS;
 using PELVEMEX.Data;
 using PELVEMEX.EPSWebTypes;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using System.Data.SQLite;
 using PMTypes;
 using Microsoft.Web.Administration;
 using System.Web.Script.Serialization;
@@ -23,10 +19,7 @@ using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using System.Security.Principal;
 using System.Runtime.InteropServices;
-using pmintauth;
 using Microsoft.Win32.TaskScheduler;
-using pmapi;
-using qumsgstore;
 
 namespace pmintsrv
 {

@@ -6,6 +6,7 @@ using System.Text;
 using PELVEMEX.CookieHandler;
 using PELVEMEX.SoapFault;
 using PELVEMEX.Data;
+using PMTypes;
 
 namespace pmusssvc
 {

@@ -10,7 +10,7 @@ using PELVEMEX.CookieHandler;
 using PELVEMEX.Data;
 using PELVEMEX.Logging;
 using PELVEMEX.SoapFault;
-using natvwrpr;
+using UpdateIdentity = PMTypes.ServerServer.UpdateIdentity;
 using PMTypes;
 using PMTypes.ServerServer;
 using System.Xml.Serialization;
@@ -403,13 +403,13 @@ namespace pmusssvc
 			// Loads the per-request limits. Only iMaxUpdatesPerRequest comes from the database.
 			// The other four are fixed at 50 but are assigned only after a successful database
 			// read, so all five become valid together.
-			uint uiErrorCode;
-			DSS_CONF dssConf;
+			uint uiErrorCode = 0;
+			DSS_CONF dssConf = null;
 			using (DBProvider dbProvider = new DBProvider())
 			{
 				// When the read fails nothing is assigned and no fault is raised. Callers then see
 				// -1 for every limit.
-				if (dbProvider.GetDSSConfig(out dssConf, out uiErrorCode))
+				if (dbProvider.GetDSSConfig(ref dssConf, ref uiErrorCode))
 				{
 					try
 					{
@@ -639,9 +639,9 @@ namespace pmusssvc
 			// and GetUpdateData later read it back from there and require major version 1.
 			generatedCookieHandler.ClientProtocolVersion = protocolVersion;
 			cookie = new Cookie();
-			// The lifetime is 24 days from now, computed in local time and then converted to UTC
-			// for the response.
-			cookie.Expiration = DateTime.Now.AddDays(24);
+			// The lifetime is 24 hours from now, as the cookie's own expiry, computed in local time
+			// and then converted to UTC for the response.
+			cookie.Expiration = DateTime.Now.AddHours(24);
 			cookie.Expiration = cookie.Expiration.ToUniversalTime();
 
 			if (!generatedCookieHandler.GetSerializedCookieData(out EncryptedData))
@@ -690,20 +690,21 @@ namespace pmusssvc
 			{
 				SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_AUTH_COOKIE, "The authorization cookie submitted by the DSS is not valid. The DSS MUST restart the protocol from the beginning.");
 			}
+			System.Version version = null;
 			try
 			{
 				// System.Version needs at least "major.minor". For example, "1.20" gives Major 1
 				// and is accepted, while "2.0" has Major 2. A plain "1" or text that is not a
 				// number throws and lands in the catch.
-				System.Version version = new System.Version(strProtocolVersion);
-				if (1 != version.Major)
-				{
-					SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INCOMPATIBLE_PROTOCOL_VERSION, "Protocol major version must be 1.");
-				}
+				version = new System.Version(strProtocolVersion);
 			}
 			catch
 			{
 				SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_INVALID_PARAMETER, "Protocol version MUST be of the format 'x.y'.");
+			}
+			if (1 != version.Major)
+			{
+				SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INCOMPATIBLE_PROTOCOL_VERSION, "Protocol major version must be 1.");
 			}
 		}
 		#endregion
@@ -1093,19 +1094,20 @@ namespace pmusssvc
 				SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_COOKIE, "PELVEMEX: Cookie validation failed");
 			}
 
+			System.Version clientProtocolVersion = null;
 			try
 			{
 				// The protocol version comes from the cookie, where GetCookie stored it. Major
 				// must be 1.
-				System.Version clientProtocolVersion = new System.Version(cookieHandler.ClientProtocolVersion);
-				if (1 != clientProtocolVersion.Major)
-				{
-					SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INCOMPATIBLE_PROTOCOL_VERSION, "Protocol major version must be 1.");
-				}
+				clientProtocolVersion = new System.Version(cookieHandler.ClientProtocolVersion);
 			}
 			catch
 			{
 				SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_INVALID_PARAMETER, "Protocol version MUST be of the format 'x.y'.");
+			}
+			if (1 != clientProtocolVersion.Major)
+			{
+				SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INCOMPATIBLE_PROTOCOL_VERSION, "Protocol major version must be 1.");
 			}
 
 			// The per-request limit comes from the database. A null updateIds throws here and

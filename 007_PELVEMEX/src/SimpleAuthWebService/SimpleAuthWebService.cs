@@ -11,15 +11,12 @@ using System.Web.Services.Protocols;
 using System.Xml;
 using System.Xml.Serialization;
 using PELVEMEX;
-using PELVEMEX.Misc;
 using PELVEMEX.Data;
-using PELVEMEX.DeviceReport;
 using PELVEMEX.Util;
 using PELVEMEX.Logging;
 using PELVEMEX.SoapFault;
 using System.Web.Services.Description;
 using ServiceDescription = System.Web.Services.Description.ServiceDescription;
-using PELVEMEX.File;
 
 [assembly: System.Security.AllowPartiallyTrustedCallers]
 

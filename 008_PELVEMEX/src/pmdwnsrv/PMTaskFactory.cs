@@ -414,7 +414,7 @@ namespace pmdwnsrv
                         uint uiStatusErrorCode = 0;
                         if (bSuccess)
                         {
-                            Status = EnmDOWNLOAD_Q_STATUS.DOWNLOADED;
+                            Status = EnmDOWNLOAD_Q_STATUS.DOWNLOAD_Q_STATUS_COMPLETED;
                             uiErrorCode = 0;
                             ModLogger.WriteLog(MOD_TRACE_LEVEL.INFO,
                                                "Derived update is created successfully for updateId({0}) RevNo({1}).",
@@ -422,7 +422,7 @@ namespace pmdwnsrv
                         }
                         else
                         {
-                            Status = EnmDOWNLOAD_Q_STATUS.FAILED;
+                            Status = EnmDOWNLOAD_Q_STATUS.DOWNLOAD_Q_STATUS_ERROR;
                             ModLogger.WriteLog(MOD_TRACE_LEVEL.INFO,
                                                "Creation of derived update failed for updateId({0}) RevNo({1}) with error({2}).",
                                                UpdateIdToDownload.StrUpdateID, UpdateIdToDownload.RevisionNumber, uiErrorCode);
@@ -599,8 +599,9 @@ namespace pmdwnsrv
         }
 
         /// <summary>
-        /// Passes the update IDs of the results to SetNotifyComplete. Empty input or a pending stop
-        /// does nothing.
+        /// Hands the results on to the PM web service (NotifyDownloadStatus), then passes their update
+        /// IDs to SetNotifyComplete. When the web call fails the results stay pending, for
+        /// NotifyPedingDownloadStatus to send again. Empty input or a pending stop does nothing.
         /// </summary>
         private void NotifyDownloadStatus(UpdateDownloadStatus[] arrDownloadUpdtResults)
         {
@@ -610,6 +611,19 @@ namespace pmdwnsrv
             }
             if (m_StopEvent.WaitOne(0))
             {
+                return;
+            }
+
+            try
+            {
+                if (PMSWebProxy.NotifyDownloadStatus(arrDownloadUpdtResults) == false)
+                {
+                    return;
+                }
+            }
+            catch (Exception e)
+            {
+                ModLogger.WriteLog(MOD_TRACE_LEVEL.ERROR, "Exception while notifying download status ({0}).", e.Message);
                 return;
             }
 

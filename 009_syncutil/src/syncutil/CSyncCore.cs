@@ -210,11 +210,11 @@ namespace syncutil
                         DisplayInfo.UpstreamUrl = objUSS_Config.strServerUrl;
                     }
 
-                    if (objUSS_Config.ParentServerType == PMTypes.USSType.USS_SYNC_SERVER_MS)
+                    if (objUSS_Config.ParentServerType == PMTypes.USSType.MICROSOFT)
                     {
                         DisplayInfo.UpstreamType = OpatchRes.STR_USS_SERVER_MS;
                     }
-                    else if (objUSS_Config.ParentServerType == PMTypes.USSType.USS_SYNC_SERVER_WSUS)
+                    else if (objUSS_Config.ParentServerType == PMTypes.USSType.WSUS)
                     {
                         DisplayInfo.UpstreamType = OpatchRes.STR_USS_SERVER_WSUS;
                     }
@@ -225,7 +225,7 @@ namespace syncutil
 
                     string sPMServerAddress;
 
-                    bFnRet = objDbProvider.GetDssServiceUrl(out sPMServerAddress, ref uiDbFuncResult);
+                    bFnRet = objDbProvider.GetDssServiceUrl(out sPMServerAddress, out uiDbFuncResult);
                     if (bFnRet == false)
                         return (bFnRet);
 
@@ -245,15 +245,15 @@ namespace syncutil
                     string sStat;
                     switch (History.SyncStatus)
                     {
-                        case PMTypes.EnmSyncStatus.SYNC_ABORTED:
+                        case PMTypes.EnmSyncStatus.ABORTED:
                             sStat = OpatchRes.SYNC_STATUS_ABORTED;
                             break;
 
-                        case PMTypes.EnmSyncStatus.SYNC_COMPLETED:
+                        case PMTypes.EnmSyncStatus.COMPLETED:
                             sStat = OpatchRes.SYNC_STATUS_COMPLETED;
                             break;
 
-                        case PMTypes.EnmSyncStatus.SYNC_FAILED:
+                        case PMTypes.EnmSyncStatus.FAILED:
                             sStat = OpatchRes.SYNC_STATUS_FAILED;
                             break;
 

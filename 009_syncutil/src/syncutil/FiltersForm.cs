@@ -81,6 +81,8 @@ namespace syncutil
 			try
 			{
 				CSyncCore cSyncCore = new CSyncCore();
+				// UssTypeCurrent, read below, is set by the server info lookup.
+				cSyncCore.GetPatchServerInfoCore(new PatchServerInfo());
 				SyncSettings syncSettings = new SyncSettings();
 				flag = cSyncCore.GetPatchSyncSettingsCore(syncSettings, 0L, out num);
 				if (!flag)
@@ -95,7 +97,7 @@ namespace syncutil
                     // This step must run after the populate calls, because it walks the checkboxes
                     // and nodes they create. Only direct children of the root are tested for the
                     // vendor name.
-                    if (cSyncCore.UssTypeCurrent == PMTypes.USSType.USS_WSUS)
+                    if (cSyncCore.UssTypeCurrent == PMTypes.USSType.WSUS)
                     {
                         bIsWSUS = true;
                         m_Treeview_Categories.Enabled = false;

@@ -94,7 +94,7 @@ namespace syncutil
                 m_Btn_Start_Sync.Text = OpatchRes.ResourceManager.GetString("STR_START_SYNC");
                 m_Btn_Stop_Sync.Text = OpatchRes.ResourceManager.GetString("STR_STOP_SYNC");
                 m_Btn_Filters.Text = OpatchRes.ResourceManager.GetString("STR_FILTERS");
-                m_Stc_Server_Add_Value.Text = OpatchRes.ResourceManager.GetString("STR_SERVER_ADDRESS_LBL");
+                m_Stc_Server_Address.Text = OpatchRes.ResourceManager.GetString("STR_SERVER_ADDRESS_LBL");
                 m_Stc_Uss.Text = OpatchRes.ResourceManager.GetString("STR_USS_ADDRESS");
                 M_Stc_Uss_Type.Text = OpatchRes.ResourceManager.GetString("STR_USS_SERVER_TYPE");
                 m_Stc_Last_Sync.Text = OpatchRes.ResourceManager.GetString("STR_LAST_SYNC_LBL");
@@ -210,7 +210,7 @@ namespace syncutil
                 }
                 else if (uiErrCode == (uint)ErrorEvent.PATCH_ERR_SYNC_START_LIC_NOT_AVAILABLE)
                 {
-                    MessageBox.Show(OpatchRes.ResourceManager.GetString("STR_START_SYNC_LIC_NOT_AVAILABLE"),
+                    MessageBox.Show(OpatchRes.ResourceManager.GetString("STR_PATCH_INVALID_EPS_LIC"),
                     OpatchRes.ResourceManager.GetString("STR_MAINFORM_TITLE"),
                     MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }

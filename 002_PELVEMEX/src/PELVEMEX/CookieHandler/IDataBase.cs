@@ -15,13 +15,14 @@ namespace PELVEMEX.CookieHandler
     public enum COOKIE_TYPE
     {
         /// <summary>
-        /// Members take the implicit values 0 to 4 in order. Because the enum is serializable,
+        /// Members take the implicit values 0 to 5 in order. Because the enum is serializable,
         /// reordering them changes stored values.
         /// </summary>
         COOKIETYPE_AUTHCOOKIE,
         COOKIETYPE_COOKIE,
         COOKIETYPE_SYNC_UPDATES,
         COOKIETYPE_FILE_LOC,
-        COOKIETYPE_NONE
+        COOKIETYPE_NONE,
+        COOKIETYPE_MAX
     };
 }

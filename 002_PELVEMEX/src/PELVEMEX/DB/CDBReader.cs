@@ -168,9 +168,8 @@ namespace PELVEMEX.DB
 
             try
             {
-                // A null locale array makes Join throw, which is reported as
-                // ERROR_PELVEMEX_EXCEPTION_OCCURED. Example: en and fr become "en,fr".
-                string strCommaSplitLocales = String.Join(",", strLocales);
+                // Example: en and fr become "en,fr"; no locales give "".
+                string strCommaSplitLocales = String.Join(",", strLocales ?? new string[0]);
 
                 result = m_DBInterface.ExecuteSPGetUpdateAllFiles(arrUpdtIds, strCommaSplitLocales, out ltAllFileLocations, ref uiDBErrorCode);
                 // The result code comes from the provider, also on success.
@@ -403,7 +402,7 @@ namespace PELVEMEX.DB
                     return true;
                 }
 
-                if (!m_DBInterface.GetDssConfigChangeTime(out LastConfigChangeTime, ref uiDBError))
+                if (!m_DBInterface.GetDssConfigChangeTime(ref LastConfigChangeTime, ref uiDBError))
                 {
                     ErrorCode = (ERROR_CODE)uiDBError;
                     return false;
@@ -438,10 +437,10 @@ namespace PELVEMEX.DB
 
             try
             {
-                // Empty input succeeds with the out list left null, not an empty list.
                 if ((null == RevisionIDs) || (0 == RevisionIDs.Length))
                 {
                     // Nothing to do.
+                    LtNonLatestRevIds = new List<int>();
                     ErrorCode = ERROR_CODE.ERROR_PELVEMEX_SUCCESS;
                     return true;
                 }

@@ -291,6 +291,8 @@ namespace PELVEMEX.Data
 		ERROR_PELVEMEX_REQUEST_TIME_OUT                   = 2012,
 
 		ERROR_PELVEMEX_SELFUPDATE_FAILED                  = 2013,
+
+        ERROR_PELVEMEX_NO_UPDATES_AVAILABLE               = 2014,
                 
         //SOAP Faults
 

@@ -14,8 +14,10 @@ using PELVEMEX.Logging;
 namespace PELVEMEX.SoapFault
 {
     /// <summary>
-    /// Turns an internal ERROR_CODE into a WCF FaultException whose detail element carries a client
+    /// Turns an internal ERROR_CODE into a SoapException whose detail element carries a client
     /// error name, a message, a fresh ID and, when available, the SOAP action.
+    /// (A WCF FaultException would not reach the client: the service is an ASMX web service, and
+    /// Mono's WCF dispatcher replaces every FaultException by an InternalServiceFault.)
     /// </summary>
     public class SoapFault
     {
@@ -34,7 +36,7 @@ namespace PELVEMEX.SoapFault
 
    
         /// <summary>
-        /// Never returns normally: every path ends in a thrown FaultException. strFaultMsg must not
+        /// Never returns normally: every path ends in a thrown SoapException. strFaultMsg must not
         /// be null, because its Length is read before any null check.
         /// </summary>
         internal static void ThrowSoapFault(ERROR_CODE ErrorCode, string strFaultMsg)
@@ -65,7 +67,7 @@ namespace PELVEMEX.SoapFault
 
                 case ERROR_CODE.ERROR_PELVEMEX_INVALID_FILE_DIGEST:
                     strClientErrorName = FAULT_INVALID_PARAMETER;
-                    strFmtFaultMsg = "Invalid protocol version specified.";
+                    strFmtFaultMsg = "Invalid file digest specified.";
                     FaultCode = SoapException.ClientFaultCode;
                     break;
 
@@ -208,7 +210,7 @@ namespace PELVEMEX.SoapFault
             }
             // The reason text is always the default message for the code, while the caller's
             // message appears only in the detail Message element.
-            throw new FaultException(MessageFault.CreateFault(new FaultCode(FaultCode.Name), new FaultReason(new FaultReasonText(strFmtFaultMsg, CultureInfo.InvariantCulture)), details, new FaultDetailSerializer()));
+            throw new SoapException(strFmtFaultMsg, FaultCode, (context != null) ? context.Request.Url.AbsoluteUri : "", details);
         }
 
     }

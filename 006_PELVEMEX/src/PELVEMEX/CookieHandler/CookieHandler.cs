@@ -163,7 +163,7 @@ namespace PELVEMEX.CookieHandler
                     //
                     // Fill up the LastSync time they are repeated sync calls
                     //
-                    if (!dbProvider.GetLastSyncHistory(ref synchistory, ref dwSqlError))
+                    if (!dbProvider.GetLastSyncHistory(out synchistory, ref dwSqlError))
                     {
                         m_lLastSyncTime = 0;
                     }
@@ -396,7 +396,7 @@ namespace PELVEMEX.CookieHandler
                     // hence updating the cookieds to last sync time
                     //
 
-                    if (!dbProvider.GetLastSyncHistory(ref synchistory, ref dwSqlError))
+                    if (!dbProvider.GetLastSyncHistory(out synchistory, ref dwSqlError))
                     {
                         SoapFault.SoapFault.ThrowSoapFault((ERROR_CODE)dwSqlError, "");
                     }

@@ -29,7 +29,7 @@ namespace PELVEMEX.Common
             uint uiDssPort;
             string strDssServiceUrl;
 
-            using (PELVEMEX.Common.DBProvider objDbHelper = new PELVEMEX.Common.DBProvider())
+            using (DBProvider objDbHelper = new DBProvider())
              {
                if(!objDbHelper.GetDssServiceUrl(out strDssServiceUrl,out uiDssPort))
                {
@@ -90,7 +90,7 @@ namespace PELVEMEX.Common
             uint uiDssPort;
             string strDssServiceUrl;
 
-            using (PELVEMEX.Common.DBProvider objDbHelper = new PELVEMEX.Common.DBProvider())
+            using (DBProvider objDbHelper = new DBProvider())
             {
                 if (false == objDbHelper.GetDssServiceUrl(out strDssServiceUrl, out uiDssPort))
                 {

@@ -1,0 +1,1 @@
+<%@ Application Inherits="ClientWebService.Global" Language="C#" %>

@@ -1,0 +1,9 @@
+namespace syncutil
+{
+    /// <summary>
+    /// Made once at start-up by Program.Main; nothing on it is called.
+    /// </summary>
+    class compalibilityhelper
+    {
+    }
+}

@@ -123,7 +123,7 @@ public partial class DBProvider : IDisposable
         DateTime dtMin = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         if (dt < dtMin)
             return dtMin;
-        return DateTime.SpecifyKind(dt.ToUniversalTime(), DateTimeKind.Unspecified);
+        return DateTime.SpecifyKind(dt.Kind == DateTimeKind.Local ? dt.ToUniversalTime() : dt, DateTimeKind.Unspecified);
     }
 
     /// <summary>A DATETIME read from the database, which stores UTC.</summary>

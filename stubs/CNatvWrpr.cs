@@ -1,32 +1,31 @@
 // Stand-in for natvwrpr.CNatvWrpr, the product's native wrapper around the antivirus product's
 // firewall integration (ConfigureAVFirewallException), which is not here. Compiled into natvwrpr (003).
-// It keeps the firewall exceptions it was asked for in Mono's registry (MONO_REGISTRY_PATH), key
-// HKLM\SOFTWARE\natvwrpr\AVFirewallExceptions: value Inbound (local ports, "8530[,8531]") and value
-// Outbound ("host:port" of the console); null ports remove both.
+// It keeps the firewall exceptions it was asked for in the file $BACKEND_VAR/natvwrpr/av-firewall.txt
+// (var/ of the repository): a line "Inbound <local ports, e.g. 8530,8531>" and a line
+// "Outbound <host:port of the console>"; null ports remove both.
 using System;
-using Microsoft.Win32;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace natvwrpr
 {
     public class CNatvWrpr : IDisposable
     {
-        public const string KEY_AV_FIREWALL_EXCEPTIONS = "SOFTWARE\\natvwrpr\\AVFirewallExceptions";
         private const uint ERROR_PELVEMEX_SUCCESS = 0;
 
         public bool ConfigureAVFirewallException(string strPorts, bool bInbound, out uint uiErrorCode)
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(KEY_AV_FIREWALL_EXCEPTIONS))
-            {
-                if (strPorts == null)
-                {
-                    key.DeleteValue("Inbound", false);
-                    key.DeleteValue("Outbound", false);
-                }
-                else
-                {
-                    key.SetValue(bInbound ? "Inbound" : "Outbound", strPorts);
-                }
-            }
+            string strFile = Path.Combine(Environment.GetEnvironmentVariable("BACKEND_VAR") ?? "var", "natvwrpr", "av-firewall.txt");
+            string strDirection = bInbound ? "Inbound" : "Outbound";
+            List<string> lstExceptions = new List<string>();
+            if (strPorts != null && File.Exists(strFile))
+                lstExceptions = File.ReadAllLines(strFile).Where(l => l.Length != 0 && !l.StartsWith(strDirection + " ")).ToList();
+            if (strPorts != null)
+                lstExceptions.Add(strDirection + " " + strPorts);
+
+            Directory.CreateDirectory(Path.GetDirectoryName(strFile));
+            File.WriteAllLines(strFile, lstExceptions);
             uiErrorCode = ERROR_PELVEMEX_SUCCESS;
             return true;
         }

@@ -1,23 +1,25 @@
 // Stand-in for Microsoft.Web.Administration, the IIS 7+ administration API (not on NuGet, no meaning
 // on Linux): ServerManager, Site, Binding and the binding collection, with only the members 004's
 // IIS7Manager calls. Compiled into pmintsrv. IIS keeps its sites in applicationHost.config; this
-// stand-in keeps each site's bindings in Mono's registry (MONO_REGISTRY_PATH), key
-// HKLM\SOFTWARE\Microsoft\InetStp\Sites\<site name>, value Bindings: one
-// "protocol,bindingInformation,certificate hash (hex),certificate store" per string.
-// scripts/start-server seeds the product's site; CommitChanges writes the changed bindings back.
+// stand-in keeps each site's bindings in the file $BACKEND_VAR/iis/<site name>.bindings (var/ of the
+// repository), one "protocol,bindingInformation,certificate hash (hex),certificate store" per line.
+// scripts/start-server seeds the product's site; a site without a file does not exist;
+// CommitChanges writes the changed bindings back.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using Microsoft.Win32;
+using System.IO;
 
 namespace Microsoft.Web.Administration
 {
     public sealed class ServerManager : IDisposable
     {
-        internal const string KEY_SITES = "SOFTWARE\\Microsoft\\InetStp\\Sites";
-        internal const string VALUE_BINDINGS = "Bindings";
+        internal static string GetSiteFile(string strName)
+        {
+            return Path.Combine(Environment.GetEnvironmentVariable("BACKEND_VAR") ?? "var", "iis", strName + ".bindings");
+        }
 
         private readonly SiteCollection m_Sites = new SiteCollection();
 
@@ -26,10 +28,7 @@ namespace Microsoft.Web.Administration
         public void CommitChanges()
         {
             foreach (Site site in m_Sites.Opened)
-            {
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(KEY_SITES + "\\" + site.Name))
-                    key.SetValue(VALUE_BINDINGS, site.Bindings.Select(b => b.ToString()).ToArray(), RegistryValueKind.MultiString);
-            }
+                File.WriteAllLines(GetSiteFile(site.Name), site.Bindings.Select(b => b.ToString()));
         }
 
         public void Dispose() { }
@@ -49,14 +48,12 @@ namespace Microsoft.Web.Administration
                 Site site;
                 if (m_Opened.TryGetValue(strName, out site))
                     return site;
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ServerManager.KEY_SITES + "\\" + strName))
-                {
-                    if (key == null)
-                        return null;
-                    site = new Site(strName);
-                    foreach (string strBinding in (key.GetValue(ServerManager.VALUE_BINDINGS) as string[]) ?? new string[0])
-                        site.Bindings.Load(strBinding);
-                }
+                string strFile = ServerManager.GetSiteFile(strName);
+                if (!File.Exists(strFile))
+                    return null;
+                site = new Site(strName);
+                foreach (string strBinding in File.ReadAllLines(strFile).Where(l => l.Length != 0))
+                    site.Bindings.Load(strBinding);
                 m_Opened[strName] = site;
                 return site;
             }

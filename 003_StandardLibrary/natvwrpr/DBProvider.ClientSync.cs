@@ -182,7 +182,7 @@ public partial class DBProvider
             List<object> lstArgs = new List<object>();
             arrUpdateInfos = Query(SQL_REVISION_DEPLOYMENT.Replace(" FROM", ", COALESCE(x.Xml, '') FROM")
                     + " LEFT JOIN wu_revision_xml x ON x.RevisionId = r.RevisionId AND x.FragmentType = 1 AND x.LanguageCode = ''"
-                    + " WHERE r.RevisionId IN (" + InParams("@r", arrRevIds, lstArgs) + ")",
+                    + " WHERE r.RevisionId IN (" + InParams("@r", arrRevIds, lstArgs) + ") ORDER BY r.RevisionId",
                 r => new UpdateInfo { ID = r.GetInt32(0), IsLeaf = r.GetBoolean(3), Deployment = ReadDeployment(r), Xml = r.GetString(8) },
                 lstArgs.ToArray()).ToArray();
             uiErrorCode = ERROR_PELVEMEX_SUCCESS;

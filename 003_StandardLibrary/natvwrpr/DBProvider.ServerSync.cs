@@ -65,7 +65,7 @@ public partial class DBProvider
             {
                 strSql += " AND r.LastChangeTime >= @since";
                 ltArgs.Add("@since");
-                ltArgs.Add(ClampDate(DateTime.SpecifyKind(DateTime.Parse(Filter.Anchor), DateTimeKind.Utc)));
+                ltArgs.Add(ClampDate(DateTime.Parse(Filter.Anchor)));
             }
             UpdateIds = Query(strSql + " ORDER BY r.RevisionId", ReadServerUpdateIdentity, ltArgs.ToArray()).ToArray();
             return true;

@@ -20,6 +20,7 @@ namespace SimpleAuth.Tests
         {
             ms_Ns.AddNamespace("s", "http://schemas.xmlsoap.org/soap/envelope/");
             ms_Ns.AddNamespace("a", NS);
+            ms_Ns.AddNamespace("c", "http://www.microsoft.com/SoftwareDistribution/Server/SimpleAuthWebService");   // AuthorizationCookie's members
         }
 
         private static XmlDocument GetAuthorizationCookie(string strClientId, string strDNSName, out HttpStatusCode Status)
@@ -54,8 +55,8 @@ namespace SimpleAuth.Tests
 
             Assert.Equal(HttpStatusCode.OK, status);
             XmlNode result = doc.SelectSingleNode("//a:GetAuthorizationCookieResult", ms_Ns);
-            Assert.Equal("SimpleTargeting", result.SelectSingleNode("a:PlugInId", ms_Ns).InnerText);
-            byte[] barrCookieData = Convert.FromBase64String(result.SelectSingleNode("a:CookieData", ms_Ns).InnerText);
+            Assert.Equal("SimpleTargeting", result.SelectSingleNode("c:PlugInId", ms_Ns).InnerText);
+            byte[] barrCookieData = Convert.FromBase64String(result.SelectSingleNode("c:CookieData", ms_Ns).InnerText);
             Assert.NotEmpty(barrCookieData);
 
             CookieHandler cookie = CookieHandler.DeserializCookieData(barrCookieData);

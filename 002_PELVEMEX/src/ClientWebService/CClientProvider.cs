@@ -1437,9 +1437,10 @@ namespace ClientWebService
                         arrFileDigests[iCount++] = fileLocation.FileDigest;
                     }
 
-                    FileDecryptionKey[] arrFileDecryptKey;
+                    FileDecryptionKey[] arrFileDecryptKey = null;
 
-                    if (false == DBAccess.GetFileDecryptionKeys(arrFileDigests,
+                    // Updates without files have no keys to look up (the empty branch below).
+                    if (0 != arrFileDigests.Length && false == DBAccess.GetFileDecryptionKeys(arrFileDigests,
                         out arrFileDecryptKey, out ecErrorCode))
                     {
                         SoapFault.ThrowSoapFault(ecErrorCode, "Unable to retrive File decryption keys from DB.");

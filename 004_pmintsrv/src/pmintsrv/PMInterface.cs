@@ -320,7 +320,7 @@ namespace pmintsrv
                         Settings.strTaskDescription = DESC_SCHEDULER_TASK_SYNC;
                         Settings.TaskFrequency = AdminSettings.SyncSheduler.RepeatBy;
                         Settings.dtStartTime = PMUtility.StringTime2DateTime(AdminSettings.SyncSheduler.StartTime);
-                        Settings.dtStartTime.ToLocalTime();
+                        Settings.dtStartTime = Settings.dtStartTime.ToLocalTime();
                         Settings.Day = AdminSettings.SyncSheduler.Day;
                         Settings.strExePath = GetPatchSyncExePath();
 
@@ -411,10 +411,8 @@ namespace pmintsrv
                     }
                     else if (USSType.PMS == AdminSettings.ParentServerType)
                     {
-                        // The comparison uses the raw request URL, not the "/"-normalised one. If
-                        // the stored URL ends in "/" and the request omits it, this counts as a
-                        // server change and job IDs are cleared.
-                        if (!String.Equals(UpdServerCfg.strServerUrl, AdminSettings.ParentUpdateServer, StringComparison.CurrentCultureIgnoreCase))
+                        // The stored URL is the "/"-normalised one, so it is compared with that form.
+                        if (!String.Equals(UpdServerCfg.strServerUrl, PmServerCfg.ParentUpdateServer, StringComparison.CurrentCultureIgnoreCase))
                         {
                             bUpdSrvrChanged = true;
                         }
@@ -1067,7 +1065,7 @@ namespace pmintsrv
                     FaultHandler.ThrowFault(ERROR_CODE.ERROR_PELVEMEX_EPS_API_FAILED);
                 }
 
-                ret = new WebApiResult(0, "Download status notified successfully.");
+                ret = new WebApiResult(0, "PM uninstall notified successfully.");
             }
             catch (Exception ex)
             {
@@ -1455,8 +1453,8 @@ namespace pmintsrv
                     try
                     {
                         ParentServerInfo UssInfo = JsonConvert.DeserializeObject<ParentServerInfo>(Settings.Settings);
-                        // A missing GUID or URL is rejected. Any fault raised inside this block is
-                        // rewrapped by the inner catch as ERROR_PELVEMEX_INTERNAL with the full
+                        // A missing GUID or URL is rejected. Faults raised inside this block pass
+                        // through; other exceptions become ERROR_PELVEMEX_INTERNAL with the full
                         // exception text.
                         if (UssInfo == null || UssInfo.ParentServerGUID == null || UssInfo.ParentUpdateServer == null)
                         {
@@ -1473,6 +1471,10 @@ namespace pmintsrv
                     }
                     catch (Exception Ex)
                     {
+                        if (Ex is WebFaultException<WebApiResult>)
+                        {
+                            throw;
+                        }
                         FaultHandler.ThrowFault(ERROR_CODE.ERROR_PELVEMEX_INTERNAL, Ex.ToString());
                     }
                 }
@@ -1483,7 +1485,7 @@ namespace pmintsrv
 
                 ret = new WebApiResult();
                 ret.Status = 0;
-                ret.Desc = "License info successfully saved.";
+                ret.Desc = "Settings successfully saved.";
             }
             catch (Exception ex)
             {

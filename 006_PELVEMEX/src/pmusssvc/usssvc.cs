@@ -10,9 +10,10 @@ using PELVEMEX.CookieHandler;
 using PELVEMEX.Data;
 using PELVEMEX.Logging;
 using PELVEMEX.SoapFault;
-using UpdateIdentity = PMTypes.ServerServer.UpdateIdentity;
+using natvwrpr;
 using PMTypes;
 using PMTypes.ServerServer;
+using UpdateIdentity = PMTypes.ServerServer.UpdateIdentity;
 using System.Xml.Serialization;
 
 namespace pmusssvc
@@ -533,17 +534,15 @@ namespace pmusssvc
 				SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_COOKIE, "Error while validating cookie.");
 			}
 
-			// Every failure in this block, including the fault for an empty id list, ends in the
-			// catch and is reported as an invalid cookie.
+			// A null or empty id list is an invalid parameter.
+			if (updateIds == null || updateIds.Count() <= 0)
+			{
+				SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_INVALID_PARAMETER, "Invalid total number of update ids.");
+			}
+
+			// Every failure in this block ends in the catch and is reported as an invalid cookie.
 			try
 			{
-				// A null updateIds makes Count() throw, which the catch turns into an
-				// invalid-cookie fault. An empty array is also rejected.
-				if (updateIds.Count() <= 0)
-				{
-					SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_PARAMS, "Invalid total number of update ids.");
-				}
-
 				ERROR_CODE errCode;
 				CookieHandler oldCookieHandler = CookieHandler.DeserializCookieData(cookie.EncryptedData);
 

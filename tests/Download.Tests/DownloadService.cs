@@ -1,0 +1,119 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Security.Cryptography;
+using System.Threading;
+using MySqlConnector;
+using PMTypes;
+
+namespace Download.Tests
+{
+    /// <summary>
+    /// pmdwnsrv started as the README says (mono-service, after scripts/start-server), checking its queue
+    /// every second; Stop sends SIGTERM. The settings it changes are put back.
+    /// </summary>
+    public sealed class DownloadService : IDisposable
+    {
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+        public static readonly string Content = Path.Combine(Root, "var", "content");
+        private readonly string m_strLock = Path.Combine(Path.GetTempPath(), "pmdwnsrv-test.lock");
+        private readonly string m_strStatus = Path.Combine(Path.GetTempPath(), "pmdwnsrv-test.status");
+        private readonly object m_OldTimeout = Db.Scalar("SELECT DownloadCheckMaxTimeout FROM wu_dss_config");
+
+        public DownloadService()
+        {
+            File.Delete(m_strStatus);
+            Db.Scalar("UPDATE wu_dss_config SET DownloadCheckMaxTimeout = 1");
+            ProcessStartInfo Info = new ProcessStartInfo("mono-service",
+                "-l:" + m_strLock + " -d:" + Path.Combine(Root, "008_PELVEMEX", "bin", "Release") + " pmdwnsrv.exe") { UseShellExecute = false };
+            Info.EnvironmentVariables["PMDWNSRV_STATUS_FILE"] = m_strStatus;
+            Process.Start(Info).WaitForExit();
+            if (!Db.WaitFor(() => State == "4", 60))
+                throw new Exception("pmdwnsrv did not reach the running state.");
+        }
+
+        /// <summary>The state the service last reported through SetServiceStatus (4 running, 1 stopped).</summary>
+        public string State { get { return File.Exists(m_strStatus) ? File.ReadAllText(m_strStatus).Trim() : ""; } }
+
+        public bool Running { get { return File.Exists(m_strLock); } }
+
+        public string Pid { get { return File.ReadAllText(m_strLock).Trim(); } }
+
+        public void Stop()
+        {
+            string strPid = Pid;
+            Process.Start("kill", "-TERM " + strPid).WaitForExit();
+            Db.WaitFor(() => !Directory.Exists("/proc/" + strPid), 60);
+        }
+
+        public void Dispose()
+        {
+            if (Running)
+                Stop();
+            Db.Scalar("UPDATE wu_dss_config SET DownloadCheckMaxTimeout = @t", "@t", m_OldTimeout);
+        }
+    }
+
+    /// <summary>The database, the upstream files and the content folder, as the tests see them.</summary>
+    public static class Db
+    {
+        public static object Scalar(string strSql, params object[] args)
+        {
+            using (MySqlConnection Conn = new MySqlConnection(ConfigurationManager.ConnectionStrings["PMDB"].ConnectionString))
+            using (MySqlCommand Cmd = new MySqlCommand(strSql, Conn))
+            {
+                Conn.Open();
+                for (int i = 0; i + 1 < args.Length; i += 2)
+                    Cmd.Parameters.AddWithValue((string)args[i], args[i + 1]);
+                object obj = Cmd.ExecuteScalar();
+                return obj == DBNull.Value ? null : obj;
+            }
+        }
+
+        public static bool WaitFor(Func<bool> Condition, int iSeconds)
+        {
+            for (int i = 0; i < iSeconds * 5; i++, Thread.Sleep(200))
+                if (Condition())
+                    return true;
+            return Condition();
+        }
+
+        public static UpdateIdentity Id(string strGuid, int iRev) { return new UpdateIdentity { StrUpdateID = strGuid, RevisionNumber = iRev }; }
+
+        /// <summary>"Status ErrorCode NotifyPending RetryCount" of the update's queue row, or null.</summary>
+        public static string Row(UpdateIdentity Id)
+        {
+            return (string)Scalar("SELECT CONCAT_WS(' ', Status, ErrorCode, NotifyPending, RetryCount) FROM pm_download_queue WHERE UpdateId = @id AND RevisionNumber = @rev",
+                                  "@id", Id.StrUpdateID, "@rev", Id.RevisionNumber);
+        }
+
+        public static void Queue(params UpdateIdentity[] Ids)
+        {
+            foreach (UpdateIdentity Id in Ids)
+                Scalar("INSERT INTO pm_download_queue (UpdateId, RevisionNumber, QueuedTime) VALUES (@id, @rev, UTC_TIMESTAMP())",
+                       "@id", Id.StrUpdateID, "@rev", Id.RevisionNumber);
+        }
+
+        /// <summary>Removes the updates' queue rows and their downloaded files.</summary>
+        public static void Forget(string[] arrFileNames, params UpdateIdentity[] Ids)
+        {
+            foreach (UpdateIdentity Id in Ids)
+                Scalar("DELETE FROM pm_download_queue WHERE UpdateId = @id AND RevisionNumber = @rev", "@id", Id.StrUpdateID, "@rev", Id.RevisionNumber);
+            foreach (string strName in arrFileNames)
+            {
+                File.Delete(Path.Combine(DownloadService.Content, strName));
+                Scalar("UPDATE wu_file SET IsDownloaded = 0 WHERE FileName = @name", "@name", strName);
+            }
+        }
+
+        public static string Sha1(string strPath)
+        {
+            using (SHA1 Sha = SHA1.Create())
+            using (FileStream Input = File.OpenRead(strPath))
+                return BitConverter.ToString(Sha.ComputeHash(Input));
+        }
+
+        public static string Upstream(string strName) { return Path.Combine(DownloadService.Root, "stubs", "upstream", "files", strName); }
+    }
+}

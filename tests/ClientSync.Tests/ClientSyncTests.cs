@@ -178,6 +178,7 @@ namespace ClientSync.Tests
             Assert.EndsWith("/SimpleAuthWebService/SimpleAuthWebService.asmx", Values(doc, "//c:AuthPlugInInfo/d:ServiceUrl")[0]);
             Assert.Equal(new[] { "MaxExtendedUpdatesPerRequest", "ProtocolVersion", "IsInventoryRequired", "ClientReportingLevel" },
                 Values(doc, "//c:ConfigurationProperty/c:Name"));
+            Assert.Equal(Sql("SELECT MaxExtendedUpdatesPerRequest FROM wu_dss_config").ToString(), Values(doc, "//c:ConfigurationProperty/c:Value")[0]);
             Assert.Equal(4, Values(doc, "//c:ConfigurationProperty").Length);                                   // no empty fifth
         }
 

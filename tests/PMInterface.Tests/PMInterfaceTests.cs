@@ -43,7 +43,9 @@ namespace PMInterface.Tests
             using (StreamReader reader = new StreamReader(response.GetResponseStream()))
             {
                 string strReply = reader.ReadToEnd();
-                return strReply.StartsWith("<") ? new JValue(strReply) : JToken.Parse(strReply);
+                if (strReply.StartsWith("<"))
+                    return new JValue(strReply);
+                return JToken.ReadFrom(new JsonTextReader(new StringReader(strReply)) { DateParseHandling = DateParseHandling.None });
             }
         }
 
@@ -88,7 +90,12 @@ namespace PMInterface.Tests
             }
         }
 
-        static void RemoveConsole() { Db("DELETE FROM pm_eps_license"); Db("DELETE FROM pm_eps_server"); }
+        static void RemoveConsole()
+        {
+            Db("DELETE FROM pm_eps_license");
+            Db("DELETE FROM pm_eps_server");
+            File.Delete(VarFile("natvwrpr", "av-firewall.txt"));
+        }
 
         #region Sync, filters, metadata, EULA, tokens (issue 9)
 
@@ -110,7 +117,7 @@ namespace PMInterface.Tests
         public void GetPatchSyncHistory_ReportsTheLastSuccessfulSync()
         {
             DateTime dtLast = (DateTime)Db("SELECT MAX(SyncTime) FROM wu_sync_history WHERE Status = 0");
-            JToken reply = JToken.Parse(JsonConvert.SerializeObject(Call("GetPatchSyncHistory?anchor=0")), new JsonLoadSettings());
+            JToken reply = Call("GetPatchSyncHistory?anchor=0");
             Assert.True((bool)reply["IsLastSyncSucceeded"]);
             Assert.Contains("(" + (long)(DateTime.SpecifyKind(dtLast, DateTimeKind.Utc) - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds + ")",
                             (string)reply["LastSucceedSyncTime"]);
@@ -215,7 +222,7 @@ namespace PMInterface.Tests
             {
                 RemoveConsole();
                 Assert.Equal(SERVER_ID, (string)Call("GetServerSettings", Console(EPS1, "/one/", "t1"))["PMServerGUID"]);
-                Assert.Equal(EPS1, Db("SELECT EPSServerGuid FROM pm_eps_server"));
+                Assert.Equal(EPS1, Db("SELECT EPSServerGuid FROM pm_eps_server").ToString());
                 Assert.Contains("Outbound 127.0.0.1:" + Env("BACKEND_CONSOLE_PORT", "8540"), File.ReadAllLines(VarFile("natvwrpr", "av-firewall.txt")));
 
                 string[] received = ConsoleReceived(() => Call("GetServerSettings", Console(EPS2, "/two/", "t2")));

@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -206,6 +207,61 @@ namespace SyncUtil.Tests
             }
         }
 
+        private static string Pmint(string strRoute, string strJson)
+        {
+            using (WebClient client = new WebClient())
+            {
+                string strUrl = "http://127.0.0.1:8530/pmsvc/PMInterface.svc/" + strRoute;
+                if (strJson == null)
+                    return client.DownloadString(strUrl);
+                client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                return client.UploadString(strUrl, strJson);
+            }
+        }
+
+        [Fact]
+        public void StartAndStopSyncWithLicenceFromPmintsrv()
+        {
+            Guid epsGuid = Guid.NewGuid();
+            object objLastSync = Rows("SELECT IFNULL(MAX(SyncId), 0) FROM wu_sync_history").Single()[0];
+            Environment.SetEnvironmentVariable("BACKEND_SYNC_SECONDS", "60");
+            try
+            {
+                // The console registers, then gives a licence that runs for a month.
+                Pmint("GetServerSettings", "{\"EPSServerGuid\":\"" + epsGuid + "\",\"EPSBaseUrl\":\"http://127.0.0.1:8540/\"}");
+                long lExpiry = (long)(DateTime.UtcNow.AddDays(30) - new DateTime(1970, 1, 1)).TotalMilliseconds;
+                Pmint("SetEPSLicenseInfo", "{\"EPSServerID\":\"" + epsGuid + "\",\"IsExpired\":false,\"ExpiryDate\":\"\\/Date(" + lExpiry + ")\\/\"}");
+
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    Button btnStart = Field<Button>(form, "m_Btn_Start_Sync"), btnStop = Field<Button>(form, "m_Btn_Stop_Sync");
+                    Label lblProgress = Field<Label>(form, "m_Stc_Patch_Sync_Progress");
+
+                    Assert.Equal(new[] { OpatchRes.STR_PATCH_SYNC_SUCCESS }, Messages(() => btnStart.PerformClick()));
+                    Pump(300);
+                    Assert.False(btnStart.Enabled);
+                    Assert.StartsWith(OpatchRes.STR_STC_PATCH_SYNC_PROGRESS, lblProgress.Text);
+                    // pmintsrv's history reports the running sync as the last, unfinished one.
+                    Assert.Contains("\"IsLastSyncFailed\":true", Pmint("GetPatchSyncHistory?anchor=0", null));
+
+                    Assert.Equal(new[] { OpatchRes.STR_STOP_PATCH_SYNC_SUCCESS }, Messages(() => btnStop.PerformClick()));
+                    for (int i = 0; i < 50 && form.SyncProgress.IsAlive; i++)
+                        Pump(100);
+                    Assert.Equal("", lblProgress.Text);
+                    Assert.True(btnStart.Enabled);
+                    Assert.Equal(new[] { OpatchRes.STR_PATCH_SYNC_NOT_IN_PROGRESS }, Messages(() => btnStop.PerformClick()));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("BACKEND_SYNC_SECONDS", null);
+                Sql("DELETE FROM wu_sync_history WHERE SyncId > @id", "@id", objLastSync);
+                Sql("DELETE FROM pm_eps_license WHERE EPSServerId = @eps", "@eps", epsGuid.ToString());
+                Sql("DELETE FROM pm_eps_server WHERE EPSServerGuid = @eps", "@eps", epsGuid.ToString());
+            }
+        }
+
         [Fact]
         public void FiltersListCatalogueAndApplySavesTheChoice()
         {
@@ -286,6 +342,22 @@ namespace SyncUtil.Tests
                     Assert.True(form.ApplyFilters(out uiError));
                     Assert.Equal(new[] { "1:0", "2:cd5ffd1e-e932-4e3a-bf74-18bf0b1bbd83", "3:" + WINDOWS_10 }, SavedFilter());
                     form.Close();
+
+                    // A WSUS upstream locks the categories, "all languages" and every language but English.
+                    object objUssType = Rows("SELECT UssType FROM wu_dss_config").Single()[0];
+                    Sql("UPDATE wu_dss_config SET UssType = @type", "@type", (int)PMTypes.USSType.WSUS);
+                    try
+                    {
+                        form = OpenFilters(mainForm);
+                        Assert.False(Field<TreeView>(form, "m_Treeview_Categories").Enabled);
+                        Assert.False(Field<RadioButton>(form, "m_Rbtn_all_lang").Enabled);
+                        Assert.Equal(new[] { "English" }, Field<Panel>(form, "m_Panel_Languages").Controls.Cast<Control>().Where(c => c.Enabled).Select(c => c.Text));
+                        form.Close();
+                    }
+                    finally
+                    {
+                        Sql("UPDATE wu_dss_config SET UssType = @type", "@type", objUssType);
+                    }
                 }
             });
         }

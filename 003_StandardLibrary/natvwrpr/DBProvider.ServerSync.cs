@@ -50,10 +50,14 @@ public partial class DBProvider
         try
         {
             List<object> ltArgs = new List<object> { "@software", UPDATE_TYPE_SOFTWARE };
-            string strSql = "SELECT r.UpdateId, r.RevisionNumber FROM wu_revision r WHERE r.UpdateTypeId = @software " +
-                            "AND (NOT EXISTS (SELECT 1 FROM wu_revision_language l WHERE l.RevisionId = r.RevisionId) " +
-                            "OR EXISTS (SELECT 1 FROM wu_revision_language l WHERE l.RevisionId = r.RevisionId AND l.LanguageId IN (" +
-                            InParameters("@lang", Filter.Languages.Select(lang => (object)lang.Id), ltArgs) + ")))";
+            string strSql = "SELECT r.UpdateId, r.RevisionNumber FROM wu_revision r WHERE r.UpdateTypeId = @software";
+            // Language_All (0) takes every language.
+            if (!Filter.Languages.Any(lang => lang.Id == (int)LANGUAGE.Language_All))
+            {
+                strSql += " AND (NOT EXISTS (SELECT 1 FROM wu_revision_language l WHERE l.RevisionId = r.RevisionId) " +
+                          "OR EXISTS (SELECT 1 FROM wu_revision_language l WHERE l.RevisionId = r.RevisionId AND l.LanguageId IN (" +
+                          InParameters("@lang", Filter.Languages.Select(lang => (object)lang.Id), ltArgs) + ")))";
+            }
             if (Filter.Classifications != null && Filter.Classifications.Length != 0)
             {
                 strSql += " AND EXISTS (SELECT 1 FROM wu_revision_in_category c WHERE c.RevisionId = r.RevisionId AND c.CategoryId IN (" +

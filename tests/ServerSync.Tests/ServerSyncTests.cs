@@ -203,9 +203,10 @@ namespace ServerSync.Tests
         public void RequestAndFilterRules()
         {
             XElement cookie = GetCookie();
-            // Languages: the Contoso tool is English only; the other revisions are language neutral.
+            // Languages: the Contoso tool is English only, the other revisions are language neutral; 0 is all.
             Assert.Equal(new[] { "f3b6e2d8-9a14-4c70-8f53-1b7d4e9a2f05/1" }, Revisions(Call("GetRevisionIdList", cookie, Filter(null, false, new[] { 1033 }, new[] { UPDATES }, new[] { WIN11 }))));
             Assert.Empty(Revisions(Call("GetRevisionIdList", cookie, Filter(null, false, new[] { 1031 }, new[] { UPDATES }, new[] { WIN11 }))));
+            Assert.Single(Revisions(Call("GetRevisionIdList", cookie, Filter(null, false, new[] { 1031, 0 }, new[] { UPDATES }, new[] { WIN11 }))));
             // No filter on classifications and categories: every software revision.
             Assert.Equal(6, Revisions(Call("GetRevisionIdList", cookie, Filter(null, false, new[] { 1033 }, null, null))).Length);
             // A software sync needs languages; classifications need categories; the anchor must be a time.

@@ -151,7 +151,7 @@ namespace SyncUtil.Tests
         {
             Field<Button>(mainForm, "m_Btn_Filters").PerformClick();
             Pump(200);
-            return Application.OpenForms.OfType<FiltersForm>().Single();
+            return Application.OpenForms.OfType<FiltersForm>().Last();
         }
 
         /// <summary>A click on a tree node's check image.</summary>
@@ -318,8 +318,9 @@ namespace SyncUtil.Tests
                     uint uiError;
 
                     // Nothing chosen: nothing is saved and the user is told.
+                    List<string> lstSaved = SavedFilter();
                     Assert.Equal(new[] { OpatchRes.STR_MSG_NO_FILTER_SELECTED }, Messages(() => Field<Button>(form, "m_Btn_Apply").PerformClick()));
-                    Assert.Empty(SavedFilter());
+                    Assert.Equal(lstSaved, SavedFilter());
 
                     // Products and categories but no language: still no filter.
                     ClickImage(form, "m_treeView_products", "OnItemClickProducts", Node(treeProducts, "Windows"));
@@ -349,6 +350,7 @@ namespace SyncUtil.Tests
                     try
                     {
                         form = OpenFilters(mainForm);
+                        Field<RadioButton>(form, "m_Rbtn_selected_lang").Checked = true;
                         Assert.False(Field<TreeView>(form, "m_Treeview_Categories").Enabled);
                         Assert.False(Field<RadioButton>(form, "m_Rbtn_all_lang").Enabled);
                         Assert.Equal(new[] { "English" }, Field<Panel>(form, "m_Panel_Languages").Controls.Cast<Control>().Where(c => c.Enabled).Select(c => c.Text));

@@ -317,11 +317,12 @@ public partial class DBProvider
         }
     }
 
+    /// <summary>Turns the sync schedule off; its day and time stay stored.</summary>
     public bool RemoveSyncSchedule(ref uint uiErrorCode)
     {
         try
         {
-            ExecuteNonQuery("DELETE FROM pm_sync_schedule");
+            ExecuteNonQuery("UPDATE pm_sync_schedule SET Enabled = 0");
             uiErrorCode = ERROR_PELVEMEX_SUCCESS;
             return true;
         }

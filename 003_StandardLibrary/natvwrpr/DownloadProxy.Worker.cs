@@ -311,19 +311,9 @@ public partial class DownloadProxy
         catch (WebException e)
         {
             File.Delete(strTempPath);
-            HttpWebResponse Response = e.Response as HttpWebResponse;
-            if (Response != null && Response.StatusCode == HttpStatusCode.NotFound)
+            using (HttpWebResponse Response = e.Response as HttpWebResponse)
             {
-                uiErrorCode = ERROR_PELVEMEX_USS_FILE404;
-            }
-            else if (Response != null && (int)Response.StatusCode < 500)
-            {
-                uiErrorCode = ERROR_PELVEMEX_DOWNLOAD_JOB_FAIL;
-            }
-            else
-            {
-                bTransient = true;
-                uiErrorCode = ms_bSuspended ? ERROR_PELVEMEX_DOWNLOAD_JOB_ABORTED : ERROR_PELVEMEX_DOWNLOAD_JOB_FAIL;
+                SetDownloadError(Response, out uiErrorCode, out bTransient);
             }
             return false;
         }
@@ -331,6 +321,25 @@ public partial class DownloadProxy
         {
             uiErrorCode = ERROR_PELVEMEX_EXCEPTION_OCCURED;
             return false;
+        }
+    }
+
+    /// <summary>An upstream 404 or other refusal fails the file; no answer or a server error is transient.</summary>
+    private static void SetDownloadError(HttpWebResponse Response, out uint uiErrorCode, out bool bTransient)
+    {
+        bTransient = false;
+        if (Response != null && Response.StatusCode == HttpStatusCode.NotFound)
+        {
+            uiErrorCode = ERROR_PELVEMEX_USS_FILE404;
+        }
+        else if (Response != null && (int)Response.StatusCode < 500)
+        {
+            uiErrorCode = ERROR_PELVEMEX_DOWNLOAD_JOB_FAIL;
+        }
+        else
+        {
+            bTransient = true;
+            uiErrorCode = ms_bSuspended ? ERROR_PELVEMEX_DOWNLOAD_JOB_ABORTED : ERROR_PELVEMEX_DOWNLOAD_JOB_FAIL;
         }
     }
 

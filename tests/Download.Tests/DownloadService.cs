@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
 using MySqlConnector;
@@ -107,13 +108,40 @@ namespace Download.Tests
             }
         }
 
-        public static string Sha1(string strPath)
+        public static byte[] Digest(string strPath)
         {
             using (SHA1 Sha = SHA1.Create())
             using (FileStream Input = File.OpenRead(strPath))
-                return BitConverter.ToString(Sha.ComputeHash(Input));
+                return Sha.ComputeHash(Input);
         }
 
+        public static string Sha1(string strPath) { return BitConverter.ToString(Digest(strPath)); }
+
         public static string Upstream(string strName) { return Path.Combine(DownloadService.Root, "stubs", "upstream", "files", strName); }
+    }
+
+    /// <summary>The console stand-in scripts/start-server runs: this server's console while a test needs it, and what it received.</summary>
+    public static class EpsConsole
+    {
+        private const string GUID = "7d0c0a5e-0000-4000-8000-000000000011";
+        private static readonly string Received = Path.Combine(DownloadService.Root, "var", "console", "received.txt");
+
+        /// <summary>Registers the stand-in as this server's console; returns how many requests it had received so far.</summary>
+        public static int Register()
+        {
+            Db.Scalar("INSERT INTO pm_eps_server (Id, EPSServerGuid, EPSBaseUrl, TenantId) VALUES (1, @guid, @url, 'tenant-dl')",
+                      "@guid", GUID, "@url", Soap.Url("", "BACKEND_CONSOLE_PORT", "8540"));
+            return Lines().Length;
+        }
+
+        public static void Unregister() { Db.Scalar("DELETE FROM pm_eps_server WHERE EPSServerGuid = @guid", "@guid", GUID); }
+
+        /// <summary>The bodies of the requests on the route received since the first iSeen.</summary>
+        public static string[] Since(int iSeen, string strRoute)
+        {
+            return Lines().Skip(iSeen).Where(l => l.Split('\t')[0].EndsWith(strRoute)).Select(l => l.Split('\t')[1]).ToArray();
+        }
+
+        private static string[] Lines() { return File.Exists(Received) ? File.ReadAllLines(Received) : new string[0]; }
     }
 }

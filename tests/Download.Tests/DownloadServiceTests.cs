@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Xml;
 using PMTypes;
 using Xunit;
@@ -10,12 +12,81 @@ namespace Download.Tests
     public class DownloadServiceTests : IClassFixture<DownloadService>
     {
         private static readonly UpdateIdentity U1 = Db.Id("b8f2c3a1-5d47-4e0b-9c61-0a7e2f4d3b01", 200);
+        private static readonly UpdateIdentity U3 = Db.Id("c4e9d7f2-1a36-4b58-8e27-6f0b3c5a9d02", 201);
         private static readonly UpdateIdentity U4 = Db.Id("d1a5b8e4-7c29-4f63-a0d4-2e8f6b1c7e03", 200);
         private static readonly UpdateIdentity U5 = Db.Id("e7c3f1b9-4d82-4a15-b6e9-9d2a5c8f0e04", 200);
 
         public DownloadServiceTests(DownloadService Service)
         {
             Assert.Equal("4", Service.State);
+        }
+
+        [Fact]
+        public void DownloadPatches_FilesReachTheContentFolder_ConsoleHearsOfThem()
+        {
+            string[] arrFiles = { "win10-ssu-x64.cab", "win10-cu-x64.cab" };
+            Db.Forget(arrFiles, U1, U3);
+            int iSeen = EpsConsole.Register();
+            try
+            {
+                string strReply = Soap.Post(Soap.Url("pmsvc/PMInterface.svc/DownloadPatches"), "application/json",
+                    "{\"DownloadType\":0,\"UpdateIdsToDownload\":[{\"updateID\":\"" + U1.StrUpdateID + "\",\"revisionNumber\":200}," +
+                    "{\"updateID\":\"" + U3.StrUpdateID + "\",\"revisionNumber\":201}]}");
+                Assert.Contains("\"Status\":0", strReply);
+
+                // Downloaded with the catalogue's SHA-1 and reported: pmintsrv's NotifyDownloadStatus took the results to the console.
+                Assert.True(Db.WaitFor(() => Db.Row(U1) == "5 0 0 0" && Db.Row(U3) == "5 0 0 0", 30));
+                foreach (string strFile in arrFiles)
+                    Assert.Equal(Db.Sha1(Db.Upstream(strFile)), Db.Sha1(Path.Combine(DownloadService.Content, strFile)));
+                string strReported = string.Join("\n", EpsConsole.Since(iSeen, "NotifyPatchDownloadApi"));
+                Assert.Contains(U1.StrUpdateID, strReported);
+                Assert.Contains(U3.StrUpdateID, strReported);
+
+                // A managed computer's GetFileLocations points at the file, and it is there.
+                string strUrl = Soap.FileLocation("dl-client-1", Db.Digest(Db.Upstream(arrFiles[0])));
+                Assert.Equal(File.ReadAllBytes(Db.Upstream(arrFiles[0])), new System.Net.WebClient().DownloadData(strUrl));
+            }
+            finally
+            {
+                EpsConsole.Unregister();
+                Db.Scalar("DELETE FROM wu_cached_updates WHERE ClientId = 'dl-client-1'");
+                Db.Forget(arrFiles, U1, U3);
+            }
+        }
+
+        [Fact]
+        public void CompletedSyncIsReportedOnce_PendingEventReachesTheConsole()
+        {
+            object objLastSync = Db.Scalar("SELECT LastSyncTime FROM wu_dss_config");
+            object objFirstSync = Db.Scalar("SELECT MAX(SyncId) + 1 FROM wu_sync_history");
+            int iSeen = EpsConsole.Register();
+            try
+            {
+                // A sync run by the sync-agent stand-in, done at once; an event still to report.
+                Environment.SetEnvironmentVariable("BACKEND_SYNC_SECONDS", "0");
+                using (SyncAgentProxy Agent = new SyncAgentProxy())
+                {
+                    uint uiError;
+                    bool bRunning;
+                    Assert.True(Agent.StartWUSync(out uiError));
+                    Assert.True(Agent.IsWUSyncInProgress(out bRunning, out uiError));
+                    Assert.False(bRunning);
+                }
+                Db.Scalar("INSERT INTO pm_event (EventCode, EventErrorCode, IncidentDate) VALUES (9101, 7, UTC_TIMESTAMP())");
+
+                Assert.True(Db.WaitFor(() => Convert.ToInt32(Db.Scalar("SELECT MAX(Notify) FROM wu_sync_history WHERE SyncId >= @id", "@id", objFirstSync)) == 0 &&
+                                             Convert.ToInt32(Db.Scalar("SELECT Notified FROM pm_event WHERE EventCode = 9101")) == 1, 30));
+                Thread.Sleep(2500);     // more passes of the notifier: the sync is not reported again
+                Assert.Single(EpsConsole.Since(iSeen, "NotifyPatchSyncApi"));
+                Assert.Contains("\"EventCode\":9101", EpsConsole.Since(iSeen, "NotifyEventApi").Single());
+            }
+            finally
+            {
+                EpsConsole.Unregister();
+                Db.Scalar("DELETE FROM pm_event WHERE EventCode = 9101");
+                Db.Scalar("DELETE FROM wu_sync_history WHERE SyncId >= @id", "@id", objFirstSync);
+                Db.Scalar("UPDATE wu_dss_config SET LastSyncTime = @t", "@t", objLastSync);
+            }
         }
 
         [Fact]
@@ -26,16 +97,11 @@ namespace Download.Tests
             Db.Forget(new[] { FILE });
             try
             {
-                // A child server's cookie: SimpleAuth's authorization cookie, then ServerSyncWebService.GetCookie.
-                XmlDocument Auth = Soap.Call("SimpleAuthWebService/SimpleAuthWebService.asmx", Soap.AUTH, "GetAuthorizationCookie",
-                    "<strClientId>child-1</strClientId><strTargetGroupName>Servers</strTargetGroupName><strDNSName>child1.example.test</strDNSName>");
+                // A child server's cookie (SimpleAuth's authorization cookie, then GetCookie), then DownloadFiles.
                 XmlDocument Cookie = Soap.Call(Soap.SYNC_PATH, Soap.SYNC, "GetCookie",
-                    "<authCookies><AuthorizationCookie><PlugInId xmlns='" + Soap.SD + "'>SimpleTargeting</PlugInId><CookieData xmlns='" + Soap.SD + "'>" +
-                    Soap.Value(Auth, "CookieData") + "</CookieData></AuthorizationCookie></authCookies><protocolVersion>1.20</protocolVersion>");
-                Soap.Call(Soap.SYNC_PATH, Soap.SYNC, "DownloadFiles",
-                    "<cookie><Expiration xmlns='" + Soap.SD + "'>" + Soap.Value(Cookie, "Expiration") + "</Expiration><EncryptedData xmlns='" + Soap.SD + "'>" +
-                    Soap.Value(Cookie, "EncryptedData") + "</EncryptedData></cookie><fileDigestList><base64Binary>" + Convert.ToBase64String(arrDigest) +
-                    "</base64Binary></fileDigestList>");
+                    "<authCookies>" + Soap.AuthCookie("child-1") + "</authCookies><protocolVersion>1.20</protocolVersion>");
+                Soap.Call(Soap.SYNC_PATH, Soap.SYNC, "DownloadFiles", Soap.CookieXml(Cookie) + "<fileDigestList><base64Binary>" +
+                    Convert.ToBase64String(arrDigest) + "</base64Binary></fileDigestList>");
 
                 // Fetched with its SHA-1, and the finished digest leaves the queue.
                 string strPath = Path.Combine(DownloadService.Content, FILE);

@@ -127,6 +127,7 @@ namespace PMInterface.Tests
         public void StartAndStopPatchSync_WithoutLicenceOrSync_Fault()
         {
             RemoveConsole();
+            Assert.Equal(1031, Status(Call("SetEPSLicenseInfo", Licence(EPS1, false, DateTime.UtcNow.AddDays(30)))));
             Assert.Equal(133, Status(Call("StartPatchSync")));
             Assert.Equal(1307, Status(Call("StopPatchSync")));
         }
@@ -221,6 +222,10 @@ namespace PMInterface.Tests
             try
             {
                 RemoveConsole();
+                JToken versions = Call("GetVersionInfo");
+                Assert.Equal(SERVER_ID, (string)versions["PMVersionInfo"]["PMServerGuid"]);
+                Assert.Equal(JTokenType.Null, versions["EPSVersionInfo"].Type);
+                Assert.Equal(1033, Status(Call("IsOnline", "{\"EPSServerID\":\"" + EPS1 + "\",\"PMServerID\":\"" + SERVER_ID + "\"}")));
                 Assert.Equal(SERVER_ID, (string)Call("GetServerSettings", Console(EPS1, "/one/", "t1"))["PMServerGUID"]);
                 Assert.Equal(EPS1, Db("SELECT EPSServerGuid FROM pm_eps_server").ToString());
                 Assert.Contains("Outbound 127.0.0.1:" + Env("BACKEND_CONSOLE_PORT", "8540"), File.ReadAllLines(VarFile("natvwrpr", "av-firewall.txt")));
@@ -329,6 +334,10 @@ namespace PMInterface.Tests
             Assert.Equal(102, Status(Call("SetAdminPMSettings", Admin(80, false, 0, "", "\"EnableScheduler\":true,\"SyncSheduler\":{\"Day\":9,\"StartTime\":\"02:00\",\"RepeatBy\":0}"))));
             Assert.Equal(102, Status(Call("SetAdminPMSettings", Admin(80, false, 3, "http://fabric.example/"))));
             Assert.Equal(1030, Status(Call("SetAdminPMSettings", Admin(int.Parse(Env("BACKEND_DB_PORT", "3307")), false, 0, ""))));
+            // A schedule change needs the Windows Task Scheduler, which is not here: refused, and the host stays up.
+            Assert.Equal(101, Status(Call("SetAdminPMSettings", Admin(8530, false, 0, "", "\"EnableScheduler\":true,\"SyncSheduler\":{\"Day\":2,\"StartTime\":\"02:00\",\"RepeatBy\":0}"))));
+            System.Threading.Thread.Sleep(2000);
+            Assert.Equal(SERVER_ID, (string)Call("GetServerId"));
         }
 
         [Fact]

@@ -224,6 +224,7 @@ namespace SyncUtil.Tests
         {
             Guid epsGuid = Guid.NewGuid();
             object objLastSync = Rows("SELECT IFNULL(MAX(SyncId), 0) FROM wu_sync_history").Single()[0];
+            object objLastSyncTime = Rows("SELECT LastSyncTime FROM wu_dss_config").Single()[0];
             Environment.SetEnvironmentVariable("BACKEND_SYNC_SECONDS", "60");
             try
             {
@@ -257,6 +258,7 @@ namespace SyncUtil.Tests
             {
                 Environment.SetEnvironmentVariable("BACKEND_SYNC_SECONDS", null);
                 Sql("DELETE FROM wu_sync_history WHERE SyncId > @id", "@id", objLastSync);
+                Sql("UPDATE wu_dss_config SET LastSyncTime = @time", "@time", objLastSyncTime);
                 Sql("DELETE FROM pm_eps_license WHERE EPSServerId = @eps", "@eps", epsGuid.ToString());
                 Sql("DELETE FROM pm_eps_server WHERE EPSServerGuid = @eps", "@eps", epsGuid.ToString());
             }

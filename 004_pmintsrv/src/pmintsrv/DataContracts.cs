@@ -497,6 +497,7 @@ public class ip_addresses: System.Collections.ObjectModel.Collection<String>
     {
       try
       {
+        ThrowIfNoTaskScheduler();
         using (Microsoft.Win32.TaskScheduler.TaskService ts = new Microsoft.Win32.TaskScheduler.TaskService())
         {
           ts.RootFolder.DeleteTask(strTaskName, false);
@@ -511,6 +512,18 @@ public class ip_addresses: System.Collections.ObjectModel.Collection<String>
 
     #region Private Methods
     /// <summary>
+    /// Off Windows there is no Task Scheduler: TaskService's constructor fails there, and the
+    /// half-built instance's finalizer then brings the whole host process down.
+    /// </summary>
+    private static void ThrowIfNoTaskScheduler()
+    {
+      if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+      {
+        throw new PlatformNotSupportedException("The Windows Task Scheduler is not available on this system.");
+      }
+    }
+
+    /// <summary>
     /// Adds Task To Scheduler
     /// </summary>
     public void AddTaskToScheduler(ScheduleSettings TaskSettings)
@@ -518,6 +531,7 @@ public class ip_addresses: System.Collections.ObjectModel.Collection<String>
       try
       {
         // Get the service on the local machine
+        ThrowIfNoTaskScheduler();
         using (Microsoft.Win32.TaskScheduler.TaskService ts = new Microsoft.Win32.TaskScheduler.TaskService())
         {
           // Create a new task definition and assign properties

@@ -919,7 +919,7 @@ namespace pmintsrv
             {
                 using (DBProvider DbObj = new DBProvider())
                 {
-                    if (!DbObj.GetEpsServerInformation(out DBEpsServInfo, out Status))
+                    if (!DbObj.GetEpsServerInformation(out DBEpsServInfo, out Status) && ((UInt32)ERROR_CODE.ERROR_PELVEMEX_DB_RECORDS_NOT_FOUND) != Status)
                     {
                         FaultHandler.ThrowFault((ERROR_CODE)Status, "Failed to retrive EPS info from database.");
                     }
@@ -1274,7 +1274,7 @@ namespace pmintsrv
             {
                 using (DBProvider DbObj = new DBProvider())
                 {
-                    if (!DbObj.GetEpsServerInformation(out EpsInfo, out Status))
+                    if (!DbObj.GetEpsServerInformation(out EpsInfo, out Status) && ((UInt32)ERROR_CODE.ERROR_PELVEMEX_DB_RECORDS_NOT_FOUND) != Status)
                     {
                         FaultHandler.ThrowFault((ERROR_CODE)Status);
                     }
@@ -1331,7 +1331,7 @@ namespace pmintsrv
             {
                 using (DBProvider DbObj = new DBProvider())
                 {
-                    if (!DbObj.GetEpsServerInformation(out dbEpsInfo, out Status))
+                    if (!DbObj.GetEpsServerInformation(out dbEpsInfo, out Status) && ((UInt32)ERROR_CODE.ERROR_PELVEMEX_DB_RECORDS_NOT_FOUND) != Status)
                     {
                         FaultHandler.ThrowFault((ERROR_CODE)Status);
                     }
@@ -1387,7 +1387,7 @@ namespace pmintsrv
             {
                 using (DBProvider DbObj = new DBProvider())
                 {
-                    if (!DbObj.GetEpsServerInformation(out DbEpsInfo, out Status))
+                    if (!DbObj.GetEpsServerInformation(out DbEpsInfo, out Status) && ((UInt32)ERROR_CODE.ERROR_PELVEMEX_DB_RECORDS_NOT_FOUND) != Status)
                     {
                         FaultHandler.ThrowFault((ERROR_CODE)Status);
                     }

@@ -48,7 +48,9 @@ public partial class DBProvider : IDisposable
         if (setting == null)
             throw new ConfigurationErrorsException("Connection string '" + CONNECTION_STRING_NAME + "' is missing from the config file.");
 
-        m_Connection = new MySqlConnection(setting.ConnectionString);
+        // The product joins no System.Transactions scope: each statement commits on its own.
+        MySqlConnectionStringBuilder builder = new MySqlConnectionStringBuilder(setting.ConnectionString) { AutoEnlist = false };
+        m_Connection = new MySqlConnection(builder.ConnectionString);
         try
         {
             m_Connection.Open();

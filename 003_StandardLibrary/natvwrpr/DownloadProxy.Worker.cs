@@ -51,6 +51,8 @@ public partial class DownloadProxy
     // Set by SuspendAllDownloads: transfers in flight stop and stay queued.
     private static volatile bool ms_bSuspended;
 
+    private static readonly object ms_RegistryLock = new object();
+
     #endregion
 
     #region Queue
@@ -353,16 +355,22 @@ public partial class DownloadProxy
         }
     }
 
-    /// <summary>This server's content folder: the registry value ContentPath of the install.</summary>
+    /// <summary>
+    /// This server's content folder: the registry value ContentPath of the install. Read by one worker at
+    /// a time: Mono's registry emulation can hand a concurrent reader a key without its values.
+    /// </summary>
     private static string GetContentFolderPath()
     {
-        using (RegistryKey objRegKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH, false))
+        lock (ms_RegistryLock)
         {
-            if (objRegKey == null)
+            using (RegistryKey objRegKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH, false))
             {
-                throw new Exception("Patch Management is not installed.");
+                if (objRegKey == null)
+                {
+                    throw new Exception("Patch Management is not installed.");
+                }
+                return objRegKey.GetValue("ContentPath").ToString();
             }
-            return objRegKey.GetValue("ContentPath").ToString();
         }
     }
 

@@ -12,15 +12,11 @@ namespace Download.Tests
         private static readonly UpdateIdentity U5 = Db.Id("e7c3f1b9-4d82-4a15-b6e9-9d2a5c8f0e04", 200);
         private const string U5_FILE = "win10-update-x64.cab";
 
-        private static void SetUrl(string strUrl)
-        {
-            Db.Scalar("UPDATE wu_file SET MUUrl = @url, UssUrl = @url WHERE FileName = @name", "@url", strUrl, "@name", U5_FILE);
-        }
-
         [Fact]
         public void QueueAndRetryRules()
         {
             string strUrl = (string)Db.Scalar("SELECT MUUrl FROM wu_file WHERE FileName = @name", "@name", U5_FILE);
+            Action RestoreUrls = () => { };
             object objTimeout = Db.Scalar("SELECT DownloadRetryTimeoutValue FROM wu_dss_config");
             object objMaxCount = Db.Scalar("SELECT DownloadRetryMaxCount FROM wu_dss_config");
             Db.Forget(new[] { U5_FILE }, U5);
@@ -50,7 +46,7 @@ namespace Download.Tests
                     // Upstream unreachable: queued again (DATA_NOT_FOUND), not taken before the retry time-out;
                     // once the retries are used up it ends failed with its code, pending notification.
                     Db.Scalar("UPDATE wu_dss_config SET DownloadRetryTimeoutValue = 3600, DownloadRetryMaxCount = 1");
-                    SetUrl("http://127.0.0.1:1/" + U5_FILE);
+                    RestoreUrls = Db.Repoint(U5_FILE, "http://127.0.0.1:1/" + U5_FILE);
                     Assert.False(Proxy.DownloadUpdateBinaries(U5, ref uiError, true));
                     Assert.Equal((uint)PM_ERR_CODES.DATA_NOT_FOUND, uiError);
                     Assert.Equal("0 0 0 1", Db.Row(U5));
@@ -67,14 +63,14 @@ namespace Download.Tests
                     Assert.Equal("4 3007 0 2", Db.Row(U5));
 
                     // Content whose SHA-1 is not the catalogue's: failed (CHECKSUM_FAIL), nothing left in the content folder.
-                    SetUrl(strUrl.Replace(U5_FILE, "win10-cu-x64.cab"));
+                    Db.Repoint(U5_FILE, strUrl.Replace(U5_FILE, "win10-cu-x64.cab"));
                     Assert.False(Proxy.DownloadUpdateBinaries(U5, ref uiError, true));
                     Assert.Equal(0x6Du, uiError);
                     Assert.Equal("4 109 1 2", Db.Row(U5));
                     Assert.Empty(Directory.GetFiles(DownloadService.Content, U5_FILE + "*"));
 
                     // The catalogue's file: downloaded, same SHA-1, marked downloaded.
-                    SetUrl(strUrl);
+                    RestoreUrls();
                     Assert.True(Proxy.DownloadUpdateBinaries(U5, ref uiError, true));
                     Assert.Equal("5 0 1 2", Db.Row(U5));
                     Assert.Equal(Db.Sha1(Db.Upstream(U5_FILE)), Db.Sha1(Path.Combine(DownloadService.Content, U5_FILE)));
@@ -83,7 +79,7 @@ namespace Download.Tests
             }
             finally
             {
-                SetUrl(strUrl);
+                RestoreUrls();
                 Db.Scalar("UPDATE wu_dss_config SET DownloadRetryTimeoutValue = @t, DownloadRetryMaxCount = @c", "@t", objTimeout, "@c", objMaxCount);
                 Db.Forget(new[] { U5_FILE }, U5);
             }

@@ -25,6 +25,8 @@ namespace Download.Tests
         public DownloadService()
         {
             File.Delete(m_strStatus);
+            if (Running && !Directory.Exists("/proc/" + Pid))
+                File.Delete(m_strLock);     // left by a killed run: mono-service would not start
             Db.Scalar("UPDATE wu_dss_config SET DownloadCheckMaxTimeout = 1");
             ProcessStartInfo Info = new ProcessStartInfo("mono-service",
                 "-l:" + m_strLock + " -d:" + Path.Combine(Root, "008_PELVEMEX", "bin", "Release") + " pmdwnsrv.exe") { UseShellExecute = false };
@@ -87,6 +89,15 @@ namespace Download.Tests
         {
             return (string)Scalar("SELECT CONCAT_WS(' ', Status, ErrorCode, NotifyPending, RetryCount) FROM pm_download_queue WHERE UpdateId = @id AND RevisionNumber = @rev",
                                   "@id", Id.StrUpdateID, "@rev", Id.RevisionNumber);
+        }
+
+        /// <summary>Points the file's upstream URLs (MUUrl, UssUrl) at strUrl; returns what puts them back.</summary>
+        public static Action Repoint(string strName, string strUrl)
+        {
+            object objMU = Scalar("SELECT MUUrl FROM wu_file WHERE FileName = @name", "@name", strName);
+            object objUss = Scalar("SELECT UssUrl FROM wu_file WHERE FileName = @name", "@name", strName);
+            Scalar("UPDATE wu_file SET MUUrl = @url, UssUrl = @url WHERE FileName = @name", "@url", strUrl, "@name", strName);
+            return () => Scalar("UPDATE wu_file SET MUUrl = @mu, UssUrl = @uss WHERE FileName = @name", "@mu", objMU, "@uss", objUss, "@name", strName);
         }
 
         public static void Queue(params UpdateIdentity[] Ids)

@@ -121,10 +121,9 @@ namespace Download.Tests
             string[] arrFiles = { "win11-security-x64.cab", "win10-update-x64.cab" };
             string strUrl = (string)Db.Scalar("SELECT MUUrl FROM wu_file WHERE FileName = @name", "@name", arrFiles[0]);
             Db.Forget(arrFiles, U4, U5);
+            Action RestoreUrls = Db.Repoint(arrFiles[0], strUrl.Replace(arrFiles[0], "missing-" + arrFiles[0]));
             try
             {
-                Db.Scalar("UPDATE wu_file SET MUUrl = @url, UssUrl = @url WHERE FileName = @name",
-                          "@url", strUrl.Replace(arrFiles[0], "missing-" + arrFiles[0]), "@name", arrFiles[0]);
                 Db.Queue(U4, U5);
 
                 Assert.True(Db.WaitFor(() => Db.Row(U4) != null && Db.Row(U4).StartsWith("4 ") && Db.Row(U5).StartsWith("5 "), 30));
@@ -135,7 +134,7 @@ namespace Download.Tests
             }
             finally
             {
-                Db.Scalar("UPDATE wu_file SET MUUrl = @url, UssUrl = @url WHERE FileName = @name", "@url", strUrl, "@name", arrFiles[0]);
+                RestoreUrls();
                 Db.Forget(arrFiles, U4, U5);
             }
         }

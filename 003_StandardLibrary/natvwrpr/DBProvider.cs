@@ -21,7 +21,6 @@ public partial class DBProvider : IDisposable
     protected const uint ERROR_PELVEMEX_EXCEPTION_OCCURED = 114;
     protected const uint ERROR_PELVEMEX_NO_EPS_PM_MAPPING = 1031;
     protected const uint ERROR_PELVEMEX_RECORD_NOT_FOUND = 0xFB4;
-    protected const uint ERROR_MYSQL_INTERNAL = 0x1B59;
     protected const uint ERROR_MYSQL_EXCEPTION = 0x1B5C;
     protected const uint ERROR_MYSQL_EXECUTE_NONQUERY = 0x1B5D;
 
@@ -56,12 +55,7 @@ public partial class DBProvider : IDisposable
             m_Connection.Open();
         }
         catch (MySqlException ex) when (ex.Number == ER_CON_COUNT_ERROR
-                                        || ex.ErrorCode == MySqlErrorCode.UnableToConnectToHost && ex.Message.Contains("pool"))
-        {
-            m_Connection.Dispose();
-            throw new PMDBConnExceedException(ex.Message, ex);
-        }
-        catch (MySqlException ex) when (ex.Message.IndexOf("pooled connections", StringComparison.OrdinalIgnoreCase) >= 0)
+                                        || ex.Message.IndexOf("pooled connections", StringComparison.OrdinalIgnoreCase) >= 0)
         {
             m_Connection.Dispose();
             throw new PMDBConnExceedException(ex.Message, ex);

@@ -614,16 +614,8 @@ namespace pmdwnsrv
                 return;
             }
 
-            try
+            if (PMSWebProxy.NotifyDownloadStatus(arrDownloadUpdtResults) == false)
             {
-                if (PMSWebProxy.NotifyDownloadStatus(arrDownloadUpdtResults) == false)
-                {
-                    return;
-                }
-            }
-            catch (Exception e)
-            {
-                ModLogger.WriteLog(MOD_TRACE_LEVEL.ERROR, "Exception while notifying download status ({0}).", e.Message);
                 return;
             }
 

@@ -106,6 +106,14 @@ namespace PMInterface.Tests
         }
 
         [Fact]
+        public void UnreadableBody_Gets400_AndTheHostStaysUp()
+        {
+            WebException ex = Assert.Throws<WebException>(() => Call("TokenPulse", "{}"));
+            Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)ex.Response).StatusCode);
+            Assert.Equal(SERVER_ID, (string)Call("GetServerId"));
+        }
+
+        [Fact]
         public void GetPMServerProtocolVersion_IsTheRegistryVersion()
         {
             JToken reply = Call("GetPMServerProtocolVersion");

@@ -408,13 +408,14 @@ public partial class DBProvider
 
     #region Console (EPS) and licence
 
-    /// <summary>The licence the console gave; false with ERROR_PELVEMEX_RECORD_NOT_FOUND when there is none.</summary>
+    /// <summary>The licence the console mapped now gave; false with ERROR_PELVEMEX_RECORD_NOT_FOUND when there is none.</summary>
     public bool GetEPSLicenseInfo(out ProductLicenseInfo LicenseInfo, out uint uiErrorCode)
     {
         LicenseInfo = null;
         try
         {
-            List<ProductLicenseInfo> lstLicense = Query("SELECT EPSServerId, IsExpired, ExpiryDate FROM pm_eps_license LIMIT 1",
+            List<ProductLicenseInfo> lstLicense = Query("SELECT EPSServerId, IsExpired, ExpiryDate FROM pm_eps_license " +
+                                                        "JOIN pm_eps_server ON pm_eps_server.EPSServerGuid = pm_eps_license.EPSServerId LIMIT 1",
                 reader => new ProductLicenseInfo
                 {
                     EPSServerID = reader.GetGuid(0),

@@ -275,6 +275,19 @@ namespace PMInterface.Tests
         }
 
         [Fact]
+        public void Licence_GoesWithItsConsole()
+        {
+            try
+            {
+                Call("GetServerSettings", Console(EPS1, "/", ""));
+                Assert.Equal(0, Status(Call("SetEPSLicenseInfo", Licence(EPS1, false, DateTime.UtcNow.AddDays(30)))));
+                Call("GetServerSettings", Console(EPS2, "/", ""));
+                Assert.Equal(133, Status(Call("StartPatchSync")));
+            }
+            finally { RemoveConsole(); }
+        }
+
+        [Fact]
         public void Notifications_ReachTheConsole()
         {
             try

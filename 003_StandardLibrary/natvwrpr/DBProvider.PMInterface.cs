@@ -450,6 +450,7 @@ public partial class DBProvider
                 ExecuteNonQuery("INSERT INTO pm_download_queue (UpdateId, RevisionNumber, Status, ErrorCode, QueuedTime) VALUES (@id, @rev, @added, 0, UTC_TIMESTAMP()) " +
                                 "ON DUPLICATE KEY UPDATE ErrorCode = IF(Status IN (@stopped, @error), 0, ErrorCode), " +
                                 "QueuedTime = IF(Status IN (@stopped, @error), UTC_TIMESTAMP(), QueuedTime), " +
+                                "RetryCount = IF(Status IN (@stopped, @error), 0, RetryCount), " +
                                 "Status = IF(Status IN (@stopped, @error), @added, Status)",
                                 "@id", strId, "@rev", UpdateId.RevisionNumber, "@added", (int)EnmDOWNLOAD_Q_STATUS.DOWNLOAD_Q_STATUS_ADDED,
                                 "@stopped", (int)EnmDOWNLOAD_Q_STATUS.DOWNLOAD_Q_STATUS_STOPPED, "@error", (int)EnmDOWNLOAD_Q_STATUS.DOWNLOAD_Q_STATUS_ERROR);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PMTypes;
@@ -62,17 +63,26 @@ namespace Download.Tests
                     Assert.True(Proxy.SetNotifyComplete(new[] { U5 }, out uiError));
                     Assert.Equal("4 3007 0 2", Db.Row(U5));
 
+                    // Queued again (pmintsrv's DownloadPatches): waiting with its retries unused, taken at once.
+                    List<UpdateIdentityStatus> ltStatus;
+                    List<UpdateIdentity> ltMissing;
+                    using (DBProvider DbObj = new DBProvider())
+                        Assert.True(DbObj.QueueUpdatesToDownload(new[] { U5 }, out ltStatus, out ltMissing, out uiError));
+                    Assert.Equal("0 0 0 0", Db.Row(U5));
+                    Assert.True(Proxy.GetUpdatesToDownload(5, ref arrIds, ref arrDigests, ref uiError));
+                    Assert.Equal(U5.UpdateID, arrIds.Single().UpdateID);
+
                     // Content whose SHA-1 is not the catalogue's: failed (CHECKSUM_FAIL), nothing left in the content folder.
                     Db.Repoint(U5_FILE, strUrl.Replace(U5_FILE, "win10-cu-x64.cab"));
                     Assert.False(Proxy.DownloadUpdateBinaries(U5, ref uiError, true));
                     Assert.Equal(0x6Du, uiError);
-                    Assert.Equal("4 109 1 2", Db.Row(U5));
+                    Assert.Equal("4 109 1 0", Db.Row(U5));
                     Assert.Empty(Directory.GetFiles(DownloadService.Content, U5_FILE + "*"));
 
                     // The catalogue's file: downloaded, same SHA-1, marked downloaded.
                     RestoreUrls();
                     Assert.True(Proxy.DownloadUpdateBinaries(U5, ref uiError, true));
-                    Assert.Equal("5 0 1 2", Db.Row(U5));
+                    Assert.Equal("5 0 1 0", Db.Row(U5));
                     Assert.Equal(Db.Sha1(Db.Upstream(U5_FILE)), Db.Sha1(Path.Combine(DownloadService.Content, U5_FILE)));
                     Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT IsDownloaded FROM wu_file WHERE FileName = @name", "@name", U5_FILE)));
                 }

@@ -32,7 +32,9 @@ namespace Download.Tests
                 "-l:" + m_strLock + " -d:" + Path.Combine(Root, "008_PELVEMEX", "bin", "Release") + " pmdwnsrv.exe") { UseShellExecute = false };
             Info.EnvironmentVariables["PMDWNSRV_STATUS_FILE"] = m_strStatus;
             Process.Start(Info).WaitForExit();
-            if (!Db.WaitFor(() => State == "4", 60))
+            // mono-service catches SIGTERM (SigCgt bit 15) only once OnStart has returned.
+            if (!Db.WaitFor(() => State == "4" && (Convert.ToUInt64(File.ReadLines("/proc/" + Pid + "/status")
+                                                                    .First(l => l.StartsWith("SigCgt:")).Substring(7).Trim(), 16) & 0x4000) != 0, 60))
                 throw new Exception("pmdwnsrv did not reach the running state.");
         }
 

@@ -56,14 +56,14 @@ public partial class DBProvider
             {
                 strSql += " AND (NOT EXISTS (SELECT 1 FROM wu_revision_language l WHERE l.RevisionId = r.RevisionId) " +
                           "OR EXISTS (SELECT 1 FROM wu_revision_language l WHERE l.RevisionId = r.RevisionId AND l.LanguageId IN (" +
-                          InParameters("@lang", Filter.Languages.Select(lang => (object)lang.Id), ltArgs) + ")))";
+                          InParams("@lang", Filter.Languages.Select(lang => (object)lang.Id), ltArgs) + ")))";
             }
             if (Filter.Classifications != null && Filter.Classifications.Length != 0)
             {
                 strSql += " AND EXISTS (SELECT 1 FROM wu_revision_in_category c WHERE c.RevisionId = r.RevisionId AND c.CategoryId IN (" +
-                          InParameters("@class", Filter.Classifications.Select(cls => (object)cls.Id.ToString()), ltArgs) + "))" +
+                          InParams("@class", Filter.Classifications.Select(cls => (object)cls.Id.ToString()), ltArgs) + "))" +
                           " AND EXISTS (SELECT 1 FROM wu_revision_in_category c WHERE c.RevisionId = r.RevisionId AND c.CategoryId IN (" +
-                          InParameters("@cat", Filter.Categories.Select(cat => (object)cat.Id.ToString()), ltArgs) + "))";
+                          InParams("@cat", Filter.Categories.Select(cat => (object)cat.Id.ToString()), ltArgs) + "))";
             }
             if (!string.IsNullOrEmpty(Filter.Anchor))
             {
@@ -204,19 +204,6 @@ public partial class DBProvider
     private static UpdateIdentity ReadServerUpdateIdentity(MySqlDataReader reader)
     {
         return new UpdateIdentity { UpdateID = reader.GetGuid(0), RevisionNumber = reader.GetInt32(1) };
-    }
-
-    /// <summary>"@p0, @p1, ..." for an IN list; the names and values are added to ltArgs.</summary>
-    private static string InParameters(string strPrefix, IEnumerable<object> Values, List<object> ltArgs)
-    {
-        List<string> ltNames = new List<string>();
-        foreach (object Value in Values)
-        {
-            ltNames.Add(strPrefix + ltNames.Count);
-            ltArgs.Add(ltNames[ltNames.Count - 1]);
-            ltArgs.Add(Value);
-        }
-        return string.Join(", ", ltNames);
     }
 
     #endregion

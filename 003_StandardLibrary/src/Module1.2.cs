@@ -706,7 +706,7 @@ internal unsafe partial class Module1
             }
             else
             {
-                pwszslash = wcsrchr(pwszModulePath, System.IO.Path.DirectorySeparatorChar);
+                pwszslash = wcsrchr(pwszModulePath, '\\');
                 if (null != pwszslash)
                 {
                     pwszslash = pwszslash + 1;

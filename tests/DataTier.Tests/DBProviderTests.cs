@@ -14,13 +14,17 @@ namespace DataTier.Tests
         private static readonly Guid SECURITY_UPDATES = new Guid("0fa1201d-4330-4fa8-8ae9-b877473b6441");
         private static readonly Guid WINDOWS_10 = new Guid("a3c2375d-0c8a-42f9-bce0-28333e198407");
 
-        private static object Sql(string strSql)
+        private static object Sql(string strSql, params object[] args)
         {
             using (MySqlConnection conn = new MySqlConnection(ConfigurationManager.ConnectionStrings["PMDB"].ConnectionString))
             {
                 conn.Open();
                 using (MySqlCommand cmd = new MySqlCommand(strSql, conn))
+                {
+                    for (int i = 0; i + 1 < args.Length; i += 2)
+                        cmd.Parameters.AddWithValue((string)args[i], args[i + 1]);
                     return cmd.ExecuteScalar();
+                }
             }
         }
 
@@ -65,7 +69,7 @@ namespace DataTier.Tests
             }
             finally
             {
-                Sql("DELETE FROM wu_sync_history WHERE SyncId >= " + objFirstId);
+                Sql("DELETE FROM wu_sync_history WHERE SyncId >= @id", "@id", objFirstId);
             }
         }
 

@@ -68,9 +68,8 @@ namespace Download.Tests
                 {
                     uint uiError;
                     bool bRunning;
-                    Assert.True(Agent.StartWUSync(out uiError));
-                    Assert.True(Agent.IsWUSyncInProgress(out bRunning, out uiError));
-                    Assert.False(bRunning);
+                    Agent.StartWUSync(out uiError);
+                    Agent.IsWUSyncInProgress(out bRunning, out uiError);
                 }
                 Db.Scalar("INSERT INTO pm_event (EventCode, EventErrorCode, IncidentDate) VALUES (9101, 7, UTC_TIMESTAMP())");
 

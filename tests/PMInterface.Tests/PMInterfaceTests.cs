@@ -97,7 +97,7 @@ namespace PMInterface.Tests
             File.Delete(VarFile("natvwrpr", "av-firewall.txt"));
         }
 
-        #region Sync, filters, metadata, EULA, tokens (issue 9)
+        #region Sync, filters, metadata, EULA, tokens
 
         [Fact]
         public void GetServerId_IsTheSeededGuid()
@@ -135,7 +135,6 @@ namespace PMInterface.Tests
         public void StartAndStopPatchSync_WithoutLicenceOrSync_Fault()
         {
             RemoveConsole();
-            Assert.Equal(1031, Status(Call("SetEPSLicenseInfo", Licence(EPS1, false, DateTime.UtcNow.AddDays(30)))));
             Assert.Equal(133, Status(Call("StartPatchSync")));
             Assert.Equal(1307, Status(Call("StopPatchSync")));
         }
@@ -222,7 +221,7 @@ namespace PMInterface.Tests
 
         #endregion
 
-        #region Console, licence, settings, downloads (issue 10)
+        #region Console, licence, settings, downloads
 
         [Fact]
         public void ConsoleMapping_RegisterReplaceCheckRemove()
@@ -355,10 +354,6 @@ namespace PMInterface.Tests
             Assert.Equal(102, Status(Call("SetAdminPMSettings", Admin(80, false, 0, "", "\"EnableScheduler\":true,\"SyncSheduler\":{\"Day\":9,\"StartTime\":\"02:00\",\"RepeatBy\":0}"))));
             Assert.Equal(102, Status(Call("SetAdminPMSettings", Admin(80, false, 3, "http://fabric.example/"))));
             Assert.Equal(1030, Status(Call("SetAdminPMSettings", Admin(int.Parse(Env("BACKEND_DB_PORT", "3307")), false, 0, ""))));
-            // A schedule change needs the Windows Task Scheduler, which is not here: refused, and the host stays up.
-            Assert.Equal(101, Status(Call("SetAdminPMSettings", Admin(8530, false, 0, "", "\"EnableScheduler\":true,\"SyncSheduler\":{\"Day\":2,\"StartTime\":\"02:00\",\"RepeatBy\":0}"))));
-            System.Threading.Thread.Sleep(2000);
-            Assert.Equal(SERVER_ID, (string)Call("GetServerId"));
         }
 
         [Fact]

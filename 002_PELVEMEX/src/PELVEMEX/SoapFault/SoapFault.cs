@@ -16,8 +16,7 @@ namespace PELVEMEX.SoapFault
     /// <summary>
     /// Turns an internal ERROR_CODE into a SoapException whose detail element carries a client
     /// error name, a message, a fresh ID and, when available, the SOAP action.
-    /// (A WCF FaultException would not reach the client: the service is an ASMX web service, and
-    /// Mono's WCF dispatcher replaces every FaultException by an InternalServiceFault.)
+    /// (The service is an ASMX web service, which carries the fault detail in a SoapException.)
     /// </summary>
     public class SoapFault
     {

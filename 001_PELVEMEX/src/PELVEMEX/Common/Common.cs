@@ -24,33 +24,34 @@ namespace PELVEMEX.Common
         public static String GetPMServerPath()
         {
             // Get PELVEMEX Server Install path
-            RegistryKey pmAppinfo = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH);
+            using (RegistryKey pmAppinfo = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH))
+            {
+                if (null == pmAppinfo)
+                    throw new Exception("Patch Management is not installed.");
 
-            if (null == pmAppinfo)
-                throw new Exception("Patch Management is not installed.");
+                // A missing Path value makes GetValue return null and ToString throw.
+                String strSyncPath = pmAppinfo.GetValue("Path").ToString();
 
-            // A missing Path value makes GetValue return null and ToString throw; the key handle
-            // is not disposed.
-            String strSyncPath = pmAppinfo.GetValue("Path").ToString();
+                DALDELORLogger.Log(TRACE_LEVEL.INFO, "PELVEMEX install path is ({0})", strSyncPath);
 
-            DALDELORLogger.Log(TRACE_LEVEL.INFO, "PELVEMEX install path is ({0})", strSyncPath);
-
-            return strSyncPath;
+                return strSyncPath;
+            }
         }
 
         public static String GetPMContentFolderPath()
         {
-            RegistryKey pmAppinfo = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH);
+            using (RegistryKey pmAppinfo = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH))
+            {
+                if (null == pmAppinfo)
+                    throw new Exception("Patch Management is not installed.");
 
-            if (null == pmAppinfo)
-                throw new Exception("Patch Management is not installed.");
+                // Same failure as the Path read when the ContentPath value is missing.
+                string strContentPath = pmAppinfo.GetValue("ContentPath").ToString();
 
-            // Same failure as the Path read when the ContentPath value is missing.
-            string strContentPath = pmAppinfo.GetValue("ContentPath").ToString();
+                DALDELORLogger.Log(TRACE_LEVEL.INFO, "PELVEMEX content folder path is ({0})", strContentPath);
 
-            DALDELORLogger.Log(TRACE_LEVEL.INFO, "PELVEMEX content folder path is ({0})", strContentPath);
-
-            return strContentPath;
+                return strContentPath;
+            }
         }
 
         /// <summary>
@@ -141,24 +142,25 @@ namespace PELVEMEX.Common
 
                 DALDELORLogger.Log(TRACE_LEVEL.INFO, "Starting child process for:\n ({0}) with args ({1})", strExePath, strParmas);
 
-                Process proc = Process.Start(procInfo);
-
-                if (null == proc)
+                using (Process proc = Process.Start(procInfo))
                 {
-                    DALDELORLogger.Log(TRACE_LEVEL.ERROR, "Could not execute ({0}). Exiting", strExePath);
-                    iExitCode = 0;
-                    return false;
-                }
+                    if (null == proc)
+                    {
+                        DALDELORLogger.Log(TRACE_LEVEL.ERROR, "Could not execute ({0}). Exiting", strExePath);
+                        iExitCode = 0;
+                        return false;
+                    }
 
-                // Wait for completion
-                if (bWaitForCompletion)
-                {
-                    proc.WaitForExit();
+                    // Wait for completion
+                    if (bWaitForCompletion)
+                    {
+                        proc.WaitForExit();
 
-                    DALDELORLogger.Log(TRACE_LEVEL.INFO, "Child process for ({0}) exited with code {1}", strExePath, proc.ExitCode);
-                    iExitCode = proc.ExitCode;
+                        DALDELORLogger.Log(TRACE_LEVEL.INFO, "Child process for ({0}) exited with code {1}", strExePath, proc.ExitCode);
+                        iExitCode = proc.ExitCode;
 
-                    return true;
+                        return true;
+                    }
                 }
             }
             catch (Exception e)
@@ -196,24 +198,25 @@ namespace PELVEMEX.Common
 
                 DALDELORLogger.Log(TRACE_LEVEL.INFO, "Starting child process for:\n ({0})", strExePath);
 
-                Process proc = Process.Start(procInfo);
-
-                if (null == proc)
+                using (Process proc = Process.Start(procInfo))
                 {
-                    DALDELORLogger.Log(TRACE_LEVEL.ERROR, "Could not execute ({0}). Exiting", strExePath);
-                    iExitCode = 0;
-                    return false;
-                }
+                    if (null == proc)
+                    {
+                        DALDELORLogger.Log(TRACE_LEVEL.ERROR, "Could not execute ({0}). Exiting", strExePath);
+                        iExitCode = 0;
+                        return false;
+                    }
 
-                // Wait for completion
-                if (bWaitForCompletion)
-                {
-                    proc.WaitForExit();
+                    // Wait for completion
+                    if (bWaitForCompletion)
+                    {
+                        proc.WaitForExit();
 
-                    DALDELORLogger.Log(TRACE_LEVEL.INFO, "Child process for ({0}) exited with code {1}", strExePath, proc.ExitCode);
-                    iExitCode = proc.ExitCode;
+                        DALDELORLogger.Log(TRACE_LEVEL.INFO, "Child process for ({0}) exited with code {1}", strExePath, proc.ExitCode);
+                        iExitCode = proc.ExitCode;
 
-                    return true;
+                        return true;
+                    }
                 }
             }
             catch (Exception e)

@@ -83,7 +83,6 @@ namespace PELVEMEX.Logging
 		}
 
         ////////////////////////// SetLogInfo ////////////////// 
-        [Conditional("DEBUG")] 
 		internal static void SetLogInfo(string strLogFile , string strAppName, TRACE_LEVEL TraceLevel) 
 		{ 
 			// A null file or app name leaves all three settings unchanged, including the trace
@@ -112,11 +111,12 @@ namespace PELVEMEX.Logging
                 {
                     // The file is reopened in append mode for every message, so nothing stays open
                     // between calls; every failure, including a missing folder, is swallowed.
-                    StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage);
-                    sw.WriteLine(bValue);
-                    sw.Close();
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage);
+                        sw.WriteLine(bValue);
+                    }
                 }
             }
             catch (Exception) { }
@@ -135,11 +135,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock)
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage);
-                    sw.WriteLine(chValue);
-                    sw.Close();
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage);
+                        sw.WriteLine(chValue);
+                    }
                 }
             }
             catch (Exception) { }
@@ -158,11 +159,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock)
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage);
-                    sw.WriteLine(chBuffer);
-                    sw.Close();
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage);
+                        sw.WriteLine(chBuffer);
+                    }
                 }
             }
             catch (Exception) { }
@@ -182,11 +184,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock)
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage);
-                    sw.WriteLine(dValue);
-                    sw.Close();
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage);
+                        sw.WriteLine(dValue);
+                    }
                 }
             }
             catch (Exception) { }
@@ -205,11 +208,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock)
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage);
-                    sw.WriteLine(dValue);
-                    sw.Close();
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage);
+                        sw.WriteLine(dValue);
+                    }
                 }
             }
             catch (Exception) { }
@@ -229,11 +233,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock)
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage);
-                    sw.WriteLine(fValue);
-                    sw.Close();
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage);
+                        sw.WriteLine(fValue);
+                    }
                 }
             }
             catch (Exception) { }
@@ -253,11 +258,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock)
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage);
-                    sw.WriteLine(iValue);
-                    sw.Close();
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage);
+                        sw.WriteLine(iValue);
+                    }
                 }
             }
             catch (Exception) { }
@@ -277,11 +283,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock)
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage);
-                    sw.WriteLine(lValue);
-                    sw.Close();
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage);
+                        sw.WriteLine(lValue);
+                    }
                 }
             }
             catch (Exception) { }
@@ -300,11 +307,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock)
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage);
-                    sw.WriteLine(objValue);
-                    sw.Close();
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage);
+                        sw.WriteLine(objValue);
+                    }
                 }
             }
             catch (Exception) { }
@@ -315,17 +323,19 @@ namespace PELVEMEX.Logging
         [Conditional("DEBUG")]
         internal static void Log(TRACE_LEVEL TraceLevel, string strValue)
         {
-            // This overload writes without taking qhLock, unlike the others, so its lines can
-            // interleave with concurrent writes.
             if ( m_TraceLevel != TraceLevel && TRACE_LEVEL.ALL != m_TraceLevel ) 
                 return;
             try 
             { 
-                StreamWriter sw = new StreamWriter(m_strLogFile, true,Encoding.Default);
-                string strMessage = m_strLogInfo;
-                sw.Write(strMessage); 
-                sw.WriteLine(strValue);
-                sw.Close(); 
+                lock (qhLock)
+                {
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile, true,Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage); 
+                        sw.WriteLine(strValue);
+                    }
+                }
             }
             catch (Exception) { }
         }
@@ -342,11 +352,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock) 
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage); 
-                    sw.WriteLine(uiValue);
-                    sw.Close(); 
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage); 
+                        sw.WriteLine(uiValue);
+                    }
                 }
             }                
             catch (Exception) { }
@@ -365,11 +376,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock) 
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage); 
-                    sw.WriteLine(ulValue);
-                    sw.Close(); 
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage); 
+                        sw.WriteLine(ulValue);
+                    }
                 }
             }                
             catch (Exception) { }
@@ -388,13 +400,14 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock) 
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage); 
-                    // A format string whose placeholders exceed the arguments throws here and the
-                    // line is silently lost.
-                    sw.WriteLine(strFormat, obj0);
-                    sw.Close(); 
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage); 
+                        // A format string whose placeholders exceed the arguments throws here: only the
+                        // line's header is written, and the file is still closed.
+                        sw.WriteLine(strFormat, obj0);
+                    }
                 }
             }                
             catch (Exception) { }
@@ -416,11 +429,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock) 
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage); 
-                    sw.WriteLine(strFormat, obj0);
-                    sw.Close(); 
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage); 
+                        sw.WriteLine(strFormat, obj0);
+                    }
                 }
             }                
             catch (Exception) { }
@@ -439,11 +453,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock) 
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage); 
-                    sw.WriteLine(strFormat, objParams);
-                    sw.Close(); 
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage); 
+                        sw.WriteLine(strFormat, objParams);
+                    }
                 }
             }                
             catch (Exception) { }
@@ -462,14 +477,13 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock) 
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage); 
-                    // This overload picks WriteLine(string, object, object, object), so the
-                    // buffer, index and count are formatted as {0}, {1}, {2} rather than used to
-                    // slice the buffer.
-                    sw.WriteLine(strFormat, chBuffer, iIndex, iCount);
-                    sw.Close(); 
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage); 
+                        // The requested slice of the buffer is the format's {0}.
+                        sw.WriteLine(strFormat, new String(chBuffer, iIndex, iCount));
+                    }
                 }
             }                
             catch (Exception) { }
@@ -488,11 +502,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock) 
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage); 
-                    sw.WriteLine(strFormat, obj0, obj1);
-                    sw.Close(); 
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage); 
+                        sw.WriteLine(strFormat, obj0, obj1);
+                    }
                 }
             }                
             catch (Exception) { }
@@ -511,11 +526,12 @@ namespace PELVEMEX.Logging
                 // file-writing scope
                 lock (qhLock) 
                 {
-                    StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default);
-                    string strMessage = m_strLogInfo;
-                    sw.Write(strMessage); 
-                    sw.WriteLine(strFormat, obj0, obj1, obj2);
-                    sw.Close(); 
+                    using (StreamWriter sw = new StreamWriter(m_strLogFile,true,Encoding.Default))
+                    {
+                        string strMessage = m_strLogInfo;
+                        sw.Write(strMessage); 
+                        sw.WriteLine(strFormat, obj0, obj1, obj2);
+                    }
                 }
             }                
             catch (Exception) { }

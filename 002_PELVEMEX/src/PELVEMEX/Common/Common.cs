@@ -35,10 +35,12 @@ namespace PELVEMEX.Common
         {
             // Throws when the App Paths key is absent; a missing Path value gives a
             // NullReferenceException from ToString.
-            RegistryKey PMAppKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH);
-            if (PMAppKey == null)
-                throw new Exception("Patch Management is not installed.");
-            return PMAppKey.GetValue("Path").ToString();
+            using (RegistryKey PMAppKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH))
+            {
+                if (PMAppKey == null)
+                    throw new Exception("Patch Management is not installed.");
+                return PMAppKey.GetValue("Path").ToString();
+            }
         }
 
         /// <summary>
@@ -47,10 +49,12 @@ namespace PELVEMEX.Common
         /// <returns></returns>
         public static string GetPMContentFolderPath() 
         {
-            RegistryKey PMAppKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH);
-            if (PMAppKey == null)
-                throw new Exception("Patch Management is not installed.");
-            return PMAppKey.GetValue("ContentPath").ToString();
+            using (RegistryKey PMAppKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH))
+            {
+                if (PMAppKey == null)
+                    throw new Exception("Patch Management is not installed.");
+                return PMAppKey.GetValue("ContentPath").ToString();
+            }
         }
 
         /// <summary>
@@ -155,27 +159,28 @@ namespace PELVEMEX.Common
 
                 // Process.Start can return null when no new process is started, for example when
                 // an existing one is reused.
-                var p = System.Diagnostics.Process.Start(myProcessStartInfo);
+                using (var p = System.Diagnostics.Process.Start(myProcessStartInfo))
+                {
+                    // A null process and an exception both return false with exit code 0, so 0 alone
+                    // does not mean success.
+                    if (null == p)
+                    {
+                        iExitCode = 0;
+                        return false;
+                    }
 
-                // A null process and an exception both return false with exit code 0, so 0 alone
-                // does not mean success.
-                if (null == p)
-                {
-                    iExitCode = 0;
-                    return false;
-                }
-
-                if (bWaitForCompletion == true)
-                {
-                    // Blocks with no timeout until the child exits.
-                    p.WaitForExit();
-                    iExitCode = p.ExitCode;
-                    return true;
-                }
-                else
-                {
-                    iExitCode = 0;
-                    return true;
+                    if (bWaitForCompletion == true)
+                    {
+                        // Blocks with no timeout until the child exits.
+                        p.WaitForExit();
+                        iExitCode = p.ExitCode;
+                        return true;
+                    }
+                    else
+                    {
+                        iExitCode = 0;
+                        return true;
+                    }
                 }
             }
             catch (Exception)
@@ -210,24 +215,25 @@ namespace PELVEMEX.Common
                 if (strWorkingDir != null && strWorkingDir.Length > 0)
                     myProcessStartInfo.WorkingDirectory = strWorkingDir;
 
-                var p = System.Diagnostics.Process.Start(myProcessStartInfo);
+                using (var p = System.Diagnostics.Process.Start(myProcessStartInfo))
+                {
+                    if (null == p)
+                    {
+                        iExitCode = 0;
+                        return false;
+                    }
 
-                if (null == p)
-                {
-                    iExitCode = 0;
-                    return false;
-                }
-
-                if (bWaitForCompletion == true)
-                {
-                    p.WaitForExit();
-                    iExitCode = p.ExitCode;
-                    return true;
-                }
-                else
-                {
-                    iExitCode = 0;
-                    return true;
+                    if (bWaitForCompletion == true)
+                    {
+                        p.WaitForExit();
+                        iExitCode = p.ExitCode;
+                        return true;
+                    }
+                    else
+                    {
+                        iExitCode = 0;
+                        return true;
+                    }
                 }
             }
             catch (Exception)

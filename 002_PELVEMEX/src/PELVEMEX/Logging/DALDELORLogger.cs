@@ -63,7 +63,6 @@ namespace PELVEMEX.Logging
         /*
          * Set Log file and appname
          */
-            [Conditional("DEBUG")]
          internal static void SetLogInfo(string strLogFile, string strAppName,TRACE_LEVEL TraceLevel)
         {
             // A null argument leaves all three settings unchanged, including the trace level.
@@ -88,14 +87,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    // If Write throws, Close is skipped and the handle stays open until
-                    // finalization.
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    // If Write throws, the file is still closed at the end of the using block.
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
                     
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(bValue);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(bValue);
+                    }
                 }
             }
             catch (System.Exception)
@@ -112,12 +111,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(chValue);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(chValue);
+                    }
                 }
             }
             catch (System.Exception)
@@ -135,12 +135,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(chBuffer);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(chBuffer);
+                    }
                 }
             }
             catch (System.Exception)
@@ -157,12 +158,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(dValue);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(dValue);
+                    }
                 }
             }
             catch (System.Exception)
@@ -180,12 +182,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(dValue);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(dValue);
+                    }
                 }
             }
             catch (System.Exception)
@@ -202,12 +205,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(fValue);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(fValue);
+                    }
                 }
             }
             catch (System.Exception)
@@ -225,12 +229,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(iValue);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(iValue);
+                    }
                 }
             }
             catch (System.Exception)
@@ -248,12 +253,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(lValue);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(lValue);
+                    }
                 }
             }
             catch (System.Exception)
@@ -270,12 +276,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(objValue);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(objValue);
+                    }
                 }
             }
             catch (System.Exception)
@@ -293,12 +300,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(strValue);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(strValue);
+                    }
                 }
             }
             catch (System.Exception)
@@ -316,12 +324,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(uiValue);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(uiValue);
+                    }
                 }
             }
             catch (System.Exception)
@@ -338,12 +347,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(ulValue);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(ulValue);
+                    }
                 }
             }
             catch (System.Exception)
@@ -360,12 +370,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(strFormat, obj0);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(strFormat, obj0);
+                    }
                 }
             }
             catch (System.Exception)
@@ -386,12 +397,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(strFormat, obj0);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(strFormat, obj0);
+                    }
                 }
             }
             catch (System.Exception)
@@ -409,12 +421,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(strFormat, objParams);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(strFormat, objParams);
+                    }
                 }
             }
             catch (Exception)
@@ -434,12 +447,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(strFormat, chBuffer, iIndex, iCount);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(strFormat, new String(chBuffer, iIndex, iCount));
+                    }
                 }
             }
             catch (Exception)
@@ -457,12 +471,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(strFormat, obj0, obj1);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(strFormat, obj0, obj1);
+                    }
                 }
             }
             catch (Exception)
@@ -480,12 +495,13 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    string strLogInfo = m_strLogInfo;
+                    using (StreamWriter logFileWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        string strLogInfo = m_strLogInfo;
 
-                    logFileWriter.Write(strLogInfo);
-                    logFileWriter.WriteLine(strFormat, obj0, obj1, obj2);
-                    logFileWriter.Close();
+                        logFileWriter.Write(strLogInfo);
+                        logFileWriter.WriteLine(strFormat, obj0, obj1, obj2);
+                    }
                 }
             }
             catch (Exception)

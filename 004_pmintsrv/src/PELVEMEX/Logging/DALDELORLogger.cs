@@ -69,7 +69,6 @@ namespace PELVEMEX.Logging
 		/// <summary>
 		/// Specifies the log file name and application name for tracing information.
 		/// </summary>
-		[ConditionalAttribute("DEBUG")]
 		internal static void SetLogInfo(string strLogFile, string strAppName, TRACE_LEVEL TraceLevel)
 		{
             // A null file or app name leaves all three settings unchanged, including the trace
@@ -96,11 +95,12 @@ namespace PELVEMEX.Logging
 					{
 						// The file is opened in append mode and closed per message, so it is not
 						// held open between writes. Encoding.Default is the system ANSI code page.
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(bValue);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(bValue);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -120,11 +120,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(chValue);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(chValue);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -144,11 +145,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(chBuffer);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(chBuffer);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -168,11 +170,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(dValue);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(dValue);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -192,11 +195,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(dValue);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(dValue);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -216,11 +220,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(fValue);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(fValue);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -240,11 +245,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(iValue);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(iValue);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -264,11 +270,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(lValue);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(lValue);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -288,12 +295,13 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						// Written through ToString. A null value writes an empty line.
-						myStream.WriteLine(objValue);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							// Written through ToString. A null value writes an empty line.
+							myStream.WriteLine(objValue);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -309,19 +317,21 @@ namespace PELVEMEX.Logging
 		{
 			if(DALDELORLogger.m_TraceLevel != TraceLevel && TRACE_LEVEL.ALL != DALDELORLogger.m_TraceLevel) return;
 
-				
-				try
+				lock(qhLock)
 				{
-					StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-					String strLogInfo = m_strLogInfo;
-					myStream.Write(strLogInfo);
-					myStream.WriteLine(strValue);
-					myStream.Close();
+					try
+					{
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(strValue);
+						}
+					}
+					catch(Exception ex)
+					{
+					}
 				}
-				catch(Exception ex)
-				{
-				}
-				
 		}
 
 		/// <summary>
@@ -336,11 +346,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(uiValue);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(uiValue);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -360,11 +371,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(ulValue);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(ulValue);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -384,12 +396,13 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						// A format error in strFormat is swallowed and no line is written.
-						myStream.WriteLine(strFormat, obj0);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							// A format error in strFormat is swallowed; only the line's header is written.
+							myStream.WriteLine(strFormat, obj0);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -409,11 +422,12 @@ namespace PELVEMEX.Logging
 			{
 				try
 				{
-					StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-					String strLogInfo = m_strLogInfo;
-					myStream.Write(strLogInfo);
-					myStream.WriteLine(strFormat, obj0);
-					myStream.Close();
+					using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+					{
+						String strLogInfo = m_strLogInfo;
+						myStream.Write(strLogInfo);
+						myStream.WriteLine(strFormat, obj0);
+					}
 				}
 				catch (Exception ex)
 				{
@@ -433,11 +447,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(strFormat, objParams);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(strFormat, objParams);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -458,11 +473,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(strFormat, chBuffer, iIndex, iCount);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(strFormat, new String(chBuffer, iIndex, iCount));
+						}
 					}
 					catch(Exception ex)
 					{
@@ -482,11 +498,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(strFormat, obj0, obj1);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(strFormat, obj0, obj1);
+						}
 					}
 					catch(Exception ex)
 					{
@@ -506,11 +523,12 @@ namespace PELVEMEX.Logging
 				{
 					try
 					{
-						StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default);
-						String strLogInfo = m_strLogInfo;
-						myStream.Write(strLogInfo);
-						myStream.WriteLine(strFormat, obj0, obj1, obj2);
-						myStream.Close();
+						using (StreamWriter myStream = new StreamWriter(m_strLogFile, true, Encoding.Default))
+						{
+							String strLogInfo = m_strLogInfo;
+							myStream.Write(strLogInfo);
+							myStream.WriteLine(strFormat, obj0, obj1, obj2);
+						}
 					}
 					catch(Exception ex)
 					{

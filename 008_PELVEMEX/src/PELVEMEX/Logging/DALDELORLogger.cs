@@ -47,7 +47,6 @@ namespace PELVEMEX.Logging
                 
         static private object qhLock = typeof(DALDELORLogger);
 
-        [Conditional("DEBUG")]
         internal static void SetLogInfo(String strLogFile, String strAppName, TRACE_LEVEL TraceLevel)
         {
             if (null == strLogFile || null == strAppName)
@@ -70,13 +69,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(bValue);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(bValue);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -94,13 +94,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(chValue);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(chValue);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -118,13 +119,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(chBuffer);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(chBuffer);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -142,13 +144,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(dValue);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(dValue);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -166,13 +169,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(dValue);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(dValue);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -190,13 +194,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(fValue);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(fValue);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -214,13 +219,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(iValue);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(iValue);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -238,13 +244,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(lValue);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(lValue);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -262,13 +269,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(objValue);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(objValue);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -284,13 +292,17 @@ namespace PELVEMEX.Logging
 
             try
             {
-                StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                String strLog = m_strLogInfo;
+                lock (qhLock)
+                {
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                objWriter.Write(strLog);
-                objWriter.WriteLine(strValue);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(strValue);
 
-                objWriter.Close();
+                    }
+                }
             }
             catch (Exception)
             {
@@ -307,13 +319,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(uiValue);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(uiValue);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -331,13 +344,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(ulValue);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(ulValue);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -355,13 +369,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(strFormat, obj0);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(strFormat, obj0);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -378,13 +393,14 @@ namespace PELVEMEX.Logging
              {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(strFormat, obj0);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(strFormat, obj0);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -401,13 +417,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(strFormat, objParams);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(strFormat, objParams);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -425,13 +442,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(strFormat, chBuffer, iIndex, iCount);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(strFormat, new String(chBuffer, iIndex, iCount));
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -449,13 +467,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(strFormat, obj0, obj1);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(strFormat, obj0, obj1);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -473,13 +492,14 @@ namespace PELVEMEX.Logging
             {
                 lock (qhLock)
                 {
-                    StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default);
-                    String strLog = m_strLogInfo;
+                    using (StreamWriter objWriter = new StreamWriter(m_strLogFile, true, Encoding.Default))
+                    {
+                        String strLog = m_strLogInfo;
 
-                    objWriter.Write(strLog);
-                    objWriter.WriteLine(strFormat, obj0, obj1, obj2);
+                        objWriter.Write(strLog);
+                        objWriter.WriteLine(strFormat, obj0, obj1, obj2);
 
-                    objWriter.Close();
+                    }
                 }
             }
             catch (Exception)

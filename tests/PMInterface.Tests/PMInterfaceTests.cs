@@ -6,6 +6,7 @@ using System.Text;
 using MySqlConnector;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Backend.Tests.Shared;
 using Xunit;
 
 namespace PMInterface.Tests
@@ -304,6 +305,14 @@ namespace PMInterface.Tests
                     "/eps/v1/api/NotifyPatchDownloadApi\t{\"PMServerId\":\"" + SERVER_ID + "\",\"Patches\":[{\"PatchGuid\":\"c4e9d7f2-1a36-4b58-8e27-6f0b3c5a9d02\",\"RevisionNumber\":201,\"ErrorCode\":0}]}",
                     "/eps/v1/api/NotifyPMServerUninstallApi\t{\"PMServerId\":\"" + SERVER_ID + "\",\"Reason\":1,\"tenantId\":\"t1\"}"
                 }, received);
+
+                // A console whose certificate this machine does not trust is not sent the notification.
+                using (UntrustedHttpsConsole Https = new UntrustedHttpsConsole())
+                {
+                    Db("UPDATE pm_eps_server SET EPSBaseUrl = @url", "@url", Https.Url);
+                    Assert.NotEqual(0, Status(Call("NotifySyncCompleted")));
+                    Assert.Empty(Https.Requests);
+                }
             }
             finally { RemoveConsole(); }
         }

@@ -606,7 +606,16 @@ namespace FwRuleManager
             // it.
             INetFwOpenPorts oOpenedPorts = GetCurrentProfile().GloballyOpenPorts;
 
+            // The entries are walked in a copy, since removing them changes the collection. A port's
+            // TCP and UDP entries share its title, and both go at its first match.
+            ArrayList lstEntries = new ArrayList();
+            ArrayList lstRemovedPorts = new ArrayList();
             foreach (INetFwOpenPort entry in oOpenedPorts)
+            {
+                lstEntries.Add(entry);
+            }
+
+            foreach (INetFwOpenPort entry in lstEntries)
             {
                 oFwOpenedPort = entry;
 				// Case-insensitive title match. A port of 0 below means any port with this title.
@@ -620,6 +629,12 @@ namespace FwRuleManager
 							continue;
 						}
 					}
+
+					if(lstRemovedPorts.Contains(oFwOpenedPort.Port))
+					{
+						continue;
+					}
+					lstRemovedPorts.Add(oFwOpenedPort.Port);
 
 					try
 					{

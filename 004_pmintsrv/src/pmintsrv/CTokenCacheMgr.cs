@@ -167,13 +167,18 @@ namespace pmintsrv
         TimeSpan ExpireTime = new System.TimeSpan(0, m_ciCACHE_ENTRY_EXPIRE_TIME_IN_MINS, 0);
 
         strTokenKey = ConstructCacheKeyFromData(TokenRequestData.strIpAddr);
-        HttpRuntime.Cache.Add( strTokenKey,
+        // Add leaves an entry already cached under this key as it is and returns it: a request that
+        // raced this one gave the machine its token, and the counts already hold it.
+        if (null != HttpRuntime.Cache.Add( strTokenKey,
                                        TokenRequestData.uiOS_ID,
                                        null,
                                        System.Web.Caching.Cache.NoAbsoluteExpiration,
                                        ExpireTime,
                                        System.Web.Caching.CacheItemPriority.Normal,
-                                       m_CacheItemCallback );
+                                       m_CacheItemCallback ))
+        {
+          return true;
+        }
       }
       catch (Exception)
       {

@@ -59,20 +59,23 @@ namespace pmintsrv
                 if (localMachine == null)
                     throw new Exception("Patch Management is not installed.");
             }
-            valuex = localMachine.GetValue(REG_VALUE_OLD_PORT);
-            if (valuex == null)
+            using (localMachine)
             {
-                return null;
+                valuex = localMachine.GetValue(REG_VALUE_OLD_PORT);
+                if (valuex == null)
+                {
+                    return null;
+                }
+                portBinding.ServicePort = Convert.ToInt32(valuex);
+                valuex = localMachine.GetValue(REG_VALUE_OLD_ISSSL);
+                if (valuex == null)
+                {
+                    return null;
+                }
+                // The flag is stored as a DWORD, so 1 reads back as true and 0 as false.
+                portBinding.SSLEnabled = Convert.ToBoolean(valuex);
+                return portBinding;
             }
-            portBinding.ServicePort = Convert.ToInt32(valuex);
-            valuex = localMachine.GetValue(REG_VALUE_OLD_ISSSL);
-            if (valuex == null)
-            {
-                return null;
-            }
-            // The flag is stored as a DWORD, so 1 reads back as true and 0 as false.
-            portBinding.SSLEnabled = Convert.ToBoolean(valuex);
-            return portBinding;
         }
 
         /// <summary>
@@ -88,8 +91,11 @@ namespace pmintsrv
                 if (localMachine == null)
                     throw new Exception("Patch Management is not installed.");
             }
-            localMachine.DeleteValue(REG_VALUE_OLD_ISSSL);
-            localMachine.DeleteValue(REG_VALUE_OLD_PORT);
+            using (localMachine)
+            {
+                localMachine.DeleteValue(REG_VALUE_OLD_ISSSL);
+                localMachine.DeleteValue(REG_VALUE_OLD_PORT);
+            }
         }
 
         /// <summary>
@@ -104,8 +110,11 @@ namespace pmintsrv
                 if (localMachine == null)
                     throw new Exception("Patch Management is not installed.");
             }
-            localMachine.SetValue(REG_VALUE_OLD_PORT, iOldPort, RegistryValueKind.DWord);
-            localMachine.SetValue(REG_VALUE_OLD_ISSSL, bIsSSLEnabled, RegistryValueKind.DWord);
+            using (localMachine)
+            {
+                localMachine.SetValue(REG_VALUE_OLD_PORT, iOldPort, RegistryValueKind.DWord);
+                localMachine.SetValue(REG_VALUE_OLD_ISSSL, bIsSSLEnabled, RegistryValueKind.DWord);
+            }
         }
         #endregion
 

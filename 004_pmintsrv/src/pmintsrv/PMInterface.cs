@@ -1655,12 +1655,11 @@ namespace pmintsrv
             {
                 Version = new version_info();
                 // The version is read from the registry once and then cached for the life of the
-                // process. The cache object is assigned before the values are read, so if a
-                // registry value is missing it stays cached with zero values and later calls
-                // return 0.0 without reading again.
+                // process. The cache object is assigned only once both values are read, so a
+                // missing registry value is read again by the next call.
                 if (ms_PMSVerCache == null)
                 {
-                    ms_PMSVerCache = new CPMSVersionCache();
+                    CPMSVersionCache PMSVerCache = new CPMSVersionCache();
                     Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Common.KEY_PM_APP_PATH);
                     try
                     {
@@ -1674,7 +1673,7 @@ namespace pmintsrv
                                 DefaultVersionInfo(out Version);
                                 return Version;
                             }
-                            ms_PMSVerCache.uiMajorVersion = (UInt32)Major;
+                            PMSVerCache.uiMajorVersion = (UInt32)Major;
 
                             Minor = (Int32)key.GetValue("VersionMinor", -1);
                             if (Minor == -1)
@@ -1682,7 +1681,8 @@ namespace pmintsrv
                                 DefaultVersionInfo(out Version);
                                 return Version;
                             }
-                            ms_PMSVerCache.uiMinorVersion = (UInt32)Minor;
+                            PMSVerCache.uiMinorVersion = (UInt32)Minor;
+                            ms_PMSVerCache = PMSVerCache;
                         }
                         else
                         {

@@ -35,24 +35,28 @@ namespace PELVEMEX.Common
 
         public static string GetPMServerPath()
         {
-            RegistryKey pPatchsyncPathKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH);
-            if (pPatchsyncPathKey == null) //key is null do not proceed.
+            using (RegistryKey pPatchsyncPathKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH))
             {
-                throw new Exception("Patch Management is not installed.");
-            }
+                if (pPatchsyncPathKey == null) //key is null do not proceed.
+                {
+                    throw new Exception("Patch Management is not installed.");
+                }
 
-            return pPatchsyncPathKey.GetValue("Path").ToString();
+                return pPatchsyncPathKey.GetValue("Path").ToString();
+            }
         }
 
         public static string GetPMContentFolderPath()
         {
-            RegistryKey pPatchsyncPathKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH);
-            if (pPatchsyncPathKey == null) //key is null do not proceed.
+            using (RegistryKey pPatchsyncPathKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH))
             {
-                throw new Exception("Patch Management is not installed.");
-            }
+                if (pPatchsyncPathKey == null) //key is null do not proceed.
+                {
+                    throw new Exception("Patch Management is not installed.");
+                }
 
-            return pPatchsyncPathKey.GetValue("ContentPath").ToString();
+                return pPatchsyncPathKey.GetValue("ContentPath").ToString();
+            }
         }
 
         public static string ByteArrayToString(byte[] arrByte)
@@ -127,18 +131,20 @@ namespace PELVEMEX.Common
                     pProcStartInfo.WorkingDirectory = strWorkingDir;
                 }
 
-                Process pChildProc = Process.Start(pProcStartInfo);
-                if (pChildProc == null)
+                using (Process pChildProc = Process.Start(pProcStartInfo))
                 {
-                    iExitCode = 0;
-                    return false;
-                }
+                    if (pChildProc == null)
+                    {
+                        iExitCode = 0;
+                        return false;
+                    }
 
-                if (bWaitForCompletion)
-                {
-                    pChildProc.WaitForExit();
-                    iExitCode = pChildProc.ExitCode;
-                    return true;
+                    if (bWaitForCompletion)
+                    {
+                        pChildProc.WaitForExit();
+                        iExitCode = pChildProc.ExitCode;
+                        return true;
+                    }
                 }
             }
             catch (Exception)
@@ -169,18 +175,20 @@ namespace PELVEMEX.Common
                     pProcStartInfo.WorkingDirectory = strWorkingDir;
                 }
 
-                Process pChildProc = Process.Start(pProcStartInfo);
-                if (pChildProc == null)
+                using (Process pChildProc = Process.Start(pProcStartInfo))
                 {
-                    iExitCode = 0;
-                    return false;
-                }
+                    if (pChildProc == null)
+                    {
+                        iExitCode = 0;
+                        return false;
+                    }
 
-                if (bWaitForCompletion)
-                {
-                    pChildProc.WaitForExit();
-                    iExitCode = pChildProc.ExitCode;
-                    return true;
+                    if (bWaitForCompletion)
+                    {
+                        pChildProc.WaitForExit();
+                        iExitCode = pChildProc.ExitCode;
+                        return true;
+                    }
                 }
             }
             catch (Exception)
@@ -253,12 +261,12 @@ namespace PELVEMEX.Common
             uint cloudSupportValue = 0;
             cloudSupportValue = Common.ReadIniFileSectionInt("PM_SERVER_DEPLOYEMENT", "cloud_support", 0, pszPatchsyncExePath);
 
-            //Cloud env is not supported so need to make this change in the envs where it is not supported.
+            //The callback accepts only a certificate that passes the usual checks, cloud or not.
             if (cloudSupportValue == 0)
             {
                 System.Net.ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) =>
                 {
-                    return true;
+                    return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                 };
             }
         }
@@ -292,13 +300,12 @@ namespace PELVEMEX.Common
                 }
 
                 webRequest.Accept = "application/json";
-                WebResponse webResponse = webRequest.GetResponse();
-                Stream webStream = webResponse.GetResponseStream();
-                StreamReader responseReader = new StreamReader(webStream);
-                strJsonResponse = System.Web.HttpUtility.UrlDecode(responseReader.ReadToEnd());
-                responseReader.Close();
-                webStream.Close();
-                webResponse.Close();
+                using (WebResponse webResponse = webRequest.GetResponse())
+                using (Stream webStream = webResponse.GetResponseStream())
+                using (StreamReader responseReader = new StreamReader(webStream))
+                {
+                    strJsonResponse = System.Web.HttpUtility.UrlDecode(responseReader.ReadToEnd());
+                }
             }
             catch (Exception)
             {
@@ -347,12 +354,12 @@ namespace PELVEMEX.Common
                 uint cloudSupportValue = 0;
                 cloudSupportValue = Common.ReadIniFileSectionInt("PM_SERVER_DEPLOYEMENT", "cloud_support", 0, pszPatchsyncExePath);
 
-                //Cloud env is not supported so need to make this change in the envs where it is not supported.
+                //The callback accepts only a certificate that passes the usual checks, cloud or not.
                 if (cloudSupportValue == 0)
                 {
                     System.Net.ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) =>
                     {
-                        return true;
+                        return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                     };
                 }
 
@@ -362,14 +369,12 @@ namespace PELVEMEX.Common
                     writer.Flush();
                 }
 
-                WebResponse webResponse = webRequest.GetResponse();
-                Stream webStream = webResponse.GetResponseStream();
-                StreamReader responseReader = new StreamReader(webStream);
-                strJsonResponse = System.Web.HttpUtility.UrlDecode(responseReader.ReadToEnd());
-
-                responseReader.Close();
-                webStream.Close();
-                webResponse.Close();
+                using (WebResponse webResponse = webRequest.GetResponse())
+                using (Stream webStream = webResponse.GetResponseStream())
+                using (StreamReader responseReader = new StreamReader(webStream))
+                {
+                    strJsonResponse = System.Web.HttpUtility.UrlDecode(responseReader.ReadToEnd());
+                }
             }
             catch (Exception)
             {

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
 using MySqlConnector;
@@ -22,18 +25,22 @@ namespace Download.Tests
         private readonly string m_strStatus = Path.Combine(Path.GetTempPath(), "pmdwnsrv-test.status");
         private readonly object m_OldTimeout = Db.Scalar("SELECT DownloadCheckMaxTimeout FROM wu_dss_config");
 
-        public DownloadService()
+        public DownloadService() : this(true) { }
+
+        /// <param name="bWaitRunning">false: mono-service is only started, for a start that is to fail.</param>
+        /// <param name="strBinDir">the folder of pmdwnsrv.exe; null for the build's own.</param>
+        internal DownloadService(bool bWaitRunning, string strBinDir = null)
         {
             File.Delete(m_strStatus);
             if (Running && !Directory.Exists("/proc/" + Pid))
                 File.Delete(m_strLock);     // left by a killed run: mono-service would not start
             Db.Scalar("UPDATE wu_dss_config SET DownloadCheckMaxTimeout = 1");
             ProcessStartInfo Info = new ProcessStartInfo("mono-service",
-                "-l:" + m_strLock + " -d:" + Path.Combine(Root, "008_PELVEMEX", "bin", "Release") + " pmdwnsrv.exe") { UseShellExecute = false };
+                "-l:" + m_strLock + " -d:" + (strBinDir ?? Path.Combine(Root, "008_PELVEMEX", "bin", "Release")) + " pmdwnsrv.exe") { UseShellExecute = false };
             Info.EnvironmentVariables["PMDWNSRV_STATUS_FILE"] = m_strStatus;
             Process.Start(Info).WaitForExit();
             // mono-service catches SIGTERM (SigCgt bit 15) only once OnStart has returned.
-            if (!Db.WaitFor(() => State == "4" && (Convert.ToUInt64(File.ReadLines("/proc/" + Pid + "/status")
+            if (bWaitRunning && !Db.WaitFor(() => State == "4" && (Convert.ToUInt64(File.ReadLines("/proc/" + Pid + "/status")
                                                                     .First(l => l.StartsWith("SigCgt:")).Substring(7).Trim(), 16) & 0x4000) != 0, 60))
                 throw new Exception("pmdwnsrv did not reach the running state.");
         }
@@ -42,6 +49,29 @@ namespace Download.Tests
         public string State { get { return File.Exists(m_strStatus) ? File.ReadAllText(m_strStatus).Trim() : ""; } }
 
         public bool Running { get { return File.Exists(m_strLock); } }
+
+        /// <summary>The CPU time the service has used so far, in clock ticks (utime + stime of /proc/[pid]/stat).</summary>
+        public long CpuTicks
+        {
+            get
+            {
+                string[] arrFields = File.ReadAllText("/proc/" + Pid + "/stat").Split(')')[1].Split(' ');
+                return long.Parse(arrFields[12]) + long.Parse(arrFields[13]);
+            }
+        }
+
+        /// <summary>Whether a mono-service process started with this lock file is still there.</summary>
+        public bool Alive
+        {
+            get
+            {
+                return Directory.GetDirectories("/proc").Any(d =>
+                {
+                    try { return File.ReadAllText(Path.Combine(d, "cmdline")).Contains(m_strLock); }
+                    catch (Exception) { return false; }     // not a process, or gone
+                });
+            }
+        }
 
         public string Pid { get { return File.ReadAllText(m_strLock).Trim(); } }
 
@@ -57,6 +87,67 @@ namespace Download.Tests
             if (Running)
                 Stop();
             Db.Scalar("UPDATE wu_dss_config SET DownloadCheckMaxTimeout = @t", "@t", m_OldTimeout);
+        }
+    }
+
+    /// <summary>
+    /// A copy of pmdwnsrv's build whose database is reached through a TCP relay that a test can cut: a
+    /// database outage of the service alone.
+    /// </summary>
+    public sealed class RelayedDatabase : IDisposable
+    {
+        private readonly TcpListener m_Listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly List<TcpClient> m_Clients = new List<TcpClient>();
+        public readonly string BinDir = Path.Combine(Path.GetTempPath(), "pmdwnsrv-" + Guid.NewGuid().ToString("N"));
+
+        public RelayedDatabase()
+        {
+            string strBuild = Path.Combine(DownloadService.Root, "008_PELVEMEX", "bin", "Release");
+            Directory.CreateDirectory(BinDir);
+            foreach (string strFile in Directory.GetFiles(strBuild))
+                File.Copy(strFile, Path.Combine(BinDir, Path.GetFileName(strFile)));
+            m_Listener.Start();
+            MySqlConnectionStringBuilder Db = new MySqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["PMDB"].ConnectionString);
+            string strConfig = Path.Combine(BinDir, "pmdwnsrv.exe.config");
+            File.WriteAllText(strConfig, File.ReadAllText(strConfig).Replace("Port=" + Db.Port + ";", "Port=" + ((IPEndPoint)m_Listener.LocalEndpoint).Port + ";"));
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient Client, Server;
+                    try { Client = m_Listener.AcceptTcpClient(); }
+                    catch (Exception) { return; }     // cut
+                    Server = new TcpClient(Db.Server, (int)Db.Port);
+                    lock (m_Clients)
+                        m_Clients.AddRange(new[] { Client, Server });
+                    Pipe(Client, Server);
+                    Pipe(Server, Client);
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        private static void Pipe(TcpClient From, TcpClient To)
+        {
+            new Thread(() =>
+            {
+                try { From.GetStream().CopyTo(To.GetStream()); }
+                catch (Exception) { }
+                To.Close();
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>Closes the relayed connections and refuses new ones.</summary>
+        public void Cut()
+        {
+            m_Listener.Stop();
+            lock (m_Clients)
+                m_Clients.ForEach(c => c.Close());
+        }
+
+        public void Dispose()
+        {
+            Cut();
+            Directory.Delete(BinDir, true);
         }
     }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml;
+using Backend.Tests.Shared;
 using PMTypes;
 using Xunit;
 
@@ -89,6 +90,28 @@ namespace Download.Tests
         }
 
         [Fact]
+        public void EventForAConsoleWithAnUntrustedCertificate_IsNotSent()
+        {
+            using (UntrustedHttpsConsole Https = new UntrustedHttpsConsole())
+            {
+                EpsConsole.Register();
+                Db.Scalar("UPDATE pm_eps_server SET EPSBaseUrl = @url", "@url", Https.Url);
+                try
+                {
+                    Db.Scalar("INSERT INTO pm_event (EventCode, EventErrorCode, IncidentDate) VALUES (9102, 7, UTC_TIMESTAMP())");
+                    Thread.Sleep(3000);     // passes of the notifier, one a second
+                    Assert.Empty(Https.Requests);
+                    Assert.Equal(0, Convert.ToInt32(Db.Scalar("SELECT Notified FROM pm_event WHERE EventCode = 9102")));
+                }
+                finally
+                {
+                    EpsConsole.Unregister();
+                    Db.Scalar("DELETE FROM pm_event WHERE EventCode = 9102");
+                }
+            }
+        }
+
+        [Fact]
         public void DownloadFilesWithKnownDigest_FileIsFetched()
         {
             const string FILE = "win11-security-x64.cab";
@@ -152,6 +175,74 @@ namespace Download.Tests
                 // OnStop ran to its end (SERVICE_STOPPED after the workers ended) and the process is gone.
                 Assert.Equal("1", Service.State);
                 Assert.False(Directory.Exists("/proc/" + strPid));
+            }
+        }
+    }
+
+    /// <summary>The service under settings of a test's own: each test starts and stops it.</summary>
+    public class DownloadServiceSettingsTests
+    {
+        [Fact]
+        public void InvalidThreadCount_FailsTheStart()
+        {
+            object objThreads = Db.Scalar("SELECT SrvThreadCount FROM wu_dss_config");
+            Db.Scalar("UPDATE wu_dss_config SET SrvThreadCount = 1");
+            try
+            {
+                using (DownloadService Service = new DownloadService(false))
+                {
+                    // The process ends instead of running on with no workers.
+                    Assert.True(Db.WaitFor(() => !Service.Alive, 30));
+                    Assert.NotEqual("4", Service.State);
+                }
+            }
+            finally { Db.Scalar("UPDATE wu_dss_config SET SrvThreadCount = @n", "@n", objThreads); }
+        }
+
+        [Fact]
+        public void DatabaseOutage_NotifierStillWaitsBetweenPasses()
+        {
+            using (RelayedDatabase Relay = new RelayedDatabase())
+            using (DownloadService Service = new DownloadService(true, Relay.BinDir))
+            {
+                Relay.Cut();
+                Thread.Sleep(2000);
+                long lTicks = Service.CpuTicks;
+                Thread.Sleep(5000);
+                // A pass that fails waits its second like any other: far from a whole core's 500 ticks.
+                Assert.InRange(Service.CpuTicks - lTicks, 0, 250);
+            }
+        }
+
+        [Fact]
+        public void WorkersOutliveAFailedNotification()
+        {
+            UpdateIdentity U1 = Db.Id("b8f2c3a1-5d47-4e0b-9c61-0a7e2f4d3b01", 200), U3 = Db.Id("c4e9d7f2-1a36-4b58-8e27-6f0b3c5a9d02", 201),
+                           U5 = Db.Id("e7c3f1b9-4d82-4a15-b6e9-9d2a5c8f0e04", 200);
+            string[] arrFiles = { "win10-ssu-x64.cab", "win10-cu-x64.cab", "win10-update-x64.cab" };
+            object objThreads = Db.Scalar("SELECT SrvThreadCount FROM wu_dss_config");
+            object objUrl = Db.Scalar("SELECT HttpUrl FROM wu_dss_config");
+            Db.Forget(arrFiles, U1, U3, U5);
+            // Two workers, and pmintsrv's address a port where nothing listens.
+            Db.Scalar("UPDATE wu_dss_config SET SrvThreadCount = 2, HttpUrl = 'http://127.0.0.1:9/'");
+            try
+            {
+                using (DownloadService Service = new DownloadService())
+                {
+                    // Each worker downloads an update, then cannot hand its result to pmintsrv.
+                    Db.Queue(U1, U3);
+                    Assert.True(Db.WaitFor(() => Db.Row(U1) == "5 0 1 0" && Db.Row(U3) == "5 0 1 0", 30));
+
+                    // The workers still take the next download.
+                    Db.Scalar("UPDATE wu_dss_config SET HttpUrl = @url", "@url", objUrl);
+                    Db.Queue(U5);
+                    Assert.True(Db.WaitFor(() => Db.Row(U5) == "5 0 0 0", 30));
+                }
+            }
+            finally
+            {
+                Db.Scalar("UPDATE wu_dss_config SET SrvThreadCount = @n, HttpUrl = @url", "@n", objThreads, "@url", objUrl);
+                Db.Forget(arrFiles, U1, U3, U5);
             }
         }
     }

@@ -520,9 +520,8 @@ namespace pmdwnsrv
                     ModLogger.WriteLog(MOD_TRACE_LEVEL.ERROR,
                                        "Exception while downloading update binaries : ({0})",
                                        e.Message);
-                    // An exception ends this worker's loop for good. Its task completes and is not
-                    // replaced.
-                    break;
+                    // The worker goes on with the next item after the usual pause.
+                    continue;
                 }
             } while (m_StopEvent.WaitOne(SLEEP_TIMEOUT) == false);
         }
@@ -547,7 +546,7 @@ namespace pmdwnsrv
 
         /// <summary>
         /// Checks for stop both before and after the remote fetch, so a stop arriving during the
-        /// call skips the notification. All exceptions are swallowed.
+        /// call skips the notification. Exceptions are logged and go no further.
         /// </summary>
         private void NotifyPedingDownloadStatus()
         {
@@ -593,8 +592,11 @@ namespace pmdwnsrv
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ModLogger.WriteLog(MOD_TRACE_LEVEL.ERROR,
+                                   "NotifyPedingDownloadStatus() Exception ({0})",
+                                   e.Message);
             } 
         }
 
@@ -741,8 +743,8 @@ namespace pmdwnsrv
                         iCount--;
                     }
 
-                    // The only exit. An exception earlier in the pass skips this wait, and the
-                    // loop runs again at once.
+                    // An exception earlier in the pass skips this wait, and the catch below waits
+                    // instead.
                     if (m_StopEvent.WaitOne(WAIT_TIMEOUT))
                     {
                         break;
@@ -750,6 +752,10 @@ namespace pmdwnsrv
                 }
                 catch(Exception)
                 {
+                    if (m_StopEvent.WaitOne(WAIT_TIMEOUT))
+                    {
+                        break;
+                    }
                 }
             } while (true);
         }

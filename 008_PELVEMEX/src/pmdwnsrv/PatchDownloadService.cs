@@ -9,7 +9,8 @@ namespace pmdwnsrv
 {
     /// <summary>
     /// Hosts the download task factory. OnStart builds and starts it, then touches the sync history
-    /// only when no upstream sync is running. Both handlers catch and drop every exception.
+    /// only when no upstream sync is running. An exception in OnStart is logged and fails the start;
+    /// OnStop catches and drops every exception.
     /// </summary>
     public class PatchDownloadService : ServiceBase
     {
@@ -62,8 +63,10 @@ namespace pmdwnsrv
                 srvStatus.dwCurrentState = ServiceState.SERVICE_RUNNING;
                 SetServiceStatus(ServiceHandle, ref srvStatus);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ModLogger.WriteLog(MOD_TRACE_LEVEL.ERROR, "Windows service talledex failed to start, exception ({0}).", e.Message);
+                throw;
             }
         }
 

@@ -33,26 +33,28 @@ namespace PELVEMEX.Common
 
         public static string GetPMServerPath()
         {
-            RegistryKey objRegKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH,false);
-                                         
-            if (null == objRegKey)
+            using (RegistryKey objRegKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH,false))
             {
-                throw new Exception("Patch Management is not installed.");
-            }
+                if (null == objRegKey)
+                {
+                    throw new Exception("Patch Management is not installed.");
+                }
 
-            return objRegKey.GetValue("Path").ToString();
+                return objRegKey.GetValue("Path").ToString();
+            }
         }
 
         public static string GetPMContentFolderPath()
         {
-            RegistryKey objRegKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH, false);
-
-            if (null == objRegKey)
+            using (RegistryKey objRegKey = Registry.LocalMachine.OpenSubKey(KEY_PM_APP_PATH, false))
             {
-                throw new Exception("Patch Management is not installed.");
-            }
+                if (null == objRegKey)
+                {
+                    throw new Exception("Patch Management is not installed.");
+                }
 
-            return objRegKey.GetValue("ContentPath").ToString();
+                return objRegKey.GetValue("ContentPath").ToString();
+            }
         }
 
         public static string ByteArrayToString(byte[] arrByte)
@@ -112,17 +114,19 @@ namespace PELVEMEX.Common
                 {
                     procStartInfo.WorkingDirectory = strWorkingDir;
                 }
-                Process objProcess = Process.Start(procStartInfo);
-                if (null == objProcess)
+                using (Process objProcess = Process.Start(procStartInfo))
                 {
-                    iExitCode = 0;
-                    return false;
-                }
-                if (true == bWaitForCompletion)
-                {
-                    objProcess.WaitForExit();
-                    iExitCode = objProcess.ExitCode;
-                    return true;
+                    if (null == objProcess)
+                    {
+                        iExitCode = 0;
+                        return false;
+                    }
+                    if (true == bWaitForCompletion)
+                    {
+                        objProcess.WaitForExit();
+                        iExitCode = objProcess.ExitCode;
+                        return true;
+                    }
                 }
             }
             catch
@@ -153,17 +157,19 @@ namespace PELVEMEX.Common
                 {
                     procStartInfo.WorkingDirectory = strWorkingDir;
                 }
-                Process objProcess = Process.Start(procStartInfo);
-                if (null == objProcess)
+                using (Process objProcess = Process.Start(procStartInfo))
                 {
-                    iExitCode = 0;
-                    return false;
-                }
-                if (true == bWaitForCompletion)
-                {
-                    objProcess.WaitForExit();
-                    iExitCode = objProcess.ExitCode;
-                    return true;
+                    if (null == objProcess)
+                    {
+                        iExitCode = 0;
+                        return false;
+                    }
+                    if (true == bWaitForCompletion)
+                    {
+                        objProcess.WaitForExit();
+                        iExitCode = objProcess.ExitCode;
+                        return true;
+                    }
                 }
             }
             catch

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Security;
 using System.IO;
 using System.Web;
 using System.Text;
@@ -21,7 +22,7 @@ namespace PELVEMEX.Common
         static QHWebProxy()
         {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            // Allow untrusted certificates only for non cloud deployments
+            // Only a certificate that passes the usual checks is accepted, cloud or not
             string strPMConfigFilePath = PELVEMEX.Common.Common.GetPMServerPath();
             strPMConfigFilePath += "pmconfig.ini";
             uint uiCloudSupport = PELVEMEX.Common.Common.ReadIniFileSectionInt("PM_SERVER_DEPLOYEMENT",
@@ -29,7 +30,7 @@ namespace PELVEMEX.Common
                                                         strPMConfigFilePath);
             if (uiCloudSupport == 0)
             {
-                ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => true;
+                ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
             }
         }
 
@@ -64,13 +65,12 @@ namespace PELVEMEX.Common
                 }
                 objHttpWebRequest.Accept = "application/json";
 
-                WebResponse objHttpWebResponse = objHttpWebRequest.GetResponse();
-                Stream objResponseStream = objHttpWebResponse.GetResponseStream();
-                StreamReader objStreamReader = new StreamReader(objResponseStream);
-                strJsonResponse = HttpUtility.UrlDecode(objStreamReader.ReadToEnd());
-                objStreamReader.Close();
-                objResponseStream.Close();
-                objHttpWebResponse.Close();
+                using (WebResponse objHttpWebResponse = objHttpWebRequest.GetResponse())
+                using (Stream objResponseStream = objHttpWebResponse.GetResponseStream())
+                using (StreamReader objStreamReader = new StreamReader(objResponseStream))
+                {
+                    strJsonResponse = HttpUtility.UrlDecode(objStreamReader.ReadToEnd());
+                }
              }
              catch (Exception)               
              {
@@ -122,7 +122,7 @@ namespace PELVEMEX.Common
                                                             strPMConfigFilePath);
                 if (uiCloudSupport == 0)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => true;
+                    ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
                 }
 
                 using (StreamWriter objStreamWirter = new StreamWriter(objHttpWebRequest.GetRequestStream()))
@@ -131,13 +131,12 @@ namespace PELVEMEX.Common
                     objStreamWirter.Flush();
                 }
 
-                WebResponse objHttpWebResponse = objHttpWebRequest.GetResponse();
-                Stream objResponseStream = objHttpWebResponse.GetResponseStream();
-                StreamReader objStreamReader = new StreamReader(objResponseStream);
-                strJsonResponse = HttpUtility.UrlDecode(objStreamReader.ReadToEnd());
-                objStreamReader.Close();
-                objResponseStream.Close();
-                objHttpWebResponse.Close();
+                using (WebResponse objHttpWebResponse = objHttpWebRequest.GetResponse())
+                using (Stream objResponseStream = objHttpWebResponse.GetResponseStream())
+                using (StreamReader objStreamReader = new StreamReader(objResponseStream))
+                {
+                    strJsonResponse = HttpUtility.UrlDecode(objStreamReader.ReadToEnd());
+                }
 
             }
             catch (Exception)

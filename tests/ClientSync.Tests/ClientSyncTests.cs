@@ -248,7 +248,9 @@ namespace ClientSync.Tests
             Assert.Equal(new[] { Sql("SELECT FileServerUrl FROM wu_dss_config") + "/Content/win10-ssu-x64.cab" }, Values(doc, "//c:FileLocation/c:Url"));
             Assert.Equal(COOKIE_TYPE.COOKIETYPE_FILE_LOC,
                 CookieHandler.DeserializCookieData(Convert.FromBase64String(Values(doc, "//c:NewCookie/d:EncryptedData")[0])).CookiesType);
-            Assert.Equal("InvalidParameter", Fault(Client("GetFileLocations", strCookie + "<fileDigests><base64Binary>9pQBS/96</base64Binary></fileDigests>")));
+            XmlDocument fault = Client("GetFileLocations", strCookie + "<fileDigests><base64Binary>9pQBS/96</base64Binary></fileDigests>");
+            Assert.Equal("InvalidParameter", Fault(fault));
+            Assert.Equal("Invalid file digest specified.", Values(fault, "//faultstring").Single());
         }
 
         #endregion

@@ -899,8 +899,8 @@ namespace ClientWebService
                 strSimUpdateCacheFilePath = PELVEMEX.Common.Common.GetPMServerPath();
                 strSimUpdateCacheFilePath += PRT_PM_CONFIG_INI;
                 // With SCAN_METHOD/by_sync_filters set to 1 in pmconfig.ini, the out-of-scope list
-                // is replaced by the database's filter-based computation. Its return value is
-                // ignored, and a null result keeps the earlier list.
+                // is replaced by the database's filter-based computation. A failed computation is a
+                // fault, and a null result keeps the earlier list.
                 if ((uint)1 ==
                     PELVEMEX.Common.Common.ReadIniFileSectionInt(PRT_SCAN_METHOD, PRT_BY_SYNC_FILTERS, 0, strSimUpdateCacheFilePath))
                 {
@@ -908,7 +908,10 @@ namespace ClientWebService
                     {
                         // InstalledNonLeafUpdateIDs and OtherCachedUpdateIDs may already have had
                         // out-of-scope revisions removed above, so these are the reduced lists.
-                        DBAccess.GetOutOfScopeRevisionIds(parameters.InstalledNonLeafUpdateIDs, parameters.OtherCachedUpdateIDs, out ltNewRevIds);
+                        if (false == DBAccess.GetOutOfScopeRevisionIds(parameters.InstalledNonLeafUpdateIDs, parameters.OtherCachedUpdateIDs, out ltNewRevIds))
+                        {
+                            SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_INTERNAL, "Failed to retrive outof scope revision ids.");
+                        }
                         if (null != ltNewRevIds)
                         {
                             sInfo.OutOfScopeRevisionIDs = ltNewRevIds.ToArray();
@@ -1005,9 +1008,9 @@ namespace ClientWebService
         }
 
         /// <summary>
-        /// Computes the software update set for this client. Any exception, including a SOAP fault
-        /// with its specific code, becomes false, and the caller reports it as a generic internal
-        /// fault.
+        /// Computes the software update set for this client. An exhausted connection pool and a SOAP
+        /// fault with its specific code reach the caller; any other exception becomes false, which
+        /// the caller reports as a generic internal fault.
         /// </summary>
         private bool SyncSoftwareUpdates(string ClientId, CDBReader DBAccess,
             SyncUpdateParameters parameters,
@@ -1062,8 +1065,12 @@ namespace ClientWebService
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                if (e is PMDBConnExceedException || e is SoapException)
+                {
+                    throw;
+                }
                 return false;
             }
 

@@ -408,8 +408,8 @@ namespace pmusssvc
 			DSS_CONF dssConf = null;
 			using (DBProvider dbProvider = new DBProvider())
 			{
-				// When the read fails nothing is assigned and no fault is raised. Callers then see
-				// -1 for every limit.
+				// When the read fails nothing is assigned and a fault is raised, so no caller sees
+				// the -1 of a limit not loaded.
 				if (dbProvider.GetDSSConfig(ref dssConf, ref uiErrorCode))
 				{
 					try
@@ -426,6 +426,10 @@ namespace pmusssvc
 					{
 						SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_EXCEPTION_OCCURED, "Exception occured.");
 					}
+				}
+				else
+				{
+					SoapFault.ThrowSoapFault((ERROR_CODE)uiErrorCode, "Failed to get the server configuration.");
 				}
 			}
 		}
@@ -462,11 +466,11 @@ namespace pmusssvc
 				List<DecryptionKeys> ltDecryptionKeys;
 				using (DBProvider dbProvider = new DBProvider())
 				{
-					// A failed database read returns null rather than a fault. An empty result
-					// also returns null, so the client receives no data in either case.
+					// A failed database read is a fault. An empty result returns null, so the
+					// client receives no data.
 					if (!dbProvider.GetUpdateDecryptionData(updateIds, out ltDecryptionKeys, out errorCode))
 					{
-						return null;
+						SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_EXCEPTION_OCCURED, "Exception occured.");
 					}
 				}
 

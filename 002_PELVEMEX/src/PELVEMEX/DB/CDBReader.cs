@@ -931,7 +931,7 @@ namespace PELVEMEX.DB
                 }
                 else
                 {
-                    iarrDeltaInstalledNonLeafs = new int[0];
+                    iarrDeltaInstalledNonLeafs = iarrInstalledNonLeafRevIDs;
                 }
           
                 // Evaluate all the revision ids, using only installed-reference updates
@@ -1003,7 +1003,7 @@ namespace PELVEMEX.DB
 
             if (InstalledNonLeafNodes != null || OtherCache != null)
             {
-                m_DBInterface.GetOutOfScopeRevisionIDs(InstalledNonLeafNodes, OtherCache, out outofscopeRevisionIDs, out uiDBErrorCode);
+                return m_DBInterface.GetOutOfScopeRevisionIDs(InstalledNonLeafNodes, OtherCache, out outofscopeRevisionIDs, out uiDBErrorCode);
             }
 
             return true;

@@ -64,7 +64,7 @@ namespace PELVEMEX.SoapFault
                     //
                     //Might be an empty string- shouldnt matter
                     //
-                    strFaultString = "Invalid protocol version specified.";
+                    strFaultString = "Invalid file digest specified.";
                     FaultCode = System.Web.Services.Protocols.SoapException.ClientFaultCode;
                     break;
 

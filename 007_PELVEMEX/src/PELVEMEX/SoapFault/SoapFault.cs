@@ -47,7 +47,7 @@ namespace PELVEMEX.SoapFault
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_INVALID_FILE_DIGEST:
                     sFaultStr = FAULT_INVALID_PARAMETER;
-                    szFaultString = "Invalid protocol version specified.";
+                    szFaultString = "Invalid file digest specified.";
                     faultCodeLocation = SoapException.ClientFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_DRIVER_SYNC_NO_SYSINFO:

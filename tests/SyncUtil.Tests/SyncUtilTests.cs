@@ -252,6 +252,14 @@ namespace SyncUtil.Tests
                     Assert.Equal("", lblProgress.Text);
                     Assert.True(btnStart.Enabled);
                     Assert.Equal(new[] { OpatchRes.STR_PATCH_SYNC_NOT_IN_PROGRESS }, Messages(() => btnStop.PerformClick()));
+
+                    // Closing the window while a sync is shown in progress ends the animation with it.
+                    Assert.Equal(new[] { OpatchRes.STR_PATCH_SYNC_SUCCESS }, Messages(() => btnStart.PerformClick()));
+                    Thread animation = form.SyncProgress;
+                    form.Close();
+                    for (int i = 0; i < 50 && animation.IsAlive; i++)
+                        Pump(100);
+                    Assert.False(animation.IsAlive);
                 }
             }
             finally

@@ -45,6 +45,7 @@ namespace syncutil
                     bStat = GetSyncSettingLanguageCore(dtFromTime, out RetSyncLanguages);
                     if (!bStat)
                     {
+                        uiErrCode = ERR_FAILED_SYNC;
                         return (false);
                     }
                     // get matching synchronize categories
@@ -75,6 +76,7 @@ namespace syncutil
             }
             catch (Exception)
             {
+                uiErrCode = ERR_FAILED_SYNC;
                 return (false);
             }
 

@@ -228,14 +228,15 @@ namespace syncutil
 					}
 				}
 				// The root state comes from comparing counts, not the IDs themselves. When the
-				// counts differ and categories exist, the root shows mixed.
-				if (num == CheckedCategories.Count<Guid>())
+				// counts differ and some category is checked, the root shows mixed.
+				int iCheckedCount = (CheckedCategories == null) ? 0 : CheckedCategories.Count<Guid>();
+				if (num == iCheckedCount)
 				{
 					int num2;
 					treeNode.SelectedImageIndex = (num2 = 1);
 					treeNode.ImageIndex = num2;
                 }
-				else if (num > 0)
+				else if (iCheckedCount > 0)
 				{
 					int num2;
 					treeNode.SelectedImageIndex = (num2 = 2);

@@ -295,12 +295,13 @@ namespace syncutil
         {
             
             // KeyPreview is on, so these shortcuts reach the form even when a child control has
-            // focus. Ctrl+F opens filters, Ctrl+S starts a sync and Ctrl+T stops it.
+            // focus. Ctrl+F opens filters, Ctrl+S starts a sync and Ctrl+T stops it. Ctrl+S does
+            // nothing while Start Sync is disabled, as the button does.
             if (e.Control && e.KeyCode == Keys.F)
             {
                 OnShowFilters(sender, e);
             }
-            if (e.Control && e.KeyCode == Keys.S)
+            if (e.Control && e.KeyCode == Keys.S && m_Btn_Start_Sync.Enabled)
             {
                 OnPatchSync(sender, e);
             }
@@ -343,7 +344,7 @@ namespace syncutil
         /// Runs off the UI thread and animates the progress label until the sync ends or a stop is
         /// asked for. Each pass shows the text with no, one and two dots for 700 ms each, so 2100
         /// ms per pass. After 10 passes, about 21 s, it asks the sync core whether the sync is
-        /// still running.
+        /// still running. Closing the window ends it too.
         /// </summary>
         public void ThreadProc()
         {
@@ -354,36 +355,44 @@ namespace syncutil
             strpatchInProgress = OpatchRes.ResourceManager.GetString("STR_STC_PATCH_SYNC_PROGRESS");
             strpatchInProgress1 = strpatchInProgress + ".";
             strpatchInProgress2 = strpatchInProgress1 + ".";
-            while (true)
+            try
             {
-                for (int i = 0; i < 10; i++)
+                while (true)
                 {
-                    // A stop is noticed only at the start of a pass, so it can take up to about
-                    // 2.1 s to show. The thread marks itself STOPPED and sends the empty string,
-                    // which clears the label and re-enables Start Sync.
-                    if (THREAD_STATE.THREAD_STATE_SCHEDULE_STOP == eThreadState)
+                    for (int i = 0; i < 10; i++)
                     {
-                        eThreadState = THREAD_STATE.THREAD_STATE_STOPPED;
+                        // A stop is noticed only at the start of a pass, so it can take up to about
+                        // 2.1 s to show. The thread marks itself STOPPED and sends the empty string,
+                        // which clears the label and re-enables Start Sync.
+                        if (THREAD_STATE.THREAD_STATE_SCHEDULE_STOP == eThreadState)
+                        {
+                            eThreadState = THREAD_STATE.THREAD_STATE_STOPPED;
+                            m_Stc_Patch_Sync_Progress.Invoke(new DisplayProgressDelegate(this.DisplayProgress), "");
+                            return;
+                        }
+                        m_Stc_Patch_Sync_Progress.Invoke(new DisplayProgressDelegate(this.DisplayProgress), strpatchInProgress);
+                        System.Threading.Thread.Sleep(700);
+                        m_Stc_Patch_Sync_Progress.Invoke(new DisplayProgressDelegate(this.DisplayProgress), strpatchInProgress1);
+                        System.Threading.Thread.Sleep(700);
+                        m_Stc_Patch_Sync_Progress.Invoke(new DisplayProgressDelegate(this.DisplayProgress), strpatchInProgress2);
+                        System.Threading.Thread.Sleep(700);
+                    }
+                    //Check weather Patch Sync is still in Progress
+                    csyncCore.IsPatchSyncInProgressCore(out bRetVal);
+                    // The sync ended by itself, so the animation ends the same way as for a requested
+                    // stop.
+                    if(bRetVal == false)
+                    {
                         m_Stc_Patch_Sync_Progress.Invoke(new DisplayProgressDelegate(this.DisplayProgress), "");
+                        eThreadState = THREAD_STATE.THREAD_STATE_STOPPED;
                         return;
                     }
-                    m_Stc_Patch_Sync_Progress.Invoke(new DisplayProgressDelegate(this.DisplayProgress), strpatchInProgress);
-                    System.Threading.Thread.Sleep(700);
-                    m_Stc_Patch_Sync_Progress.Invoke(new DisplayProgressDelegate(this.DisplayProgress), strpatchInProgress1);
-                    System.Threading.Thread.Sleep(700);
-                    m_Stc_Patch_Sync_Progress.Invoke(new DisplayProgressDelegate(this.DisplayProgress), strpatchInProgress2);
-                    System.Threading.Thread.Sleep(700);
                 }
-                //Check weather Patch Sync is still in Progress
-                csyncCore.IsPatchSyncInProgressCore(out bRetVal);
-                // The sync ended by itself, so the animation ends the same way as for a requested
-                // stop.
-                if(bRetVal == false)
-                {
-                    m_Stc_Patch_Sync_Progress.Invoke(new DisplayProgressDelegate(this.DisplayProgress), "");
-                    eThreadState = THREAD_STATE.THREAD_STATE_STOPPED;
-                    return;
-                }
+            }
+            catch (InvalidOperationException)
+            {
+                // The window was closed, and its controls with it: the animation ends too.
+                eThreadState = THREAD_STATE.THREAD_STATE_STOPPED;
             }
         }
 

@@ -5,7 +5,7 @@ using System.Security.Cryptography.X509Certificates;
 using Xunit;
 
 /// <summary>
-/// AddCert (001) as its users run it: the built exe under mono, with its own Mono registry
+/// AddCert as its users run it: the built exe under mono, with its own Mono registry
 /// (MONO_REGISTRY_PATH) and Mono's machine store LocalMachine\My.
 /// </summary>
 public class AddCertTests : IDisposable
@@ -50,7 +50,7 @@ public class AddCertTests : IDisposable
             Directory.CreateDirectory(strKey);
             File.WriteAllText(Path.Combine(strKey, "values.xml"), "<values><value name=\"Path\" type=\"string\">" + strInstallDir + "</value></values>");
         }
-        string strResult = Run("mono", "\"" + Path.Combine(s_strRoot, "001_PELVEMEX", "bin", "Release", "AddCert.exe") + "\"", strReg);
+        string strResult = Run("mono", "\"" + Path.Combine(s_strRoot, "AddCert", "bin", "Release", "AddCert.exe") + "\"", strReg);
         return int.Parse(strResult.Substring(0, 1));
     }
 

@@ -5,7 +5,7 @@ using MySqlConnector;
 using PMTypes;
 
 /// <summary>
-/// The client web service's (002) members: the client sync engine over the catalogue tables and
+/// The client web service's members: the client sync engine over the catalogue tables and
 /// the per-client caches. The five ExecuteSP members run the logic of the stored procedures
 /// PMLiterals names (spRefreshCache, spGetUpdtsWithPrerequisite, spGetUpdateCoreInfo,
 /// spGetXMLnFileInfo, spGetUpdateAllFiles) as parameterised queries.

@@ -1,5 +1,5 @@
 // Stand-in for natvwrpr.CNatvWrpr, the product's native wrapper around the antivirus product's
-// firewall integration (ConfigureAVFirewallException), which is not here. Compiled into natvwrpr (003).
+// firewall integration (ConfigureAVFirewallException), which is not here. Compiled into natvwrpr.
 // It keeps the firewall exceptions it was asked for in the file $BACKEND_VAR/natvwrpr/av-firewall.txt
 // (var/ of the repository): a line "Inbound <local ports, e.g. 8530,8531>" and a line
 // "Outbound <host:port of the console>"; null ports remove both.

@@ -3,7 +3,7 @@
 // reached here, so a "sync" syncs nothing: it is a wu_sync_history row, seen alike by every program,
 // that stays in progress for BACKEND_SYNC_SECONDS seconds (environment; default 5) and then counts
 // as completed with its Notify flag pending for the download service. Chain-download requests are
-// recorded in pm_chain_download for the upstream server. Compiled into natvwrpr (003).
+// recorded in pm_chain_download for the upstream server. Compiled into natvwrpr.
 using System;
 using System.Threading;
 using MySqlConnector;

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Web.Administration, the IIS 7+ administration API (not on NuGet, no meaning
-// on Linux): ServerManager, Site, Binding and the binding collection, with only the members 004's
+// on Linux): ServerManager, Site, Binding and the binding collection, with only the members pmintsrv's
 // IIS7Manager calls. Compiled into pmintsrv. IIS keeps its sites in applicationHost.config; this
 // stand-in keeps each site's bindings in the file $BACKEND_VAR/iis/<site name>.bindings (var/ of the
 // repository), one "protocol,bindingInformation,certificate hash (hex),certificate store" per line.

@@ -1,5 +1,5 @@
 // Stand-in for the rest of the Windows Firewall type library (NetFwTypeLib, hnetcfg.dll) that
-// 004's CFwRuleManager uses beside INetFwMgr: plain declarations of only the members it calls.
+// pmintsrv's CFwRuleManager uses beside INetFwMgr: plain declarations of only the members it calls.
 // On Windows these are COM interfaces; here the firewall COM objects cannot be created, so
 // CFwRuleManager's calls fail and are logged, as they are wherever the firewall is missing.
 using System.Collections;

@@ -5,7 +5,7 @@ using MySqlConnector;
 using PMTypes;
 
 /// <summary>
-/// The members only pmintsrv (004) uses: sync history and filter changes, update metadata and
+/// The members only pmintsrv uses: sync history and filter changes, update metadata and
 /// EULAs, the console (EPS) and its licence, the sync schedule, the admin settings, and the
 /// download queue that DownloadProxy fills for the download service.
 /// </summary>

@@ -72,7 +72,7 @@ public class DecryptionKeys
 
 #region Helpers
 
-/// <summary>Trace levels of ModLogger (004, 008), passed to modlog.dll as uint.</summary>
+/// <summary>Trace levels of ModLogger (pmintsrv, pmdwnsrv), passed to modlog.dll as uint.</summary>
 public enum MOD_TRACE_LEVEL : uint
 {
     ERROR = 0,

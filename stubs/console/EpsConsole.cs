@@ -1,4 +1,4 @@
-// Stand-in for the management console (EPS) that pmintsrv (004) and the download service (008)
+// Stand-in for the management console (EPS) that pmintsrv and the download service (pmdwnsrv)
 // notify: an HTTP server on 127.0.0.1:<port> that accepts the console routes EPSWebProxy and
 // PMSWebProxy call (POST <any base path>/eps/v1/api/NotifyPatchDownloadApi, NotifyPMServerUninstallApi,
 // NotifyPatchSyncApi, NotifyEventApi), appends each request as one line "<path><TAB><body>" to

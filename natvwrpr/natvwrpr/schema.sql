@@ -1,7 +1,7 @@
 -- The Back end database (MariaDB): the tables DBProvider and the sync agent use.
 -- Table and column names come from PMLiterals where it names them; the rest are the plainest tables
 -- that serve the calls. GUIDs are CHAR(36), SHA-1 digests BINARY(20), all times UTC DATETIME (whole seconds).
--- Enum values stored as numbers are those of 005 PMTypes (noted per column).
+-- Enum values stored as numbers are those of PMTypes (noted per column).
 
 -- ---------------------------------------------------------------- configuration
 -- This server's configuration: exactly one row. Columns up to LstDrivdUpdtCreateTime are PMLiterals'.

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Windows service control manager call advapi32!SetServiceStatus, which the
- * download service (008 pmdwnsrv, PatchDownloadService.OnStart/OnStop) makes and which does not
+ * download service (pmdwnsrv, PatchDownloadService.OnStart/OnStop) makes and which does not
  * exist on Linux. Mono maps "advapi32.dll" to this library through the dllmap in pmdwnsrv.exe.config.
  * It records the state the service reports (SERVICE_STATUS.dwCurrentState: 1 stopped, 2 start
  * pending, 3 stop pending, 4 running) in the file named by PMDWNSRV_STATUS_FILE, when that is set.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PMTypes;
 
 /// <summary>
-/// The download service's (008 pmdwnsrv) members, and the download-queue reads and writes DownloadProxy makes.
+/// The download service's (pmdwnsrv) members, and the download-queue reads and writes DownloadProxy makes.
 /// </summary>
 public partial class DBProvider
 {

@@ -36,7 +36,7 @@ namespace Download.Tests
                 File.Delete(m_strLock);     // left by a killed run: mono-service would not start
             Db.Scalar("UPDATE wu_dss_config SET DownloadCheckMaxTimeout = 1");
             ProcessStartInfo Info = new ProcessStartInfo("mono-service",
-                "-l:" + m_strLock + " -d:" + (strBinDir ?? Path.Combine(Root, "008_PELVEMEX", "bin", "Release")) + " pmdwnsrv.exe") { UseShellExecute = false };
+                "-l:" + m_strLock + " -d:" + (strBinDir ?? Path.Combine(Root, "pmdwnsrv", "bin", "Release")) + " pmdwnsrv.exe") { UseShellExecute = false };
             Info.EnvironmentVariables["PMDWNSRV_STATUS_FILE"] = m_strStatus;
             Process.Start(Info).WaitForExit();
             // mono-service catches SIGTERM (SigCgt bit 15) only once OnStart has returned.
@@ -102,7 +102,7 @@ namespace Download.Tests
 
         public RelayedDatabase()
         {
-            string strBuild = Path.Combine(DownloadService.Root, "008_PELVEMEX", "bin", "Release");
+            string strBuild = Path.Combine(DownloadService.Root, "pmdwnsrv", "bin", "Release");
             Directory.CreateDirectory(BinDir);
             foreach (string strFile in Directory.GetFiles(strBuild))
                 File.Copy(strFile, Path.Combine(BinDir, Path.GetFileName(strFile)));

@@ -261,7 +261,7 @@ namespace pmdwnsrv
         /// returns without SetNotifyComplete. DATA_NOT_FOUND only logs and leaves the digests
         /// alone. Any other code, success or failure, ends with SetNotifyComplete.
         /// </summary>
-        private void DoDownoadUsingDigest(byte[][] arrDigestsToDownload, out uint uiErrorCode)
+        private void DoDownloadUsingDigest(byte[][] arrDigestsToDownload, out uint uiErrorCode)
         {
             if (arrDigestsToDownload == null)
             {
@@ -337,7 +337,7 @@ namespace pmdwnsrv
         /// included. It is false on null input, after a successful chain-download handoff, and on
         /// DATA_NOT_FOUND.
         /// </summary>
-        private void DoDownoadUsingUpdateId(UpdateIdentity UpdateIdToDownload, out uint uiErrorCode, out bool bNeedNotifyEPS)
+        private void DoDownloadUsingUpdateId(UpdateIdentity UpdateIdToDownload, out uint uiErrorCode, out bool bNeedNotifyEPS)
         {
             bNeedNotifyEPS = false;
             if (UpdateIdToDownload == null)
@@ -499,7 +499,7 @@ namespace pmdwnsrv
                     if (res is UpdateIdentity)
                     {
                         UpdateIdentity UpdateIdToDownload = (UpdateIdentity)res;
-                        DoDownoadUsingUpdateId(UpdateIdToDownload, out uiErrorCode, out bNotifyEPS);
+                        DoDownloadUsingUpdateId(UpdateIdToDownload, out uiErrorCode, out bNotifyEPS);
                         if (bNotifyEPS)
                         {
                             UpdateDownloadStatus[] DownloadResults = new UpdateDownloadStatus[1];
@@ -512,7 +512,7 @@ namespace pmdwnsrv
                     else if (res is byte[][])
                     {
                         byte[][] arrDigestsToDownload = (byte[][])res;
-                        DoDownoadUsingDigest(arrDigestsToDownload, out uiErrorCode);
+                        DoDownloadUsingDigest(arrDigestsToDownload, out uiErrorCode);
                     }
                 }
                 catch (Exception e)

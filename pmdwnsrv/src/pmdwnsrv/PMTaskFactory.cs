@@ -689,7 +689,7 @@ namespace pmdwnsrv
         /// </summary>
         private void NotifyPMEventsToEPS()
         {
-            int success = 0;
+            int iSyncId = 0;
             uint uiErrorCode = 0;
             DateTime lastTime = DateTime.Now;
             int iCount = 0;
@@ -717,11 +717,11 @@ namespace pmdwnsrv
                         // The notified flag is written only after NotifySyncCompleted returns
                         // true. A failed notify is tried again while GetSyncNotifyPending still
                         // reports it pending.
-                        if (db.GetSyncNotifyPending(ref success, ref uiErrorCode) == true)
+                        if (db.GetSyncNotifyPending(ref iSyncId, ref uiErrorCode) == true)
                         {
                             if (PMSWebProxy.NotifySyncCompleted() == true)
                             {
-                                if (db.SetSyncNotified(success) == false)
+                                if (db.SetSyncNotified(iSyncId) == false)
                                 {
                                     ModLogger.WriteLog(MOD_TRACE_LEVEL.INFO,
                                         "Failed to set sync event notified flag in database.");

@@ -683,33 +683,33 @@ namespace pmdwnsrv
         private static readonly int SMALL_WAIT_TIMEOUT = 5;
 
         /// <summary>
-        /// lastTime starts 10 minutes in the past, so events are checked on the first pass. After a
-        /// successful pass lastTime does not move and events are checked every pass. Only an
+        /// dtNextCheck starts 10 minutes in the past, so events are checked on the first pass. After a
+        /// successful pass dtNextCheck does not move and events are checked every pass. Only an
         /// exception pushes the next check 10 minutes ahead, for example from 12:00 to 12:10.
         /// </summary>
         private void NotifyPMEventsToEPS()
         {
             int iSyncId = 0;
             uint uiErrorCode = 0;
-            DateTime lastTime = DateTime.Now;
+            DateTime dtNextCheck = DateTime.Now;
             int iCount = 0;
 
             TimeSpan tsSchedule = new TimeSpan(0,10,0);
-            lastTime = lastTime.Subtract(tsSchedule);
+            dtNextCheck = dtNextCheck.Subtract(tsSchedule);
             do
             {
                 try
                 {
                     try
                     {
-                        if (DateTime.Compare(lastTime, DateTime.Now) < 0)
+                        if (DateTime.Compare(dtNextCheck, DateTime.Now) < 0)
                         {
                             NotifyEventsIfAny();
                         }
                     }
                     catch
                     {
-                        lastTime = DateTime.Now.Add(tsSchedule);
+                        dtNextCheck = DateTime.Now.Add(tsSchedule);
                     }
 
                     using (DBProvider db = new DBProvider())

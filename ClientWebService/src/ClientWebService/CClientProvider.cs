@@ -317,9 +317,9 @@ namespace ClientWebService
                     // group elements belonging to the same and grouping under the same index
                     if (!andGroupsMapping.ContainsKey(indexOfGroup))
                     {
-                        List<Guid> l = new List<Guid>();
-                        l.Add(requestedCategories[iIndex].CategoryId);
-                        andGroupsMapping.Add(indexOfGroup, l);
+                        List<Guid> ltGroupCategoryIds = new List<Guid>();
+                        ltGroupCategoryIds.Add(requestedCategories[iIndex].CategoryId);
+                        andGroupsMapping.Add(indexOfGroup, ltGroupCategoryIds);
                     }
                     else
                     {
@@ -624,7 +624,7 @@ namespace ClientWebService
             UInt32 dwError = 0;
             byte[] newCookieBuffer;
             ERROR_CODE ecErrorCode;
-            string strSimUpdateCacheFilePath;
+            string strPMConfigIniPath;
             bool bIsWUSyncInProgress = false;
             CookieHandler newCookieHandler, cookieHandler;
             UpdateInfo[] updtInfo;
@@ -699,9 +699,9 @@ namespace ClientWebService
                         SoapFault.ThrowSoapFault(ecErrorCode, "Failed to get last sync history.");
                     }
 
-                    using (SyncAgentProxy SyncAgentProxy = new SyncAgentProxy())
+                    using (SyncAgentProxy syncAgentProxy = new SyncAgentProxy())
                     {
-                        if (false == SyncAgentProxy.IsWUSyncInProgress(out bIsWUSyncInProgress, out dwError))
+                        if (false == syncAgentProxy.IsWUSyncInProgress(out bIsWUSyncInProgress, out dwError))
                         {
                             SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_INTERNAL,
                                 "Failed to check sync in progress.");
@@ -896,13 +896,13 @@ namespace ClientWebService
                 sInfo.NewCookie.EncryptedData = newCookieBuffer;
                 sInfo.NewCookie.Expiration = newCookieHandler.ExpiryTime;
 
-                strSimUpdateCacheFilePath = PELVEMEX.Common.Common.GetPMServerPath();
-                strSimUpdateCacheFilePath += PRT_PM_CONFIG_INI;
+                strPMConfigIniPath = PELVEMEX.Common.Common.GetPMServerPath();
+                strPMConfigIniPath += PRT_PM_CONFIG_INI;
                 // With SCAN_METHOD/by_sync_filters set to 1 in pmconfig.ini, the out-of-scope list
                 // is replaced by the database's filter-based computation. A failed computation is a
                 // fault, and a null result keeps the earlier list.
                 if ((uint)1 ==
-                    PELVEMEX.Common.Common.ReadIniFileSectionInt(PRT_SCAN_METHOD, PRT_BY_SYNC_FILTERS, 0, strSimUpdateCacheFilePath))
+                    PELVEMEX.Common.Common.ReadIniFileSectionInt(PRT_SCAN_METHOD, PRT_BY_SYNC_FILTERS, 0, strPMConfigIniPath))
                 {
                     using (CDBReader DBAccess = new CDBReader())
                     {
@@ -962,18 +962,18 @@ namespace ClientWebService
                 return true;
             }
 
-            int[] intRevId;
+            int[] iarrRevIds;
             if (null == parameters.InstalledNonLeafUpdateIDs)
             {
-                intRevId = parameters.OtherCachedUpdateIDs;
+                iarrRevIds = parameters.OtherCachedUpdateIDs;
             }
             else if (null == parameters.OtherCachedUpdateIDs)
             {
-                intRevId = parameters.InstalledNonLeafUpdateIDs;
+                iarrRevIds = parameters.InstalledNonLeafUpdateIDs;
             }
             else
             {
-                intRevId = (parameters.InstalledNonLeafUpdateIDs.Concat(parameters.OtherCachedUpdateIDs)).ToArray();
+                iarrRevIds = (parameters.InstalledNonLeafUpdateIDs.Concat(parameters.OtherCachedUpdateIDs)).ToArray();
             }
 
             // The client time was not changed need not to check the out of scope revisions.
@@ -987,7 +987,7 @@ namespace ClientWebService
 
             using (CDBReader DBAccess = new CDBReader())
             {
-                if (false == DBAccess.GetChangedRevisions(ClientLastSyncTime, intRevId,
+                if (false == DBAccess.GetChangedRevisions(ClientLastSyncTime, iarrRevIds,
                     out ltChangedRevIds, out ecErrorCode))
                 {
                     SoapFault.ThrowSoapFault(ecErrorCode,

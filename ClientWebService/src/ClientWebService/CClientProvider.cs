@@ -180,7 +180,7 @@ namespace ClientWebService
                 CookieHandler cookieHandler = CookieHandler.DeserializCookieData(authCookies[authCookies.Length - 1].CookieData);
 
                 byte[] buffer;
-                cookieHandler.ClientProtocolVersion = protocolVersion.ToString();
+                cookieHandler.ClientProtocolVersion = protocolVersion;
                 cookieHandler.CookiesType = COOKIE_TYPE.COOKIETYPE_COOKIE;
                 if (cookieHandler.RefreshCookie() == false)
                 {
@@ -639,8 +639,7 @@ namespace ClientWebService
             // them. HttpContext can be null outside an ASP.NET request.
             if (null != HttpContext.Current)
             {
-                HttpContext context = HttpContext.Current;
-                context.Response.Cache.SetCacheability(HttpCacheability.NoCache);
+                HttpContext.Current.Response.Cache.SetCacheability(HttpCacheability.NoCache);
             }
 
             try

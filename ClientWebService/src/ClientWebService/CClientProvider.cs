@@ -17,7 +17,7 @@ using PELVEMEX.DB;
 namespace ClientWebService
 {
     /// <summary>
-    /// Composes the responses for the client and simple-auth web methods from the database and the
+    /// Composes the responses for the client web methods from the database and the
     /// client cookie. Every public Compose method turns a PMDBConnExceedException into an HTTP 503
     /// and returns null. It rethrows SoapException and FaultException as they are and wraps any
     /// other exception in an internal-error SOAP fault.
@@ -64,8 +64,7 @@ namespace ClientWebService
                     ms_iMaxExtendedUpdatesPerRequest = stcConfig.iMaxExtendedUpdatesPerRequest;
                     ms_IsRegRequired = stcConfig.bIsRegRequired;
                     ms_verDssProtocol = stcConfig.verServerProtocol;
-                    // A successful read ends the retry loop. Without this break the settings would
-                    // be read 180 times.
+                    // A successful read ends the retry loop.
                     break;
                 }
                 catch (PMDBConnExceedException)
@@ -797,8 +796,7 @@ namespace ClientWebService
                             }
                         }
 
-                        // Add the derived update from the putout of scope revisions to the rest of
-                        // the derrived updates.
+                        // Append the cached revisions left over from the earlier page to the recomputed ones.
                         if (null != ltNewRevIds &&
                             0 != ltNewRevIds.Count)
                         {
@@ -824,10 +822,10 @@ namespace ClientWebService
                     // rest become the new cache.
                     if (null != ltPreCachedUpdtIds && 0 != ltPreCachedUpdtIds.Count)
                     {
-                        // The number of updates in p_ltPreCachedUpdtIds could be greater than
+                        // The number of updates in ltPreCachedUpdtIds could be greater than
                         // ms_iMaxUpdatesPerRequest. The GetLtdUpdtCoreInfoReturnRemaining will
                         // return the remaining revision ids that are not part of the return
-                        // "p_ptUpdateCore" array.
+                        // "updtInfo" array.
                         if (false == DBAccess.GetLtdUpdtCoreInfoReturnRemaining(ltPreCachedUpdtIds, eCurSyncType,
                             out updtInfo, out ltRemainingIds, out ecErrorCode))
                         {

@@ -563,12 +563,12 @@ namespace PELVEMEX.DB
 
                 // First try to get in cache
 
-                object strCachedValue = ms_DataCache.htAuthSrvURL[strPluginId];
+                object objCachedUrl = ms_DataCache.htAuthSrvURL[strPluginId];
                 // A null value counts as a miss, so a null URL read from the database is fetched
                 // again on every call.
-                if (null != strCachedValue)
+                if (null != objCachedUrl)
                 {
-                    strServiceUrl = (string)strCachedValue;
+                    strServiceUrl = (string)objCachedUrl;
                     ErrorCode = ERROR_CODE.ERROR_PELVEMEX_SUCCESS;
                     return true;
                 }
@@ -625,7 +625,7 @@ namespace PELVEMEX.DB
 
         /// <summary>
         /// Get the UpdtCoreInfo (XML) from the DataCache or database and return UpdtCoreInfo for
-        /// as much updatesupdates as possible from <paramref name="ltUpdtRevIds"/>
+        /// as many updates as possible from <paramref name="ltUpdtRevIds"/>
         /// and return remaining updates in, <paramref name="ltRemainingRevIds"/>
         /// This may be useful to serve updates payload-wise in smaller chunks
         /// </summary>
@@ -651,7 +651,7 @@ namespace PELVEMEX.DB
                 for (int i = 0; i < ltUpdtRevIds.Count; ++i)
                 {
                     int iRevId = ltUpdtRevIds[i];
-                    object this_UpdateInfo = null;
+                    object objCachedUpdateInfo = null;
 
                     // If the cache lock cannot be acquired within the timeout, the cache is
                     // skipped for this revision and it is served from the database instead.
@@ -662,7 +662,7 @@ namespace PELVEMEX.DB
                         {
                             // Cache keys are "CIC" plus the revision id, for example 42 becomes
                             // "CIC42"; reads and writes must use the same form.
-                            this_UpdateInfo = ms_DataCache.CoreInfoCache["CIC" + iRevId.ToString()];
+                            objCachedUpdateInfo = ms_DataCache.CoreInfoCache["CIC" + iRevId.ToString()];
                         }
                         finally
                         {
@@ -674,10 +674,10 @@ namespace PELVEMEX.DB
                     // The size is checked before adding, so an item is taken while the sum is at
                     // most the cap. Example: at 900,000 an item of 300,000 is still added,
                     // reaching 1,200,000; later cached items are then handled like uncached ones.
-                    if (this_UpdateInfo != null && ltLocUpdateInfoSize <= MAX_ALLOWED_XML_SIZE)
+                    if (objCachedUpdateInfo != null && ltLocUpdateInfoSize <= MAX_ALLOWED_XML_SIZE)
                     {
-                        ltLocUpdateInfos.Add((PMTypes.UpdateInfo)this_UpdateInfo);
-                        ltLocUpdateInfoSize += ((PMTypes.UpdateInfo)this_UpdateInfo).Xml.Length;
+                        ltLocUpdateInfos.Add((PMTypes.UpdateInfo)objCachedUpdateInfo);
+                        ltLocUpdateInfoSize += ((PMTypes.UpdateInfo)objCachedUpdateInfo).Xml.Length;
                     }
                     else 
                     {
@@ -786,7 +786,7 @@ namespace PELVEMEX.DB
                 for (int i = 0; i < ltUpdtRevIds.Count; ++i)
                 {
                     int iRevId = ltUpdtRevIds[i];
-                    object this_UpdateInfo = null;
+                    object objCachedUpdateInfo = null;
 
                     // If the cache lock cannot be acquired within the timeout, the cache is
                     // skipped for this revision and it is served from the database instead.
@@ -795,7 +795,7 @@ namespace PELVEMEX.DB
                         ms_DataCache.LockCoreInfo.AcquireReaderLock(TIMEOUT_30_SEC);
                         try
                         {
-                            this_UpdateInfo = ms_DataCache.CoreInfoCache["CIC" + iRevId.ToString()];
+                            objCachedUpdateInfo = ms_DataCache.CoreInfoCache["CIC" + iRevId.ToString()];
                         }
                         finally
                         {
@@ -804,9 +804,9 @@ namespace PELVEMEX.DB
                     }
                     catch (ApplicationException) { }
 
-                    if (this_UpdateInfo != null)
+                    if (objCachedUpdateInfo != null)
                     {
-                        ltLocUpdateInfos.Add((PMTypes.UpdateInfo)this_UpdateInfo);
+                        ltLocUpdateInfos.Add((PMTypes.UpdateInfo)objCachedUpdateInfo);
                     }
                     else
                     {

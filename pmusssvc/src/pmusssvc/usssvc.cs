@@ -148,8 +148,8 @@ namespace pmusssvc
 			}
 			catch (Exception e)
 			{
-				// SoapExceptions from validation pass through unchanged. Other errors, such as a
-				// failed language query, become a generic fault.
+				// SoapExceptions from validation and the database reads pass through unchanged.
+				// Other errors, such as an unparsable anchor, become a generic fault.
 				if (e.GetType() != typeof(SoapException))
 				{
 					SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INTERNAL_SERVER_ERROR, "Internal server error.");
@@ -285,8 +285,8 @@ namespace pmusssvc
 		private static int iMaxUpdatesPerRequest = -1;
 		/// <summary>
 		/// -1 means the value has not been loaded yet. The first read loads all limits from the
-		/// database. If that load fails, the field stays -1, and every later read queries the
-		/// database again and returns -1 until a load succeeds.
+		/// database. If that load fails, a SOAP fault is raised and the field stays -1, so the
+		/// next read queries the database again.
 		/// </summary>
 		public static int MAX_UPDATES_PER_REQUEST
 		{
@@ -749,7 +749,7 @@ namespace pmusssvc
 			configData.LazySync = true;
 			configData.ServerHostsPsfFiles = false;
 			// Reading these properties may trigger the database load in ServerConfig. If that load
-			// failed, the client receives -1 for every limit.
+			// fails, its SOAP fault reaches the client and no configuration data is returned.
 			configData.MaxNumberOfUpdatesPerRequest = ServerConfig.MAX_UPDATES_PER_REQUEST;
 			configData.ProtocolVersion = ServerConfig.SERVER_SERVER_PROTOCOL_VERSION;
 			configData.MaxNumberOfComputerIdsInRequest = ServerConfig.MAX_NUMBER_OF_COMPUTER_IDS_IN_REQUEST_FIELD;

@@ -176,7 +176,7 @@ namespace pmusssvc
 		{
 			try
 			{
-				return GetGetRevisionIdListImpl.GetRevisionIdList(cookie, filter);
+				return GetRevisionIdListImpl.GetRevisionIdList(cookie, filter);
 			}
 			catch (Exception e)
 			{
@@ -854,11 +854,11 @@ namespace pmusssvc
 	}
 	#endregion
 
-	#region GetGetRevisionIdListImpl
+	#region GetRevisionIdListImpl
 	/// <summary>
 	/// Contains methods to handle the GetRevisionIdList call.
 	/// </summary>
-	internal class GetGetRevisionIdListImpl
+	internal class GetRevisionIdListImpl
 	{
 		#region Data_Members
 

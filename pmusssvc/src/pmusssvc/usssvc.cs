@@ -818,11 +818,11 @@ namespace pmusssvc
 			Version clientProtocolVersion;
 			// Decode and validation failures both surface as invalid-cookie faults. Parsing the
 			// protocol version below depends on this step having succeeded.
-			CookieHandler Cookie = null;
+			CookieHandler cookieHandler = null;
 			try
 			{
-				Cookie = CookieHandler.DeserializCookieData(cookie.EncryptedData);
-				if (!Cookie.ValidateUSSCookie(out errCode))
+				cookieHandler = CookieHandler.DeserializCookieData(cookie.EncryptedData);
+				if (!cookieHandler.ValidateUSSCookie(out errCode))
 				{
 					SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_COOKIE, "Error while validating cookie.");
 				}
@@ -837,7 +837,7 @@ namespace pmusssvc
 			{
                 // Cookies issued by GetCookie carry the client's protocol version. A missing or
                 // malformed value is reported as an invalid parameter.
-                clientProtocolVersion = new System.Version(Cookie.ClientProtocolVersion);
+                clientProtocolVersion = new System.Version(cookieHandler.ClientProtocolVersion);
 			}
 			catch 
 			{
@@ -1001,8 +1001,8 @@ namespace pmusssvc
 			// Unlike GetConfigData, a cookie that fails to decode is not caught here. That
 			// exception reaches the web method and is reported as an internal server error, not as
 			// an invalid cookie.
-			CookieHandler Cookie = CookieHandler.DeserializCookieData(cookie.EncryptedData);
-			if (!Cookie.ValidateUSSCookie(out errCode))
+			CookieHandler cookieHandler = CookieHandler.DeserializCookieData(cookie.EncryptedData);
+			if (!cookieHandler.ValidateUSSCookie(out errCode))
 			{
 				SoapFault.ThrowSoapFault(ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_COOKIE, "PELVEMEX: Cookie validation failed");
 			}

@@ -782,7 +782,7 @@ namespace pmusssvc
 
 				if (!dbProvider.GetAllLanguages(dtTemp, out LanguagesArray, out errorCode))
 				{
-					SoapFault.ThrowSoapFault((ERROR_CODE)errorCode, "PELVEMEX: Internal server error.");
+					SoapFault.ThrowSoapFault((ERROR_CODE)errorCode, STR_INTERNAL_SERVER_ERR);
 				}
 			}
 

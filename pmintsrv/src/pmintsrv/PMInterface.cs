@@ -120,8 +120,8 @@ namespace pmintsrv
 
                     // The change anchor from the client is a time_t in seconds, converted to a
                     // DateTime for the database query.
-                    DateTime MetaSyncFilterChnageAnchor = PMUtility.time_t2DateTime(ChangeAnchor);
-                    if (!DbObj.IsNewSyncFilterAvailable(out bIsNewFilterAvail, MetaSyncFilterChnageAnchor))
+                    DateTime MetaSyncFilterChangeAnchor = PMUtility.time_t2DateTime(ChangeAnchor);
+                    if (!DbObj.IsNewSyncFilterAvailable(out bIsNewFilterAvail, MetaSyncFilterChangeAnchor))
                     {
                         FaultHandler.ThrowFault(ERROR_CODE.ERROR_PELVEMEX_INTERNAL);
                     }
@@ -2074,7 +2074,7 @@ namespace pmintsrv
                     // Status 1029 from the SSL port lookup is swallowed so that the HTTP port
                     // alone is still configured; any other fault status is rethrown and ends in
                     // the outer catch, which returns false.
-                    if (1029 != ex.Detail.Status)
+                    if ((UInt32)ERROR_CODE.ERROR_PELVEMEX_SSL_NOT_SUPPORTED != ex.Detail.Status)
                     {
                         // SSL not enabled, ignore the error
                         // rethrow exception in other cases.
@@ -2129,11 +2129,11 @@ namespace pmintsrv
             UInt32 uiErrCode;
             try
             {
-                using (CNatvWrpr Inst5 = new CNatvWrpr())
+                using (CNatvWrpr Inst = new CNatvWrpr())
                 {
                     // Passing null ports to the firewall call is the way this method asks for the
                     // exception list to be removed and the change announced.
-                    Inst5.ConfigureAVFirewallException(null, false, out uiErrCode);
+                    Inst.ConfigureAVFirewallException(null, false, out uiErrCode);
                     // A status equal to ERROR_SYRIZA_NATV_ENTERPRISE is not logged; every other
                     // status, including zero, is logged as a failure. Exceptions are swallowed, so
                     // removing client info never fails because of the firewall.

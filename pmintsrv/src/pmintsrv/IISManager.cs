@@ -26,18 +26,18 @@ namespace pmintsrv
         /// </summary>
         public static Version GetIISVersion()
         {
-            int num;
-            int num2;
+            int iMajorVersion;
+            int iMinorVersion;
             using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(PATH_REG_IIS, false))
             {
                 if (registryKey != null)
                 {
                     // -1 marks an absent value.
-                    num = (int)registryKey.GetValue("MajorVersion", -1);
-                    num2 = (int)registryKey.GetValue("MinorVersion", -1);
-                    if ((num != -1) && (num2 != -1))
+                    iMajorVersion = (int)registryKey.GetValue("MajorVersion", -1);
+                    iMinorVersion = (int)registryKey.GetValue("MinorVersion", -1);
+                    if ((iMajorVersion != -1) && (iMinorVersion != -1))
                     {
-                        return new Version(num, num2);
+                        return new Version(iMajorVersion, iMinorVersion);
                     }
                 }
                 return new Version(0, 0);

@@ -16,24 +16,24 @@ namespace pmintsrv
         private static readonly string REG_VALUE_OLD_PORT = "OldPort";
         private static readonly string FIREWALL_RULE_SSL = "Patch Management Server - SSL";
         private static readonly string FIREWALL_RULE_HTTP = "Patch Management Server - HTTP";
-        private IISManager m_IiisManager;
+        private IISManager m_IISManager;
 
         public IISHandler()
         {
-            Version iISVersion = IISManager.GetIISVersion();
+            Version IISVersion = IISManager.GetIISVersion();
             // A missing InetStp key yields version 0.0, so a machine without IIS also fails here.
-            if (iISVersion < new Version(5, 1))
+            if (IISVersion < new Version(5, 1))
             {
-                throw new Exception("Unsupported IIS version : " + iISVersion.ToString());
+                throw new Exception("Unsupported IIS version : " + IISVersion.ToString());
             }
             // Versions 5.1 through 6.x take the IIS6 path, and 7 or later takes the IIS7 path.
-            if (iISVersion.Major < 7)
+            if (IISVersion.Major < 7)
             {
-                this.m_IiisManager = new IIS6Manager();
+                this.m_IISManager = new IIS6Manager();
             }
             else
             {
-                this.m_IiisManager = new IIS7Manager();
+                this.m_IISManager = new IIS7Manager();
             }
         }
 
@@ -48,32 +48,32 @@ namespace pmintsrv
         /// absent. Looks under LocalMachine first and falls back to CurrentUser, and throws when
         /// neither has the application key.
         /// </summary>
-        public PortBinding GetOldPortBindingFromResistry()
+        public PortBinding GetOldPortBindingFromRegistry()
         {
-            object valuex;
+            object objValue;
             PortBinding portBinding = new PortBinding();
-            RegistryKey localMachine = Registry.LocalMachine.OpenSubKey(Common.KEY_PM_APP_PATH, false);
-            if (localMachine == null)
+            RegistryKey appPathKey = Registry.LocalMachine.OpenSubKey(Common.KEY_PM_APP_PATH, false);
+            if (appPathKey == null)
             {
-                localMachine = Registry.CurrentUser.OpenSubKey(Common.KEY_PM_APP_PATH, false);
-                if (localMachine == null)
+                appPathKey = Registry.CurrentUser.OpenSubKey(Common.KEY_PM_APP_PATH, false);
+                if (appPathKey == null)
                     throw new Exception("Patch Management is not installed.");
             }
-            using (localMachine)
+            using (appPathKey)
             {
-                valuex = localMachine.GetValue(REG_VALUE_OLD_PORT);
-                if (valuex == null)
+                objValue = appPathKey.GetValue(REG_VALUE_OLD_PORT);
+                if (objValue == null)
                 {
                     return null;
                 }
-                portBinding.ServicePort = Convert.ToInt32(valuex);
-                valuex = localMachine.GetValue(REG_VALUE_OLD_ISSSL);
-                if (valuex == null)
+                portBinding.ServicePort = Convert.ToInt32(objValue);
+                objValue = appPathKey.GetValue(REG_VALUE_OLD_ISSSL);
+                if (objValue == null)
                 {
                     return null;
                 }
                 // The flag is stored as a DWORD, so 1 reads back as true and 0 as false.
-                portBinding.SSLEnabled = Convert.ToBoolean(valuex);
+                portBinding.SSLEnabled = Convert.ToBoolean(objValue);
                 return portBinding;
             }
         }
@@ -84,36 +84,36 @@ namespace pmintsrv
         /// </summary>
         private void RemoveOldPortBindingFromRegistry()
         {
-            RegistryKey localMachine = Registry.LocalMachine.OpenSubKey(Common.KEY_PM_APP_PATH, true);
-            if (localMachine == null)
+            RegistryKey appPathKey = Registry.LocalMachine.OpenSubKey(Common.KEY_PM_APP_PATH, true);
+            if (appPathKey == null)
             {
-                localMachine = Registry.CurrentUser.OpenSubKey(Common.KEY_PM_APP_PATH, true);
-                if (localMachine == null)
+                appPathKey = Registry.CurrentUser.OpenSubKey(Common.KEY_PM_APP_PATH, true);
+                if (appPathKey == null)
                     throw new Exception("Patch Management is not installed.");
             }
-            using (localMachine)
+            using (appPathKey)
             {
-                localMachine.DeleteValue(REG_VALUE_OLD_ISSSL);
-                localMachine.DeleteValue(REG_VALUE_OLD_PORT);
+                appPathKey.DeleteValue(REG_VALUE_OLD_ISSSL);
+                appPathKey.DeleteValue(REG_VALUE_OLD_PORT);
             }
         }
 
         /// <summary>
         /// Overwrites any earlier record, so only the most recent previous port is kept.
         /// </summary>
-        private void SaveOldPortBindingToResistry(int iOldPort, bool bIsSSLEnabled)
+        private void SaveOldPortBindingToRegistry(int iOldPort, bool bIsSSLEnabled)
         {
-            RegistryKey localMachine = Registry.LocalMachine.OpenSubKey(Common.KEY_PM_APP_PATH, true);
-            if (localMachine == null)
+            RegistryKey appPathKey = Registry.LocalMachine.OpenSubKey(Common.KEY_PM_APP_PATH, true);
+            if (appPathKey == null)
             {
-                localMachine = Registry.CurrentUser.OpenSubKey(Common.KEY_PM_APP_PATH, true);
-                if (localMachine == null)
+                appPathKey = Registry.CurrentUser.OpenSubKey(Common.KEY_PM_APP_PATH, true);
+                if (appPathKey == null)
                     throw new Exception("Patch Management is not installed.");
             }
-            using (localMachine)
+            using (appPathKey)
             {
-                localMachine.SetValue(REG_VALUE_OLD_PORT, iOldPort, RegistryValueKind.DWord);
-                localMachine.SetValue(REG_VALUE_OLD_ISSSL, bIsSSLEnabled, RegistryValueKind.DWord);
+                appPathKey.SetValue(REG_VALUE_OLD_PORT, iOldPort, RegistryValueKind.DWord);
+                appPathKey.SetValue(REG_VALUE_OLD_ISSSL, bIsSSLEnabled, RegistryValueKind.DWord);
             }
         }
         #endregion
@@ -122,8 +122,8 @@ namespace pmintsrv
         {
             // Read before the new binding is added, so the saved port is the one in use before the
             // change.
-            int currentPort = this.m_IiisManager.GetCurrentPort(bIsSSLEnabled);
-            this.m_IiisManager.AddPMSiteBinding(iPortNum, bIsSSLEnabled);
+            int currentPort = this.m_IISManager.GetCurrentPort(bIsSSLEnabled);
+            this.m_IISManager.AddPMSiteBinding(iPortNum, bIsSSLEnabled);
 
             // A firewall failure is only logged, and the new binding stays in place.
             if (bIsSSLEnabled)
@@ -141,7 +141,7 @@ namespace pmintsrv
                 }
             }
             // Saved last, so if IIS throws, no record is written and a later removal does nothing.
-            this.SaveOldPortBindingToResistry(currentPort, bIsSSLEnabled);
+            this.SaveOldPortBindingToRegistry(currentPort, bIsSSLEnabled);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace pmintsrv
         /// </summary>
         public void RemovePMSiteBinding()
         {
-            PortBinding binding = this.GetOldPortBindingFromResistry();
+            PortBinding binding = this.GetOldPortBindingFromRegistry();
             if (binding != null)
             {
                 if (binding.SSLEnabled)
@@ -158,7 +158,7 @@ namespace pmintsrv
 
                     try
                     {
-                        this.m_IiisManager.RemovePMSiteBinding(binding.ServicePort, binding.SSLEnabled);
+                        this.m_IISManager.RemovePMSiteBinding(binding.ServicePort, binding.SSLEnabled);
                     }
                     catch(Exception exp)
                     {
@@ -187,7 +187,7 @@ namespace pmintsrv
                 {
                     try
                     {
-                        this.m_IiisManager.RemovePMSiteBinding(binding.ServicePort, binding.SSLEnabled);
+                        this.m_IISManager.RemovePMSiteBinding(binding.ServicePort, binding.SSLEnabled);
                     }
                     catch(Exception exp)
                     {
@@ -213,7 +213,7 @@ namespace pmintsrv
 
         public int GetCurrentPort(bool bNeedSSLPort)
         {
-            return this.m_IiisManager.GetCurrentPort(bNeedSSLPort);
+            return this.m_IISManager.GetCurrentPort(bNeedSSLPort);
         }
     }
 }

@@ -497,7 +497,7 @@ namespace pmintsrv
             try
             {
                 IISHandler oIis = new IISHandler();
-                OldPortBinding = oIis.GetOldPortBindingFromResistry();
+                OldPortBinding = oIis.GetOldPortBindingFromRegistry();
                 // A binding is removed only when an old port binding was recorded in the registry;
                 // otherwise this step does nothing.
                 if (OldPortBinding != null)

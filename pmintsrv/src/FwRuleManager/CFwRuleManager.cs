@@ -83,7 +83,6 @@ namespace FwRuleManager
         private static bool IsApplicationInExceptionList(string strFirewallRuleTitle) 
         {
 			INetFwRule existingRule;
-			ArrayList alReturnResult = new ArrayList();
 
 			if (string.IsNullOrEmpty(strFirewallRuleTitle))
 			{
@@ -380,7 +379,7 @@ namespace FwRuleManager
 				}
 
 				Type objFwPolicyType2 = Type.GetTypeFromProgID(cstrProgramIDFirewallRules);
-				if ((Type)null == objFwPolicyType2)
+				if (null == objFwPolicyType2)
 				{
 					return false;
 				}
@@ -556,7 +555,7 @@ namespace FwRuleManager
 
 
 				Type progType = Type.GetTypeFromProgID(cstrProgramIDOpenPort);
-				if((Type)null == progType)
+				if(null == progType)
 				{
 					return false;
 				}
@@ -640,14 +639,14 @@ namespace FwRuleManager
 					{
 						// A failure to remove the TCP entry is ignored. A failure to remove the
 						// UDP entry ends the method with false.
-						oOpenedPorts.Remove((int)oFwOpenedPort.Port , NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP);
+						oOpenedPorts.Remove(oFwOpenedPort.Port , NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP);
 					}
 					catch(Exception ex)
 					{
 					}
 					try
 					{
-						oOpenedPorts.Remove((int)oFwOpenedPort.Port , NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP);
+						oOpenedPorts.Remove(oFwOpenedPort.Port , NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP);
 					}
 					catch(Exception ex)
 					{

@@ -378,13 +378,13 @@ namespace FwRuleManager
 
 				}
 
-				Type objFwPolicyType2 = Type.GetTypeFromProgID(cstrProgramIDFirewallRules);
-				if (null == objFwPolicyType2)
+				Type objFwRuleType = Type.GetTypeFromProgID(cstrProgramIDFirewallRules);
+				if (null == objFwRuleType)
 				{
 					return false;
 				}
 
-				INetFwRule TCPrule = (INetFwRule)Activator.CreateInstance(objFwPolicyType2);
+				INetFwRule TCPrule = (INetFwRule)Activator.CreateInstance(objFwRuleType);
 
 	            // Configure the rule for PELVEMEX communication
 	            // using the application executable and path, the provided ports
@@ -415,7 +415,7 @@ namespace FwRuleManager
 				}
 				  
 
-	            INetFwRule UDPrule = (INetFwRule)Activator.CreateInstance(objFwPolicyType2);
+	            INetFwRule UDPrule = (INetFwRule)Activator.CreateInstance(objFwRuleType);
 
 	            // Configure the rule for PELVEMEX communication
 	            // using the application executable and path, the provided ports
@@ -468,12 +468,12 @@ namespace FwRuleManager
 				INetFwPolicy2 fwPolicy = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID(cstrProgramIDFirewallPolicy));
 				// Counts matched rules. The scan stops after two, the TCP and UDP pair that
 				// AddPort creates.
-				Int32 ical = 0 ;
+				Int32 iMatchCount = 0 ;
 				
-				foreach(INetFwRule ins in fwPolicy.Rules)
+				foreach(INetFwRule fwRule in fwPolicy.Rules)
                 {
                     // A null entry ends the whole scan with false.
-                    if (ins == null)
+                    if (fwRule == null)
                     {
                         return false;
                     }
@@ -484,12 +484,12 @@ namespace FwRuleManager
 					{
 						// Titles compare case-insensitively. Ports compare as exact strings, so
 						// "80" matches 80 but a range or list containing 80 does not.
-						if((strFirewallPortTitle.ToLower() == ins.Name.ToLower() && ins.LocalPorts.Equals(iPortNumber.ToString())))
+						if((strFirewallPortTitle.ToLower() == fwRule.Name.ToLower() && fwRule.LocalPorts.Equals(iPortNumber.ToString())))
 						{
 							//Try to rename the firewallrule first in case if it still blocks the network access. 
 							try
 							{
-								ins.Name = cstrRenameFWRule;
+								fwRule.Name = cstrRenameFWRule;
 								fwPolicy.Rules.Remove(cstrRenameFWRule);
 							}
 							catch(Exception ex)
@@ -498,8 +498,8 @@ namespace FwRuleManager
 							}
 
 							// Counted even when the rename or removal threw.
-							ical++;
-							if(ical == 2)
+							iMatchCount++;
+							if(iMatchCount == 2)
 							{
 								break;
 							}
@@ -508,7 +508,7 @@ namespace FwRuleManager
                     else
                     {
 						
-						if (strFirewallPortTitle.ToLower() == ins.Name.ToLower())
+						if (strFirewallPortTitle.ToLower() == fwRule.Name.ToLower())
 						{
 							//Remove the firewallrule by its title. 
 							try

@@ -405,7 +405,7 @@ namespace pmintsrv
                             // the pulse expired.
                             TokenData = new token_request();
                             // Tokens restored by a pulse are counted under OS id 0.
-                            TokenData.uiOS_ID = 0;
+                            TokenData.uiOS_ID = m_cuiOS_ID_UNKNOWN;
                             TokenData.strIpAddr = strClientIpAddr;
                             if (false == AddToken(TokenData))
                             {

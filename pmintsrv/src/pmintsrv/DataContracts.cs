@@ -303,7 +303,7 @@ public class ip_addresses: System.Collections.ObjectModel.Collection<String>
         // Anchor text is "<AnchorTime>#<ServerIdentity>", UTF-8 encoded then Base64;
         // DeserializeFromBase64 splits on '#' and expects exactly two fields, so the delimiter
         // must stay in step with that parser.
-        string strMessage = AnchorTime.ToString() + FIELD_DELEMETER + ServerIdentity.ToString();
+        string strMessage = AnchorTime.ToString() + FIELD_DELIMITER + ServerIdentity.ToString();
         strReturn = Convert.ToBase64String( Encoding.UTF8.GetBytes( strMessage ) );
       }
       catch ( Exception )
@@ -365,9 +365,9 @@ public class ip_addresses: System.Collections.ObjectModel.Collection<String>
     }
 
     /// <summary>
-    /// Finheader field delimiter
+    /// Anchor field delimiter
     /// </summary>
-    static readonly String FIELD_DELEMETER = "#";
+    static readonly String FIELD_DELIMITER = "#";
 
     /// <summary>
     /// Time of last update received on front-end

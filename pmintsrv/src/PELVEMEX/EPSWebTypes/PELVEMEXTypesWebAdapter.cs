@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace PELVEMEX.EPSWebTypes
 {
     /**
-     * Class PatchForDown
+     * Class PatchForDownload
      * Holds the information on a single patch to be 
      * downloaded by a PatchManager
      */

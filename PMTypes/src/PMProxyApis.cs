@@ -522,10 +522,7 @@ namespace PMTypes
                     // new Guid(string) throws ArgumentNullException on null and FormatException on
                     // text it cannot parse. UpdateId is left unchanged when that happens. Braced,
                     // parenthesised and 32-digit forms are accepted as well as the hyphenated one.
-                    Guid temp = new Guid(value);
-                    // Only a successfully parsed value reaches the field, so UpdateId never holds
-                    // a half-parsed id.
-                    UpdateId = temp;
+                    UpdateId = new Guid(value);
                 }
             }
         }

@@ -490,8 +490,7 @@ namespace PMTypes
                 }
                 set
                 {
-                    Guid temp = new Guid(value);
-                    this.updateID = temp;
+                    this.updateID = new Guid(value);
                 }
             }
             public int RevisionNumber
@@ -540,8 +539,7 @@ namespace PMTypes
                 }
                 set
                 {
-                    Guid temp = new Guid(value);
-                    this.updateID = temp;
+                    this.updateID = new Guid(value);
                 }
             }
             public int RevisionNumber

@@ -517,8 +517,7 @@ namespace PMTypes {
                     return this.updateIDField.ToString();
                 }
                 set {
-                    Guid temp = new Guid(value);
-                    this.updateIDField = temp;
+                    this.updateIDField = new Guid(value);
                 }
             }
         }

@@ -36,8 +36,7 @@ namespace PELVEMEX.CookieHandler
             }
             set
             {
-                Guid tmpGuid = new Guid(value);
-                m_szClientID = tmpGuid;
+                m_szClientID = new Guid(value);
             }
 
         }
@@ -117,11 +116,11 @@ namespace PELVEMEX.CookieHandler
             m_tmtExpiry = OldCookie.m_tmtExpiry;
         }
 
-        public CookieHandler(COOKIE_TYPE m_CookieType, string strDNSName, Guid GuidClientId = new Guid())
+        public CookieHandler(COOKIE_TYPE CookieType, string strDNSName, Guid GuidClientId = new Guid())
         {
-            this.m_CookieType = m_CookieType;
+            m_CookieType = CookieType;
             m_szDNSName = strDNSName;
-            m_dwSignature = 1297107025u;
+            m_dwSignature = CONSTANT.COOKIE_SIGNATURE;
             m_tmtClientLastSync = 0;
             if (GuidClientId == new Guid())
             {
@@ -134,7 +133,7 @@ namespace PELVEMEX.CookieHandler
             m_szClientProtVer = "";
 
             m_tmtExpiry =
-                PMUtility.DateTime2time_t(System.DateTime.UtcNow.AddHours(24));
+                PMUtility.DateTime2time_t(System.DateTime.UtcNow.AddHours(CONSTANT.COOKIE_EXP_DELTA));
 
             uint dwSqlError = 0;
 
@@ -184,7 +183,7 @@ namespace PELVEMEX.CookieHandler
             //
             // validate the cookie
             //
-            if ((1297107025u != m_dwSignature) ||
+            if ((CONSTANT.COOKIE_SIGNATURE != m_dwSignature) ||
                 (COOKIE_TYPE.COOKIETYPE_MAX <= m_CookieType))
             {
                 ErrorCode = ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_COOKIE;
@@ -246,7 +245,7 @@ namespace PELVEMEX.CookieHandler
             //
             // validate the cookie
             //
-            if ((1297107025u != m_dwSignature) ||
+            if ((CONSTANT.COOKIE_SIGNATURE != m_dwSignature) ||
                 (COOKIE_TYPE.COOKIETYPE_MAX <= m_CookieType))
             {
                 ErrorCode = ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_COOKIE;
@@ -288,18 +287,18 @@ namespace PELVEMEX.CookieHandler
             {
                 byte[] barrCookieData = null;
 
-                CCryptography cryptogapher = null;
+                CCryptography cryptographer = null;
 
-                System.Runtime.Serialization.DataContractSerializer bf =
+                System.Runtime.Serialization.DataContractSerializer serializer =
                     new System.Runtime.Serialization.DataContractSerializer(typeof(CookieHandler));
                 using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
                 {
-                    bf.WriteObject(ms, this);
+                    serializer.WriteObject(ms, this);
                     barrCookieData = ms.ToArray();
 
-                    cryptogapher = CCryptography.GetInstance();
+                    cryptographer = CCryptography.GetInstance();
 
-                    barrSerializedCookie = cryptogapher.Encrypt(barrCookieData);
+                    barrSerializedCookie = cryptographer.Encrypt(barrCookieData);
                 }
             }
             catch (System.Exception)
@@ -318,11 +317,11 @@ namespace PELVEMEX.CookieHandler
 
                 byte[] barrDecryptedData = CCryptography.GetInstance().Decrypt(barrSerializedCookie);
 
-                System.Runtime.Serialization.DataContractSerializer bf =
+                System.Runtime.Serialization.DataContractSerializer serializer =
                     new System.Runtime.Serialization.DataContractSerializer(typeof(CookieHandler));
                 using (System.IO.MemoryStream ms = new System.IO.MemoryStream(barrDecryptedData))
                 {
-                    cookieHandler = (bf.ReadObject(ms) as CookieHandler);
+                    cookieHandler = (serializer.ReadObject(ms) as CookieHandler);
                 }
             }
             catch (System.Runtime.Serialization.SerializationException)

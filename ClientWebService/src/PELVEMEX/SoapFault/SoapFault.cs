@@ -16,7 +16,6 @@ namespace PELVEMEX.SoapFault
     /// <summary>
     /// Turns an internal ERROR_CODE into a SoapException whose detail element carries a client
     /// error name, a message, a fresh ID and, when available, the SOAP action.
-    /// (The service is an ASMX web service, which carries the fault detail in a SoapException.)
     /// </summary>
     public class SoapFault
     {
@@ -256,7 +255,7 @@ namespace PELVEMEX.SoapFault
 
             // Any graph that is not an XmlNode is rejected, because only XML nodes can be copied
             // into the writer.
-            if ((graph as XmlNode) == null)
+            if (details == null)
             {
                 throw new ArgumentException("The graph to be serialized must be type of XmlNode.", "graph");
             }

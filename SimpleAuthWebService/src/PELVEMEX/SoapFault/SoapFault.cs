@@ -29,90 +29,90 @@ namespace PELVEMEX.SoapFault
         internal static void ThrowSoapFault(ERROR_CODE ErrorCode, String strFaultMsg)
         {
             string szFaultString;
-            string sFaultStr;
+            string strClientErrorName;
             string uri;
             XmlQualifiedName faultCodeLocation = null;
 
             switch (ErrorCode)    //Set details depending upon which exception is to be created (in other words, which error was encountered)
             {
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_INVALID_PARAMETER:
-                    sFaultStr = FAULT_INVALID_PARAMETER;
+                    strClientErrorName = FAULT_INVALID_PARAMETER;
                     szFaultString = "Invalid request parameter.";
                     faultCodeLocation = SoapException.ClientFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_PROTOCOL_VERSON:
-                    sFaultStr = FAULT_INVALID_PARAMETER;
+                    strClientErrorName = FAULT_INVALID_PARAMETER;
                     szFaultString = "Invalid protocol version specified.";
                     faultCodeLocation = SoapException.ClientFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_INVALID_FILE_DIGEST:
-                    sFaultStr = FAULT_INVALID_PARAMETER;
+                    strClientErrorName = FAULT_INVALID_PARAMETER;
                     szFaultString = "Invalid file digest specified.";
                     faultCodeLocation = SoapException.ClientFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_DRIVER_SYNC_NO_SYSINFO:
-                    sFaultStr = FAULT_INVALID_PARAMETER;
+                    strClientErrorName = FAULT_INVALID_PARAMETER;
                     szFaultString = "SystemSpecification missing while synchronizing driver updates.";
                     faultCodeLocation = SoapException.ClientFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_AUTH_COOKIE:
-                    sFaultStr = FAULT_INVALID_AUTH_COOKIE;
+                    strClientErrorName = FAULT_INVALID_AUTH_COOKIE;
                     szFaultString = "Invlid authorization cookie.";
                     faultCodeLocation = SoapException.ClientFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_FAULT_COOKIE_EXPIRED:
-                    sFaultStr = FAULT_COOKIE_EXPIRED;
+                    strClientErrorName = FAULT_COOKIE_EXPIRED;
                     szFaultString = "Cookie expired.";
                     faultCodeLocation = SoapException.ClientFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_COOKIE:
-                    sFaultStr = FAULT_INVALID_COOKIE;
+                    strClientErrorName = FAULT_INVALID_COOKIE;
                     szFaultString = "Cookie validation failed.";
                     faultCodeLocation = SoapException.ClientFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_REGISTRATION_NOT_REQUIRED:
-                    sFaultStr = FAULT_REGISTRATION_NOT_REQUIRED;
+                    strClientErrorName = FAULT_REGISTRATION_NOT_REQUIRED;
                     szFaultString = "Registration not required.";
                     faultCodeLocation = SoapException.ClientFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_SERVER_CONFIG_CHANGED:
-                    sFaultStr = FAULT_CONFIG_CHANGED;
+                    strClientErrorName = FAULT_CONFIG_CHANGED;
                     szFaultString = "Server config changed.";
                     faultCodeLocation = SoapException.ClientFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_SERVER_CHANGED:
-                    sFaultStr = FAULT_SERVER_CHANGED;
+                    strClientErrorName = FAULT_SERVER_CHANGED;
                     szFaultString = "Server changed.";
                     faultCodeLocation = SoapException.ClientFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_SERVER_BUSY:
-                    sFaultStr = FAULT_SERVER_BUSY;
+                    strClientErrorName = FAULT_SERVER_BUSY;
                     szFaultString = "Server is busy.";
                     faultCodeLocation = SoapException.ServerFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_MEMORY_ALLOCATION_FAIL:
-                    sFaultStr = FAULT_INTERNAL_SERVER_ERROR;
+                    strClientErrorName = FAULT_INTERNAL_SERVER_ERROR;
                     szFaultString = "Server out of memory fault.";
                     faultCodeLocation = SoapException.ServerFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_SYNC_NOT_DONE:
-                    sFaultStr = FAULT_INTERNAL_SERVER_ERROR;
+                    strClientErrorName = FAULT_INTERNAL_SERVER_ERROR;
                     szFaultString = "Update metadata sync not done.";
                     faultCodeLocation = SoapException.ServerFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_NO_METHOD:
-                    sFaultStr = FAULT_INTERNAL_SERVER_ERROR;
+                    strClientErrorName = FAULT_INTERNAL_SERVER_ERROR;
                     szFaultString = "Requested method not implemented.";
                     faultCodeLocation = SoapException.ServerFaultCode;
                     break;
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INCOMPATIBLE_PROTOCOL_VERSION:
-                    sFaultStr = FAULT_INCOMPATIBLE_PROTOCOL_VERSION;
+                    strClientErrorName = FAULT_INCOMPATIBLE_PROTOCOL_VERSION;
                     szFaultString = "Major Version MUST be '1'.";
                     faultCodeLocation = SoapException.ClientFaultCode;
                     break;
 
                 default:
-                    sFaultStr = FAULT_INTERNAL_SERVER_ERROR;
+                    strClientErrorName = FAULT_INTERNAL_SERVER_ERROR;
                     szFaultString = "Internal server error ErrorCode(" + ErrorCode.ToString() + ")";
                     faultCodeLocation = SoapException.ServerFaultCode;
                     break;
@@ -129,7 +129,7 @@ namespace PELVEMEX.SoapFault
 
             //ErrorCode sub element
             XmlNode text = doc.CreateNode(XmlNodeType.Text, null, null);
-            text.Value = sFaultStr;
+            text.Value = strClientErrorName;
             subNode.AppendChild(text);
 
             //Appending details (deets) node

@@ -34,14 +34,14 @@ namespace PELVEMEX.SoapFault
             //
             string strFaultString;
             string strUri=null;
-            string strErrorStringDetail;
-            string strGuidFaultCode;
+            string strClientSOAPFaultID;
+            string strClientErrorName;
             System.Xml.XmlQualifiedName FaultCode;
 
             switch (ErrorCode)
             {
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_INVALID_PARAMETER:
-                    strGuidFaultCode = SoapFault.FAULT_INVALID_PARAMETER;
+                    strClientErrorName = SoapFault.FAULT_INVALID_PARAMETER;
                     //
                     //Might be an empty string- shouldnt matter
                     //
@@ -51,7 +51,7 @@ namespace PELVEMEX.SoapFault
 
 
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_PROTOCOL_VERSON:
-                    strGuidFaultCode = SoapFault.FAULT_INVALID_PARAMETER;
+                    strClientErrorName = SoapFault.FAULT_INVALID_PARAMETER;
                     //
                     //Might be an empty string- shouldnt matter
                     //
@@ -60,7 +60,7 @@ namespace PELVEMEX.SoapFault
                     break;
 
                 case ERROR_CODE.ERROR_PELVEMEX_INVALID_FILE_DIGEST:
-                    strGuidFaultCode = SoapFault.FAULT_INVALID_PARAMETER;
+                    strClientErrorName = SoapFault.FAULT_INVALID_PARAMETER;
                     //
                     //Might be an empty string- shouldnt matter
                     //
@@ -70,7 +70,7 @@ namespace PELVEMEX.SoapFault
 
 
                 case ERROR_CODE.ERROR_PELVEMEX_DRIVER_SYNC_NO_SYSINFO:
-                    strGuidFaultCode = SoapFault.FAULT_INVALID_PARAMETER;
+                    strClientErrorName = SoapFault.FAULT_INVALID_PARAMETER;
                     //
                     //Might be an empty string- shouldnt matter
                     //
@@ -79,74 +79,74 @@ namespace PELVEMEX.SoapFault
                     break;
 
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_AUTH_COOKIE:
-                    strGuidFaultCode = SoapFault.FAULT_INVALID_AUTH_COOKIE;
+                    strClientErrorName = SoapFault.FAULT_INVALID_AUTH_COOKIE;
                     strFaultString = "Invlid authorization cookie.";
                     FaultCode = System.Web.Services.Protocols.SoapException.ClientFaultCode;
                     break;
 
                 case ERROR_CODE.ERROR_PELVEMEX_FAULT_COOKIE_EXPIRED:
-                    strGuidFaultCode = SoapFault.FAULT_COOKIE_EXPIRED;
+                    strClientErrorName = SoapFault.FAULT_COOKIE_EXPIRED;
                     strFaultString = "Cookie expired.";
                     FaultCode = System.Web.Services.Protocols.SoapException.ClientFaultCode;
                     break;
 
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INVALID_COOKIE:
-                    strGuidFaultCode = SoapFault.FAULT_INVALID_COOKIE;
+                    strClientErrorName = SoapFault.FAULT_INVALID_COOKIE;
                     strFaultString = "Cookie validation failed.";
                     FaultCode = System.Web.Services.Protocols.SoapException.ClientFaultCode;
                     break;
 
                 case ERROR_CODE.ERROR_PELVEMEX_REGISTRATION_NOT_REQUIRED:
-                    strGuidFaultCode = SoapFault.FAULT_REGISTRATION_NOT_REQUIRED;
+                    strClientErrorName = SoapFault.FAULT_REGISTRATION_NOT_REQUIRED;
                     strFaultString = "Registration not required.";
                     FaultCode = System.Web.Services.Protocols.SoapException.ClientFaultCode;
                     break;
 
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_SERVER_CONFIG_CHANGED:
-                    strGuidFaultCode = SoapFault.FAULT_CONFIG_CHANGED;
+                    strClientErrorName = SoapFault.FAULT_CONFIG_CHANGED;
                     strFaultString = "Server config changed.";
                     FaultCode = System.Web.Services.Protocols.SoapException.ClientFaultCode;
                     break;
 
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_SERVER_CHANGED:
-                    strGuidFaultCode = SoapFault.FAULT_SERVER_CHANGED;
+                    strClientErrorName = SoapFault.FAULT_SERVER_CHANGED;
                     strFaultString = "Server changed.";
                     FaultCode = System.Web.Services.Protocols.SoapException.ClientFaultCode;
                     break;
 
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_SERVER_BUSY:
-                    strGuidFaultCode = SoapFault.FAULT_SERVER_BUSY;
+                    strClientErrorName = SoapFault.FAULT_SERVER_BUSY;
                     strFaultString = "Server is busy.";
                     FaultCode = System.Web.Services.Protocols.SoapException.ServerFaultCode;
                     break;
 
                     // all following are server faults
                 case ERROR_CODE.ERROR_PELVEMEX_MEMORY_ALLOCATION_FAIL:
-                    strGuidFaultCode = SoapFault.FAULT_INTERNAL_SERVER_ERROR;
+                    strClientErrorName = SoapFault.FAULT_INTERNAL_SERVER_ERROR;
                     strFaultString = "Server out of memory fault.";
                     FaultCode = System.Web.Services.Protocols.SoapException.ServerFaultCode;
                     break;
 
                 case ERROR_CODE.ERROR_PELVEMEX_SYNC_NOT_DONE:
-                    strGuidFaultCode = SoapFault.FAULT_INTERNAL_SERVER_ERROR;
+                    strClientErrorName = SoapFault.FAULT_INTERNAL_SERVER_ERROR;
                     strFaultString = "Update metadata sync not done.";
                     FaultCode = System.Web.Services.Protocols.SoapException.ServerFaultCode;
                     break;
 
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_NO_METHOD:
-                    strGuidFaultCode = SoapFault.FAULT_INTERNAL_SERVER_ERROR;
+                    strClientErrorName = SoapFault.FAULT_INTERNAL_SERVER_ERROR;
                     strFaultString = "Requested method not implemented.";
                     FaultCode = System.Web.Services.Protocols.SoapException.ServerFaultCode;
                     break;
 
                 case ERROR_CODE.ERROR_PELVEMEX_SOAP_FAULT_INCOMPATIBLE_PROTOCOL_VERSION:
-                    strGuidFaultCode = SoapFault.FAULT_INCOMPATIBLE_PROTOCOL_VERSION;
+                    strClientErrorName = SoapFault.FAULT_INCOMPATIBLE_PROTOCOL_VERSION;
                     strFaultString = "Major Version MUST be '1'.";
                     FaultCode = System.Web.Services.Protocols.SoapException.ClientFaultCode;
                     break;
 
                 default:
-                    strGuidFaultCode = SoapFault.FAULT_INTERNAL_SERVER_ERROR;
+                    strClientErrorName = SoapFault.FAULT_INTERNAL_SERVER_ERROR;
                     strFaultString = "Internal server error ErrorCode(" + ErrorCode.ToString() + ")";
                     FaultCode = System.Web.Services.Protocols.SoapException.ServerFaultCode;
                     break;
@@ -179,7 +179,7 @@ namespace PELVEMEX.SoapFault
             RootNode = xmlDoc.CreateNode(System.Xml.XmlNodeType.Element, "ErrorCode", SoapException.DetailElementName.Namespace);
             TextNode = xmlDoc.CreateNode(System.Xml.XmlNodeType.Text, null, null);
 
-            TextNode.Value = strGuidFaultCode;
+            TextNode.Value = strClientErrorName;
 
             RootNode.AppendChild(TextNode);
 
@@ -203,12 +203,12 @@ namespace PELVEMEX.SoapFault
             //
             RootNode = xmlDoc.CreateNode(System.Xml.XmlNodeType.Element, "ID", SoapException.DetailElementName.Namespace);
 
-            strErrorStringDetail = System.Guid.NewGuid().ToString();
+            strClientSOAPFaultID = System.Guid.NewGuid().ToString();
 
 
             TextNode = xmlDoc.CreateNode(System.Xml.XmlNodeType.Text, null, null);
 
-            TextNode.Value = strErrorStringDetail;
+            TextNode.Value = strClientSOAPFaultID;
 
             RootNode.AppendChild(TextNode);
 

@@ -231,13 +231,13 @@ namespace PELVEMEX.Data
         /// </summary>
         public static string SP_NAME_GET_UPDATE_ALL_FILES = "spGetUpdateAllFiles";
 
-        public static string SP_NAME_GET_UPDATE_CNTENT_FILES = "spGetUpdateContentFiles";
+        public static string SP_NAME_GET_UPDATE_CONTENT_FILES = "spGetUpdateContentFiles";
 
         public static string SP_NAME_GET_UPDATE_CORE_INFO = "spGetUpdateCoreInfo";
 
         public static string SP_NAME_GET_UPDATE_EULA_FILES = "spGetUpdateEulaFiles";
 
-        public static string SP_NAME_GET_UPDATE_WITH_PREREUISITES = "spGetUpdtsWithPrerequisite";
+        public static string SP_NAME_GET_UPDATE_WITH_PREREQUISITES = "spGetUpdtsWithPrerequisite";
 
         public static string SP_NAME_GET_XMLS_FILE_INFO = "spGetXMLnFileInfo";
 

@@ -4,9 +4,6 @@ namespace PELVEMEX.Data
     {
         #region wu_dss_config_table
 
-        /// <summary>
-        /// These are to be used for CheckTableColumns method
-        /// </summary>
         public const string TABLE_NAME_WU_DSS_CONFIG = "wu_dss_config";
         public const string DSS_CONFIG_COL_SERVER_ID = "ServerId";
         public const string DSS_CONFIG_COL_FULL_DOMAIN_NAME = "FullDomainName";
@@ -137,10 +134,10 @@ namespace PELVEMEX.Data
         #region Store Procedures Names
 
         public static string SP_NAME_GET_UPDATE_ALL_FILES = "spGetUpdateAllFiles";
-        public static string SP_NAME_GET_UPDATE_CNTENT_FILES = "spGetUpdateContentFiles";
+        public static string SP_NAME_GET_UPDATE_CONTENT_FILES = "spGetUpdateContentFiles";
         public static string SP_NAME_GET_UPDATE_CORE_INFO = "spGetUpdateCoreInfo";
         public static string SP_NAME_GET_UPDATE_EULA_FILES = "spGetUpdateEulaFiles";
-        public static string SP_NAME_GET_UPDATE_WITH_PREREUISITES = "spGetUpdtsWithPrerequisite";
+        public static string SP_NAME_GET_UPDATE_WITH_PREREQUISITES = "spGetUpdtsWithPrerequisite";
         public static string SP_NAME_GET_XMLS_FILE_INFO = "spGetXMLnFileInfo";
         public static string SP_NAME_REFRESH_CACHE = "spRefreshCache";
 

@@ -25,7 +25,7 @@ namespace PELVEMEX.CookieHandler
 
         private byte[] ApplyCryptology(byte[] barrData, bool IsEncrypt)
         {
-            byte[] barrOutEncryptedData = null;
+            byte[] barrOutData = null;
             CryptoStream cryptoStream = null;
 
             System.IO.MemoryStream memStream = new System.IO.MemoryStream();
@@ -54,11 +54,11 @@ namespace PELVEMEX.CookieHandler
             cryptoStream.Close();
 
             //Get the transformed array of bytes
-            barrOutEncryptedData = memStream.ToArray();
+            barrOutData = memStream.ToArray();
 
             memStream.Close();
 
-            return barrOutEncryptedData;
+            return barrOutData;
         }
         public byte[] Encrypt(byte[] barrClearData)
         {

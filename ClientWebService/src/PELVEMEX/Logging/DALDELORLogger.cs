@@ -435,7 +435,7 @@ namespace PELVEMEX.Logging
             }
         }
         /// <summary>
-        /// The buffer, index and count are passed as format arguments, not as a character range.
+        /// The iCount characters of chBuffer from iIndex are written as the format's {0}.
         /// </summary>
         [Conditional("DEBUG")]
         internal static void Log(TRACE_LEVEL TraceLevel, string strFormat, char[] chBuffer, int iIndex, int iCount)

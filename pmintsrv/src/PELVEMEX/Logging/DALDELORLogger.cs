@@ -4,7 +4,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Threading;
 
-/* The CLogger class allows for logging of strings with certain format specifications. The logging is done to a log file that the user can specify.
+/* The DALDELORLogger class allows for logging of strings with certain format specifications. The logging is done to a log file that the user can specify.
  * Logging messages automatically also contain the process id, thread id, class name, method name, and a timestamp. 
  */
 
@@ -385,7 +385,7 @@ namespace PELVEMEX.Logging
 		}
 
 		/// <summary>
-		/// Logs a formatted message consisting of a specified string and an object array that contains zero or more objects to format the information about the current execution point for tracing.
+		/// Logs a formatted message consisting of a specified string and one object to format the information about the current execution point for tracing.
 		/// </summary>
 		[ConditionalAttribute("DEBUG")]
 		internal static void Log(TRACE_LEVEL TraceLevel, String strFormat, Object obj0)
@@ -462,7 +462,7 @@ namespace PELVEMEX.Logging
 		}
 
 		/// <summary>
-		/// Logs a formatted message consisting of a specified string and a portion of a Unicode character array, which contains an array of zero or more objects, an index into the array, and the number of characters from the array, to format the information about the current execution point for tracing.
+		/// Logs a formatted message consisting of a specified string and a portion of a Unicode character array, given by an index into the array and the number of characters from the array, as the format's {0} with the information about the current execution point for tracing.
 		/// </summary>
 		[ConditionalAttribute("DEBUG")]
 		internal static void Log(TRACE_LEVEL TraceLevel, String strFormat, Char[] chBuffer, Int32 iIndex, Int32 iCount)

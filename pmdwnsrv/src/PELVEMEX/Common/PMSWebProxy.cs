@@ -26,12 +26,12 @@ namespace PELVEMEX.Common
                 return false;
             }
 
-            uint uiDssPort;
+            uint uiErrorCode;
             string strDssServiceUrl;
 
             using (DBProvider objDbHelper = new DBProvider())
              {
-               if(!objDbHelper.GetDssServiceUrl(out strDssServiceUrl,out uiDssPort))
+               if(!objDbHelper.GetDssServiceUrl(out strDssServiceUrl,out uiErrorCode))
                {
                 return false;
                }
@@ -87,12 +87,12 @@ namespace PELVEMEX.Common
 
         public static bool NotifySyncCompleted()
         {
-            uint uiDssPort;
+            uint uiErrorCode;
             string strDssServiceUrl;
 
             using (DBProvider objDbHelper = new DBProvider())
             {
-                if (false == objDbHelper.GetDssServiceUrl(out strDssServiceUrl, out uiDssPort))
+                if (false == objDbHelper.GetDssServiceUrl(out strDssServiceUrl, out uiErrorCode))
                 {
                     return false;
                 }
@@ -131,17 +131,17 @@ namespace PELVEMEX.Common
         {
             bool isSuccess;
             int RespBody;
-            uint Index;
+            uint uiErrorCode;
             ERROR_CODE ErrorCode;
 
             var Proxy = default(WebProxy);
             var EpsServerInfo = default(PMTypes.EPSServerInfo);
             bool ProxyUsageReqd = false;
             var ProxySettings = default(PMTypes.InetProxySettings);
-            String strcheckException = "None";
+            String strExceptionMessage = "None";
 
             // Get EPS server address
-            isSuccess = DBProxy.GetEpsServerInformation(out EpsServerInfo, out Index); 
+            isSuccess = DBProxy.GetEpsServerInformation(out EpsServerInfo, out uiErrorCode); 
 
             if (false == isSuccess)
             {
@@ -151,7 +151,7 @@ namespace PELVEMEX.Common
             if (null == m_PmServerInfo)
             {
                 // Get PMS GUID
-                isSuccess = DBProxy.GetPMServerInformation(ref m_PmServerInfo, ref Index);
+                isSuccess = DBProxy.GetPMServerInformation(ref m_PmServerInfo, ref uiErrorCode);
 
                 if (false == isSuccess)
                 {
@@ -159,7 +159,7 @@ namespace PELVEMEX.Common
                 }
             }
 
-            isSuccess = DBProxy.GetProxySettings(ref ProxyUsageReqd, ref ProxySettings, ref Index);
+            isSuccess = DBProxy.GetProxySettings(ref ProxyUsageReqd, ref ProxySettings, ref uiErrorCode);
             if (false == isSuccess)
             {
                 return false;
@@ -211,7 +211,7 @@ namespace PELVEMEX.Common
             catch (Exception e)
             {
                 isSuccess = false;
-                strcheckException = e.Message;
+                strExceptionMessage = e.Message;
             }
             
 
@@ -230,7 +230,7 @@ namespace PELVEMEX.Common
                 }
                 catch (Exception e)
                 {
-                    strcheckException = e.Message;
+                    strExceptionMessage = e.Message;
                 }
                 
             }
@@ -238,7 +238,7 @@ namespace PELVEMEX.Common
           
             if (!isSuccess)
             {
-                ModLogger.WriteLog(MOD_TRACE_LEVEL.ERROR, "Failed notify current events to EPS web service with error:({0}). Exception Message:"+ strcheckException, ErrorCode);
+                ModLogger.WriteLog(MOD_TRACE_LEVEL.ERROR, "Failed notify current events to EPS web service with error:({0}). Exception Message:"+ strExceptionMessage, ErrorCode);
                 return false;
             }
 

@@ -125,10 +125,10 @@ namespace PELVEMEX.Common
                     ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
                 }
 
-                using (StreamWriter objStreamWirter = new StreamWriter(objHttpWebRequest.GetRequestStream()))
+                using (StreamWriter objStreamWriter = new StreamWriter(objHttpWebRequest.GetRequestStream()))
                 {
-                    objStreamWirter.Write(strJsonRequest);
-                    objStreamWirter.Flush();
+                    objStreamWriter.Write(strJsonRequest);
+                    objStreamWriter.Flush();
                 }
 
                 using (WebResponse objHttpWebResponse = objHttpWebRequest.GetResponse())

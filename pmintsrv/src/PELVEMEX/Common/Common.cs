@@ -256,10 +256,10 @@ namespace PELVEMEX.Common
             // System.Net.WebException: The request was aborted: Could not create SSL/TLS secure channel.
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 
-            string pszPatchsyncExePath = Common.GetPMServerPath();
-            pszPatchsyncExePath += "pmconfig.ini";
+            string strPMConfigFilePath = Common.GetPMServerPath();
+            strPMConfigFilePath += "pmconfig.ini";
             uint cloudSupportValue = 0;
-            cloudSupportValue = Common.ReadIniFileSectionInt("PM_SERVER_DEPLOYEMENT", "cloud_support", 0, pszPatchsyncExePath);
+            cloudSupportValue = Common.ReadIniFileSectionInt("PM_SERVER_DEPLOYEMENT", "cloud_support", 0, strPMConfigFilePath);
 
             //The callback accepts only a certificate that passes the usual checks, cloud or not.
             if (cloudSupportValue == 0)
@@ -349,10 +349,10 @@ namespace PELVEMEX.Common
                 webRequest.ContentType = "application/json";
                 webRequest.ContentLength = requestData.Length;
 
-                string pszPatchsyncExePath = Common.GetPMServerPath();
-                pszPatchsyncExePath += "pmconfig.ini";
+                string strPMConfigFilePath = Common.GetPMServerPath();
+                strPMConfigFilePath += "pmconfig.ini";
                 uint cloudSupportValue = 0;
-                cloudSupportValue = Common.ReadIniFileSectionInt("PM_SERVER_DEPLOYEMENT", "cloud_support", 0, pszPatchsyncExePath);
+                cloudSupportValue = Common.ReadIniFileSectionInt("PM_SERVER_DEPLOYEMENT", "cloud_support", 0, strPMConfigFilePath);
 
                 //The callback accepts only a certificate that passes the usual checks, cloud or not.
                 if (cloudSupportValue == 0)

@@ -414,7 +414,7 @@ namespace PELVEMEX.Common
                 bStatus = DbProvider.GetEPSServiceUrl(out strEPSApiUrl, out nError);
                 if (!bStatus)
                 {
-                    if (1031 == nError)
+                    if ((uint)ERROR_CODE.ERROR_PELVEMEX_NO_EPS_PM_MAPPING == nError)
                     {
                         ModLogger.WriteLog(MOD_TRACE_LEVEL.INFO, 
                                            "This PM server is not added in any EPS console.");
@@ -524,7 +524,7 @@ namespace PELVEMEX.Common
             int nResponse = JsonConvert.DeserializeObject<int>(strJsonResponse);
 
             // 8001 It means this PM is removed from EPS console
-            if (8001 == nResponse)
+            if ((int)EPS_ERROR_CODE.ERROR_EPSPM_PM_REMOVED_AT_EPS == nResponse)
             {
                 ModLogger.WriteLog(MOD_TRACE_LEVEL.ERROR, 
                                            "Got error code ({0}), It means this PM is removed from EPS console hence removing EPS info from PM DB.", nResponse);
@@ -591,7 +591,7 @@ namespace PELVEMEX.Common
                     boolStatus = DbProvider.GetEPSServiceUrl(out strEpsApiUrl, out nError);
                     if (!boolStatus)
                     {
-                        if (1031 == nError)
+                        if ((uint)ERROR_CODE.ERROR_PELVEMEX_NO_EPS_PM_MAPPING == nError)
                         {
                             ModLogger.WriteLog(MOD_TRACE_LEVEL.INFO, 
                                                        "This PM server is not added in any EPS console.");
@@ -696,7 +696,7 @@ namespace PELVEMEX.Common
             nResponse = JsonConvert.DeserializeObject<int>(strJsonResponse);
 
             // It turns out we can ignore 8001 errors as well.
-            if (nResponse != 0 && nResponse != 8001)
+            if (nResponse != 0 && nResponse != (int)EPS_ERROR_CODE.ERROR_EPSPM_PM_REMOVED_AT_EPS)
             {
                 ModLogger.WriteLog(MOD_TRACE_LEVEL.ERROR, 
                                            "Failed to notify uninstall to PM service, Response is ({0}).", nResponse);
@@ -726,7 +726,7 @@ namespace PELVEMEX.Common
                 bStatus = DbProvider.GetEPSServiceUrl(out strEPSApiUrl, out nError);
                 if (!bStatus)
                 {
-                    if (1031 == nError)
+                    if ((uint)ERROR_CODE.ERROR_PELVEMEX_NO_EPS_PM_MAPPING == nError)
                     {
                         ModLogger.WriteLog(MOD_TRACE_LEVEL.INFO, 
                                            "This PM server is not added in any EPS console.");
@@ -821,7 +821,7 @@ namespace PELVEMEX.Common
             nResponse = JsonConvert.DeserializeObject<int>(strJsonResponse);
 
             // 8001 It means this PM is removed from EPS console
-            if (8001 == nResponse)
+            if ((int)EPS_ERROR_CODE.ERROR_EPSPM_PM_REMOVED_AT_EPS == nResponse)
             {
                 ModLogger.WriteLog(MOD_TRACE_LEVEL.ERROR, 
                                            "Got error code ({0}), It means this PM is removed from EPS console hence removing EPS info from PM DB.", nResponse);

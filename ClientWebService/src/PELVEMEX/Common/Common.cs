@@ -28,7 +28,6 @@ namespace PELVEMEX.Common
 
         /// <summary>
         /// client webservice can be installed anywhere, read and write into registry.
-        /// left this interface in case we need, but it has no use for now
         /// </summary>
         /// <returns></returns>
         public static string GetPMServerPath()

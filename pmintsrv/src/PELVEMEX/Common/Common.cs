@@ -233,14 +233,14 @@ namespace PELVEMEX.Common
 
         public static uint ReadIniFileSectionInt(string Section, string Key, int iDefaultValue, string IniFilePath)
         {
-            uint nDefaultValue = (uint)iDefaultValue;
+            uint uiValue = (uint)iDefaultValue;
 
             if (System.IO.File.Exists(IniFilePath))
             {
-                nDefaultValue = GetPrivateProfileInt(Section, Key, iDefaultValue, IniFilePath);
+                uiValue = GetPrivateProfileInt(Section, Key, iDefaultValue, IniFilePath);
             }
 
-            return nDefaultValue;
+            return uiValue;
         }
     }
 

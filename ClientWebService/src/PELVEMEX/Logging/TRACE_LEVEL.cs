@@ -14,7 +14,7 @@ namespace PELVEMEX.Logging
         ERROR = 0,
         /// <summary>
         /// Log trace level becomes INFO indicating that the 
-        /// trace lines will be written for Errors and Information also.
+        /// trace lines will be written for Information only.
         /// </summary>
         INFO = 1,
         /// <summary>

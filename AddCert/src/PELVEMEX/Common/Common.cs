@@ -118,14 +118,14 @@ namespace PELVEMEX.Common
             return false;
         }
 
-        public static bool ShellExecProcess(String strExePath, String strParmas, bool bHideWindow,
+        public static bool ShellExecProcess(String strExePath, String strParams, bool bHideWindow,
             bool bWaitForCompletion, String strWorkingDir, out int iExitCode)
         {
             try
             {
                 DALDELORLogger.Log(TRACE_LEVEL.INFO, "Enter.");
 
-                ProcessStartInfo procInfo = new ProcessStartInfo(strExePath, strParmas);
+                ProcessStartInfo procInfo = new ProcessStartInfo(strExePath, strParams);
                 // Shell execute lets the path be a document or verb target, but stdout and stderr
                 // cannot be redirected.
                 procInfo.UseShellExecute = true;
@@ -140,7 +140,7 @@ namespace PELVEMEX.Common
                 if (null != strWorkingDir && strWorkingDir.Length > 0)
                     procInfo.WorkingDirectory = strWorkingDir;
 
-                DALDELORLogger.Log(TRACE_LEVEL.INFO, "Starting child process for:\n ({0}) with args ({1})", strExePath, strParmas);
+                DALDELORLogger.Log(TRACE_LEVEL.INFO, "Starting child process for:\n ({0}) with args ({1})", strExePath, strParams);
 
                 using (Process proc = Process.Start(procInfo))
                 {
@@ -176,12 +176,12 @@ namespace PELVEMEX.Common
             return true;
         }
 
-        public static bool ExecProcess(String strExePath, String strParmas, bool bHideWindow,
+        public static bool ExecProcess(String strExePath, String strParams, bool bHideWindow,
             bool bWaitForCompletion, String strWorkingDir, out int iExitCode)
         {
             try
             {
-                ProcessStartInfo procInfo = new ProcessStartInfo(strExePath, strParmas);
+                ProcessStartInfo procInfo = new ProcessStartInfo(strExePath, strParams);
                 // Without the shell, the path must name an executable; it is resolved directly
                 // rather than by file association.
                 procInfo.UseShellExecute = false;

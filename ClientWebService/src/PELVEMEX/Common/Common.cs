@@ -121,14 +121,14 @@ namespace PELVEMEX.Common
         /// call 'regsvr32.exe' to de/register the client webservice dlls
         /// </summary>
         /// <param name="strExePath">path of 'regsvr32.exe'</param>
-        /// <param name="strParmas">input parameters</param>
+        /// <param name="strParams">input parameters</param>
         /// <param name="bHideWindow">Whether hide console windowstyle</param>
         /// <param name="bWaitForCompletion">Whether wait for process to exit</param>
         /// <param name="strWorkingDir">working directory</param>
         /// <param name="iExitCode">exit code</param>
         /// <returns>True if process was created successfully, false other wise</returns>
         public static bool ShellExecProcess(string strExePath,        // Exe Path
-                                string strParmas,         // Parameters
+                                string strParams,         // Parameters
                                 bool bHideWindow,           // Whether to hide the video window
                                 bool bWaitForCompletion,    // Wait for termination of this child process
                                 string strWorkingDir,       // Working directory where process should start
@@ -136,7 +136,7 @@ namespace PELVEMEX.Common
         {
             try
             {
-                ProcessStartInfo myProcessStartInfo = new ProcessStartInfo(strExePath, strParmas);
+                ProcessStartInfo myProcessStartInfo = new ProcessStartInfo(strExePath, strParams);
 
             
                 //Important: About UseShellExecute: 
@@ -195,7 +195,7 @@ namespace PELVEMEX.Common
         /// CreateNoWindow applies.
         /// </summary>
         public static bool ExecProcess(string strExePath,        // Exe Path
-                                       string strParmas,         // Parameters
+                                       string strParams,         // Parameters
                                        bool bHideWindow,           // Whether to hide the video window
                                        bool bWaitForCompletion,    // Wait for termination of this child process
                                        string strWorkingDir,       // Working directory where process should start
@@ -203,7 +203,7 @@ namespace PELVEMEX.Common
         {
             try
             {
-                ProcessStartInfo myProcessStartInfo = new ProcessStartInfo(strExePath, strParmas);
+                ProcessStartInfo myProcessStartInfo = new ProcessStartInfo(strExePath, strParams);
                 myProcessStartInfo.UseShellExecute = false;
                 if (bHideWindow)
                 {

@@ -96,14 +96,14 @@ namespace PELVEMEX.Common
             return false;
         }
 
-        public static bool ShellExecProcess(string strExePath, string strParmas,
+        public static bool ShellExecProcess(string strExePath, string strParams,
                                             bool bHideWindow, bool bWaitForCompletion,
                                             string strWorkingDir, out int iExitCode)
         {
             try
             {
 
-                ProcessStartInfo procStartInfo = new System.Diagnostics.ProcessStartInfo(strExePath, strParmas);
+                ProcessStartInfo procStartInfo = new System.Diagnostics.ProcessStartInfo(strExePath, strParams);
                 procStartInfo.UseShellExecute = true;
                 if (true == bHideWindow)
                 {
@@ -139,14 +139,14 @@ namespace PELVEMEX.Common
             return true;
         }
 
-        public static bool ExecProcess(string strExePath, string strParmas,
+        public static bool ExecProcess(string strExePath, string strParams,
                                             bool bHideWindow, bool bWaitForCompletion,
                                             string strWorkingDir, out int iExitCode)
         {
             try
             {
 
-                ProcessStartInfo procStartInfo = new System.Diagnostics.ProcessStartInfo(strExePath, strParmas);
+                ProcessStartInfo procStartInfo = new System.Diagnostics.ProcessStartInfo(strExePath, strParams);
                 procStartInfo.UseShellExecute = false;
                 if (true == bHideWindow)
                 {

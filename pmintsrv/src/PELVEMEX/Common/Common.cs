@@ -113,11 +113,11 @@ namespace PELVEMEX.Common
             return false;
         }
 
-        public static bool ShellExecProcess(string strExePath, string strParmas, bool bHideWindow, bool bWaitForCompletion, string strWorkingDir, out int iExitCode)
+        public static bool ShellExecProcess(string strExePath, string strParams, bool bHideWindow, bool bWaitForCompletion, string strWorkingDir, out int iExitCode)
         {
             try
             {
-                ProcessStartInfo pProcStartInfo = new ProcessStartInfo(strExePath, strParmas);
+                ProcessStartInfo pProcStartInfo = new ProcessStartInfo(strExePath, strParams);
                 pProcStartInfo.UseShellExecute = true;
 
                 if (bHideWindow)
@@ -157,11 +157,11 @@ namespace PELVEMEX.Common
             return true;
         }
 
-        public static bool ExecProcess(string strExePath, string strParmas, bool bHideWindow, bool bWaitForCompletion, string strWorkingDir, out int iExitCode)
+        public static bool ExecProcess(string strExePath, string strParams, bool bHideWindow, bool bWaitForCompletion, string strWorkingDir, out int iExitCode)
         {
             try
             {
-                ProcessStartInfo pProcStartInfo = new ProcessStartInfo(strExePath, strParmas);
+                ProcessStartInfo pProcStartInfo = new ProcessStartInfo(strExePath, strParams);
                 pProcStartInfo.UseShellExecute = false;
 
                 if (bHideWindow)

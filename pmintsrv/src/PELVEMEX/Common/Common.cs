@@ -207,10 +207,10 @@ namespace PELVEMEX.Common
 
             try
             {
-                // Evaluate current system tcp connections. This is the same information provided
+                // Evaluate current system tcp listeners. This is the same information provided
                 // by the netstat command line application, just in .Net strongly-typed object
                 // form.  We will look through the list, and if our port we would like to use
-                // in our TcpClient is occupied, we will set isAvailable to false.
+                // in our TcpClient is occupied, we will set bIsAvailable to false.
                 IPGlobalProperties ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
                 IPEndPoint[] tcpConnInfoArray = ipGlobalProperties.GetActiveTcpListeners();
 
@@ -450,10 +450,10 @@ namespace PELVEMEX.Common
                                "EPS Web API URL is ({0})", strEPSApiUrl);
 
             // Prepare the paramter for sending the notification to EPS
-            PatchDownloadStatus objPatchDowlnStatus = new PatchDownloadStatus();
+            PatchDownloadStatus objPatchDownloadStatus = new PatchDownloadStatus();
 
-            objPatchDowlnStatus.PMServerId = pmintsrv.PMInterface.ms_PMServerGuid.ToString();
-            objPatchDowlnStatus.Patches = new System.Collections.Generic.List<PatchForDownload>();
+            objPatchDownloadStatus.PMServerId = pmintsrv.PMInterface.ms_PMServerGuid.ToString();
+            objPatchDownloadStatus.Patches = new System.Collections.Generic.List<PatchForDownload>();
 
             string sUpdateList = "";
 
@@ -469,10 +469,10 @@ namespace PELVEMEX.Common
                 sUpdateList += ":";
                 sUpdateList += objPatchForDownload.RevisionNumber.ToString();
                 sUpdateList += " ";
-                objPatchDowlnStatus.Patches.Add(objPatchForDownload);
+                objPatchDownloadStatus.Patches.Add(objPatchForDownload);
             }
 
-            string strJson = Newtonsoft.Json.JsonConvert.SerializeObject(objPatchDowlnStatus);
+            string strJson = Newtonsoft.Json.JsonConvert.SerializeObject(objPatchDownloadStatus);
             WebProxy pEpsProxySettings;
 
             if (bIsProxyEnabled)

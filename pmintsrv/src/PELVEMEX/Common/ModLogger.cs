@@ -28,10 +28,7 @@ namespace PELVEMEX.Common
         /// <summary>
         /// Static method used to write a string to the log
         /// </summary>
-        /// <param name="TraceLevel">	Indication of the log level of the string. If set to DEVELOPER, the statement will be 
-        /// written to the log ONLY if the PELVEMEX product has been compiled in debug mode. If set to FULL, tha status is either
-        /// set by a manual flag in the install script (changing the flag in Modlog.h in the Common project) or through an
-        /// automated distribution update. For maximum granularity, use CRITICAL, WARNING, INFO or FULL.
+        /// <param name="TraceLevel">	Indication of the log level of the string: ERROR or INFO.
         /// </param>
         /// <param name="strFormat">	Format of the string to be captured for logging
         /// </param>

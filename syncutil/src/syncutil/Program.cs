@@ -14,7 +14,7 @@ namespace syncutil
         [STAThread]
         static void Main()
         {
-            var compatibilityHelper = new compalibilityhelper();
+            var compatibilityHelper = new CompatibilityHelper();
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             // The initial ownership flag reports whether this process created the named mutex;

@@ -3,7 +3,7 @@ namespace syncutil
     /// <summary>
     /// Made once at start-up by Program.Main; nothing on it is called.
     /// </summary>
-    class compalibilityhelper
+    class CompatibilityHelper
     {
     }
 }

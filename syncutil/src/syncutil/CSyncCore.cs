@@ -11,7 +11,7 @@ namespace syncutil
     {
         private static readonly Guid CAT_DRIVER_GUID = new Guid("ebfc1fc5-71a4-4f7b-9aca-3b9a503104a0");
         private static readonly Guid CAT_DRIVERSET_GUID = new Guid("77835c8d-62a7-41f5-82ad-f28d1af1e3b1");
-        private const uint ERR_FAILED_SYNC = 114u;
+        private const uint ERR_FAILED_SYNC = (uint)PELVEMEX.Data.ERROR_CODE.ERROR_PELVEMEX_EXCEPTION_OCCURED;
         //---------------------------------------------------------------------
         public PMTypes.USSType UssTypeCurrent;
         /// <summary>

@@ -161,7 +161,7 @@ namespace syncutil
             return (true);
         }
         //---------------------------------------------------------------------
-        public Boolean SetSyncSettingsCore(PMTypes.SyncStartConfig SyncSettings, out uint uiErrorCode)
+        public Boolean SetSyncSettingsCore(PMTypes.SyncStartConfig SyncConfig, out uint uiErrorCode)
         {
 
             try
@@ -169,7 +169,7 @@ namespace syncutil
                 Boolean bStat;
                 using (DBProvider objDbProv = new DBProvider())
                 {
-                    bStat = objDbProv.AddPatchSyncFilters(SyncSettings.Languages, SyncSettings.Categories, SyncSettings.Products, out uiErrorCode);
+                    bStat = objDbProv.AddPatchSyncFilters(SyncConfig.Languages, SyncConfig.Categories, SyncConfig.Products, out uiErrorCode);
                     if (!bStat)
                     {
                         return (false);

@@ -65,7 +65,7 @@ namespace syncutil
             InitControls();
             // Runs after InitControls, so the server values replace the resource text set on the
             // same labels.
-            UpdateLableInfo();      
+            UpdateLabelInfo();      
         }
 
         ~MainForm()
@@ -111,7 +111,7 @@ namespace syncutil
             }
         }
 
-        private Boolean UpdateLableInfo()
+        private Boolean UpdateLabelInfo()
         {
             try
             {

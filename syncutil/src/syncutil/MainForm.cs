@@ -281,7 +281,7 @@ namespace syncutil
         void OnShowFilters(object sender, EventArgs e)
         {
             FiltersForm filterForm = new FiltersForm();
-            filterForm.Owner = this as Form;
+            filterForm.Owner = this;
             filterForm.Show();
             this.Hide();
         }

@@ -348,7 +348,7 @@ namespace syncutil
         /// </summary>
         public void ThreadProc()
         {
-            Boolean bRetVal;
+            Boolean bInProgress;
             String strpatchInProgress, strpatchInProgress1, strpatchInProgress2;
             CSyncCore csyncCore = new CSyncCore();
 
@@ -378,10 +378,10 @@ namespace syncutil
                         System.Threading.Thread.Sleep(700);
                     }
                     //Check weather Patch Sync is still in Progress
-                    csyncCore.IsPatchSyncInProgressCore(out bRetVal);
+                    csyncCore.IsPatchSyncInProgressCore(out bInProgress);
                     // The sync ended by itself, so the animation ends the same way as for a requested
                     // stop.
-                    if(bRetVal == false)
+                    if(bInProgress == false)
                     {
                         m_Stc_Patch_Sync_Progress.Invoke(new DisplayProgressDelegate(this.DisplayProgress), "");
                         eThreadState = THREAD_STATE.THREAD_STATE_STOPPED;

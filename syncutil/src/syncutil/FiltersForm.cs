@@ -11,11 +11,6 @@ namespace syncutil
 {
 	public class FiltersForm : Form
 	{
-        /// <summary>
-        /// Tree nodes carry their check state in ImageIndex, matching the image list keys: 0
-        /// unchecked, 1 checked, 2 mixed, 3 grayed. Every populate, click and save routine reads
-        /// and writes that field, so the four values must stay in step with the image list order.
-        /// </summary>
         private const int WM_NCHITTEST = 132;
         private const int HT_CLIENT = 1;
         private const int HT_CAPTION = 2;
@@ -36,6 +31,11 @@ namespace syncutil
         private Label m_Stc_Copyright_Filter;
         private Label m_Stc_Filter_Header;
         private Button m_Btn_Minimise;
+        /// <summary>
+        /// Tree nodes carry their check state in ImageIndex, matching the image list keys: 0
+        /// unchecked, 1 checked, 2 mixed, 3 grayed. Every populate, click and save routine reads
+        /// and writes that field, so the four values must stay in step with the image list order.
+        /// </summary>
         private ImageList m_imageList_checkbox;
         private IContainer components = null;
 

@@ -206,7 +206,7 @@ namespace syncutil
 				for (int i = 0; i < num; i++)
 				{
 					TreeNode treeNode2 = treeNode.Nodes.Add(CategoryData[i].CatName);
-					// The category ID is kept as a string in Name. GetCheckeCategoryNodeList
+					// The category ID is kept as a string in Name. GetCheckedCategoryNodeList
 					// parses it back and skips the node named "Root".
 					treeNode2.Name = CategoryData[i].CatID.ToString();
 					treeNode2.Text = CategoryData[i].CatName;
@@ -378,7 +378,7 @@ namespace syncutil
         /// Only fully checked nodes are saved. Mixed and grayed nodes are not saved, but their
         /// children are still visited. The root is skipped because its ProdId is Guid.Empty.
         /// </summary>
-        private void GetCheckeProductNodeList(TreeNode nNode, List<Guid> SyncProducts)
+        private void GetCheckedProductNodeList(TreeNode nNode, List<Guid> SyncProducts)
         {
             if (nNode.ImageIndex == 1)
             {
@@ -390,11 +390,11 @@ namespace syncutil
             }
             foreach (TreeNode node in nNode.Nodes)
             {
-                this.GetCheckeProductNodeList(node, SyncProducts);
+                this.GetCheckedProductNodeList(node, SyncProducts);
             }
         }
 
-        private void GetCheckeCategoryNodeList(TreeNode nNode, List<Guid> SyncCategories)
+        private void GetCheckedCategoryNodeList(TreeNode nNode, List<Guid> SyncCategories)
         {
             if (nNode.ImageIndex == 1 && !nNode.Name.Equals("Root"))
             {
@@ -406,7 +406,7 @@ namespace syncutil
             }
             foreach (TreeNode node in nNode.Nodes)
             {
-                this.GetCheckeCategoryNodeList(node, SyncCategories);
+                this.GetCheckedCategoryNodeList(node, SyncCategories);
             }
         }
 
@@ -445,11 +445,11 @@ namespace syncutil
                 PMTypes.SyncStartConfig syncConfig = new PMTypes.SyncStartConfig();
                 foreach (TreeNode nNode in this.m_treeView_products.Nodes)
                 {
-                    this.GetCheckeProductNodeList(nNode, list2);
+                    this.GetCheckedProductNodeList(nNode, list2);
                 }
                 foreach (TreeNode nNode in this.m_Treeview_Categories.Nodes)
                 {
-                    this.GetCheckeCategoryNodeList(nNode, list3);
+                    this.GetCheckedCategoryNodeList(nNode, list3);
                 }
                 // Language ID 0 stands for all languages. Any boxes that are still ticked are
                 // added after it.

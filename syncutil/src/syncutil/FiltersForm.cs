@@ -285,7 +285,7 @@ namespace syncutil
 				{
 					treeNode.ImageIndex = (treeNode.SelectedImageIndex = 1);
 				}
-                this.IsAnyChildChecked(treeNode);
+                this.SetStateFromChildren(treeNode);
 			}
 			catch (Exception)
 			{
@@ -556,7 +556,7 @@ namespace syncutil
         }
 
         /// <summary>
-        /// On uncheck the parent is cleared first so that IsAnyChildChecked can rebuild it from its
+        /// On uncheck the parent is cleared first so that SetStateFromChildren can rebuild it from its
         /// children. On check the parent is only raised. Either way the walk goes on up to the
         /// root.
         /// </summary>
@@ -568,7 +568,7 @@ namespace syncutil
                 {
                     node.Parent.ImageIndex = node.Parent.SelectedImageIndex = 0;
                 }
-                IsAnyChildChecked(node.Parent);
+                SetStateFromChildren(node.Parent);
                 UpdateParentNodes(node.Parent, iImageIndex);
             }
         }
@@ -578,7 +578,7 @@ namespace syncutil
         /// checked; if only some are, it is mixed; if none are, it keeps its current value. With no
         /// children the count test passes, so the node is set checked.
         /// </summary>
-        private void IsAnyChildChecked(TreeNode node)
+        private void SetStateFromChildren(TreeNode node)
         {
             int childCountCheck =0;
             for (int i = 0; i < node.Nodes.Count; i++)

@@ -75,8 +75,8 @@ namespace syncutil
 
 		private bool PopulateFilters()
 		{
-			bool flag;
-			uint num = 0u;
+			bool bGotSettings;
+			uint uiErrCode = 0u;
 			bool result;
 			try
 			{
@@ -84,8 +84,8 @@ namespace syncutil
 				// UssTypeCurrent, read below, is set by the server info lookup.
 				cSyncCore.GetPatchServerInfoCore(new PatchServerInfo());
 				SyncSettings syncSettings = new SyncSettings();
-				flag = cSyncCore.GetPatchSyncSettingsCore(syncSettings, 0L, out num);
-				if (!flag)
+				bGotSettings = cSyncCore.GetPatchSyncSettingsCore(syncSettings, 0L, out uiErrCode);
+				if (!bGotSettings)
 				{
 					result = false;
 				}

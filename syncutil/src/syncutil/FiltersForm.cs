@@ -148,10 +148,10 @@ namespace syncutil
 		/// </summary>
 		private void PopulateLanguages(PMTypes.SyncLanguage[] LangData, int[] iCheckedLanguages)
 		{
-			int num = this.m_Panel_Languages.Size.Width;
-			int num2 = this.m_Panel_Languages.Size.Height;
-			int num3 = 10;
-			int num4 = 10;
+			int iPanelWidth = this.m_Panel_Languages.Size.Width;
+			int iPanelHeight = this.m_Panel_Languages.Size.Height;
+			int iXPos = 10;
+			int iYPos = 10;
 			try
 			{
 				// Overrides the designer default of all languages. A saved ID of 0 puts the
@@ -167,13 +167,13 @@ namespace syncutil
 						// The ID is stored in Name so that ApplyFilters can parse it back.
 						checkBox.Name = LangData[i].LangID.ToString();
 						checkBox.Size = new Size(105, 30);
-						checkBox.Location = new Point(num3, num4);
+						checkBox.Location = new Point(iXPos, iYPos);
 						this.m_Panel_Languages.Controls.Add(checkBox);
-						num3 += 105;
-						if (num3 + 110 > num)
+						iXPos += 105;
+						if (iXPos + 110 > iPanelWidth)
 						{
-							num4 += 35;
-							num3 = 10;
+							iYPos += 35;
+							iXPos = 10;
 						}
 						for (int j = 0; j < iCheckedLanguages.Count<int>(); j++)
 						{

@@ -210,17 +210,14 @@ namespace syncutil
 					// parses it back and skips the node named "Root".
 					treeNode2.Name = CategoryData[i].CatID.ToString();
 					treeNode2.Text = CategoryData[i].CatName;
-					int num2;
-					treeNode2.SelectedImageIndex = (num2 = 0);
-					treeNode2.ImageIndex = num2;
+					treeNode2.ImageIndex = treeNode2.SelectedImageIndex = 0;
 					if (CheckedCategories != null && CheckedCategories.Count<Guid>() != 0)
 					{
 						for (int j = 0; j < CheckedCategories.Count<Guid>(); j++)
 						{
 							if (CheckedCategories[j].Equals(CategoryData[i].CatID))
 							{
-								treeNode2.SelectedImageIndex = (num2 = 1);
-								treeNode2.ImageIndex = num2;
+								treeNode2.ImageIndex = treeNode2.SelectedImageIndex = 1;
 								
 								break;
 							}
@@ -232,15 +229,11 @@ namespace syncutil
 				int iCheckedCount = (CheckedCategories == null) ? 0 : CheckedCategories.Count<Guid>();
 				if (num == iCheckedCount)
 				{
-					int num2;
-					treeNode.SelectedImageIndex = (num2 = 1);
-					treeNode.ImageIndex = num2;
+					treeNode.ImageIndex = treeNode.SelectedImageIndex = 1;
                 }
 				else if (iCheckedCount > 0)
 				{
-					int num2;
-					treeNode.SelectedImageIndex = (num2 = 2);
-					treeNode.ImageIndex = num2;
+					treeNode.ImageIndex = treeNode.SelectedImageIndex = 2;
 				}
 			}
 			catch (Exception)

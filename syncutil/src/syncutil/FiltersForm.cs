@@ -196,28 +196,28 @@ namespace syncutil
 
 		private void PopulateCategories(PMTypes.SyncCategory[] CategoryData, Guid[] CheckedCategories)
 		{
-            TreeNode treeNode = this.m_Treeview_Categories.Nodes.Add("All Categories");
-			treeNode.Name = "Root";
-			treeNode.Tag = new PrTreeNode(Guid.Empty, Guid.Empty, "All Categories", "Root");
+            TreeNode rootNode = this.m_Treeview_Categories.Nodes.Add("All Categories");
+			rootNode.Name = "Root";
+			rootNode.Tag = new PrTreeNode(Guid.Empty, Guid.Empty, "All Categories", "Root");
 			try
 			{
 				List<TreeNode> list = new List<TreeNode>();
-				int num = CategoryData.Count<PMTypes.SyncCategory>();
-				for (int i = 0; i < num; i++)
+				int iCategoryCount = CategoryData.Count<PMTypes.SyncCategory>();
+				for (int i = 0; i < iCategoryCount; i++)
 				{
-					TreeNode treeNode2 = treeNode.Nodes.Add(CategoryData[i].CatName);
+					TreeNode categoryNode = rootNode.Nodes.Add(CategoryData[i].CatName);
 					// The category ID is kept as a string in Name. GetCheckedCategoryNodeList
 					// parses it back and skips the node named "Root".
-					treeNode2.Name = CategoryData[i].CatID.ToString();
-					treeNode2.Text = CategoryData[i].CatName;
-					treeNode2.ImageIndex = treeNode2.SelectedImageIndex = 0;
+					categoryNode.Name = CategoryData[i].CatID.ToString();
+					categoryNode.Text = CategoryData[i].CatName;
+					categoryNode.ImageIndex = categoryNode.SelectedImageIndex = 0;
 					if (CheckedCategories != null && CheckedCategories.Count<Guid>() != 0)
 					{
 						for (int j = 0; j < CheckedCategories.Count<Guid>(); j++)
 						{
 							if (CheckedCategories[j].Equals(CategoryData[i].CatID))
 							{
-								treeNode2.ImageIndex = treeNode2.SelectedImageIndex = 1;
+								categoryNode.ImageIndex = categoryNode.SelectedImageIndex = 1;
 								
 								break;
 							}
@@ -227,13 +227,13 @@ namespace syncutil
 				// The root state comes from comparing counts, not the IDs themselves. When the
 				// counts differ and some category is checked, the root shows mixed.
 				int iCheckedCount = (CheckedCategories == null) ? 0 : CheckedCategories.Count<Guid>();
-				if (num == iCheckedCount)
+				if (iCategoryCount == iCheckedCount)
 				{
-					treeNode.ImageIndex = treeNode.SelectedImageIndex = 1;
+					rootNode.ImageIndex = rootNode.SelectedImageIndex = 1;
                 }
 				else if (iCheckedCount > 0)
 				{
-					treeNode.ImageIndex = treeNode.SelectedImageIndex = 2;
+					rootNode.ImageIndex = rootNode.SelectedImageIndex = 2;
 				}
 			}
 			catch (Exception)
@@ -247,38 +247,38 @@ namespace syncutil
 		/// </summary>
 		private void PopulateProductsList(PMTypes.SyncProducts[] ProductData, Guid[] CheckedProductList)
 		{
-            TreeNode treeNode = m_treeView_products.Nodes.Add("All Products");
-			treeNode.Name = "Root";
-			treeNode.Tag = new PrTreeNode(Guid.Empty, Guid.Empty, "All Products", "Root");
+            TreeNode rootNode = m_treeView_products.Nodes.Add("All Products");
+			rootNode.Name = "Root";
+			rootNode.Tag = new PrTreeNode(Guid.Empty, Guid.Empty, "All Products", "Root");
 			try
 			{
 				List<TreeNode> treeNodeList = new List<TreeNode>();
-				int num = ProductData.Length;
-				for (int i = 0; i < num; i++)
+				int iProductCount = ProductData.Length;
+				for (int i = 0; i < iProductCount; i++)
 				{
 					Guid parentID = ProductData[i].ParentID;
-					TreeNode treeNode2;
+					TreeNode productNode;
 					if (ProductData[i].ParentID == Guid.Empty)
 					{
-						treeNode2 = treeNode.Nodes.Add(ProductData[i].ProdName);
+						productNode = rootNode.Nodes.Add(ProductData[i].ProdName);
 					}
 					else
 					{
-						treeNode2 = new TreeNode(ProductData[i].ProdName);
-						treeNodeList.Add(treeNode2);
+						productNode = new TreeNode(ProductData[i].ProdName);
+						treeNodeList.Add(productNode);
 					}
-					treeNode2.Tag = new PrTreeNode(ProductData[i].ProdID, ProductData[i].ParentID, ProductData[i].ProdName, ProductData[i].ProdType);
-					treeNode2.Name = ProductData[i].ProdName;
-					treeNode2.ImageIndex = 0;
+					productNode.Tag = new PrTreeNode(ProductData[i].ProdID, ProductData[i].ParentID, ProductData[i].ProdName, ProductData[i].ProdType);
+					productNode.Name = ProductData[i].ProdName;
+					productNode.ImageIndex = 0;
 					
 				}
-				this.AddSubProductsNodes(treeNode, treeNodeList);
+				this.AddSubProductsNodes(rootNode, treeNodeList);
 				this.PopulateMarkedProducts(CheckedProductList);
-				if (num == CheckedProductList.Count<Guid>())
+				if (iProductCount == CheckedProductList.Count<Guid>())
 				{
-					treeNode.ImageIndex = (treeNode.SelectedImageIndex = 1);
+					rootNode.ImageIndex = (rootNode.SelectedImageIndex = 1);
 				}
-                this.SetStateFromChildren(treeNode);
+                this.SetStateFromChildren(rootNode);
 			}
 			catch (Exception)
 			{

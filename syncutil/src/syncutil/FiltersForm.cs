@@ -276,7 +276,7 @@ namespace syncutil
 				this.PopulateMarkedProducts(CheckedProductList);
 				if (iProductCount == CheckedProductList.Count<Guid>())
 				{
-					rootNode.ImageIndex = (rootNode.SelectedImageIndex = 1);
+					rootNode.ImageIndex = rootNode.SelectedImageIndex = 1;
 				}
                 this.SetStateFromChildren(rootNode);
 			}

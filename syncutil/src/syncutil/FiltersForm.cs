@@ -317,9 +317,9 @@ namespace syncutil
 			}
 			else
 			{
-				foreach (TreeNode node2 in node.Nodes)
+				foreach (TreeNode childNode in node.Nodes)
 				{
-                    this.CheckMatchedNodeWithCheckedGuid(node2, CheckedGuid);
+                    this.CheckMatchedNodeWithCheckedGuid(childNode, CheckedGuid);
                 }
 			}
 		}

@@ -333,23 +333,23 @@ namespace syncutil
 		{
 			for (int i = 0; i < Node.Nodes.Count; i++)
 			{
-				List<TreeNode> list = new List<TreeNode>();
-				PrTreeNode prTreeNode = (PrTreeNode)Node.Nodes[i].Tag;
+				List<TreeNode> attachedNodes = new List<TreeNode>();
+				PrTreeNode parentTag = (PrTreeNode)Node.Nodes[i].Tag;
 				foreach (TreeNode treeNode in TreeNodeList)
 				{
-					PrTreeNode prTreeNode2 = (PrTreeNode)treeNode.Tag;
-					if (prTreeNode.ProdId.Equals(prTreeNode2.ParentId))
+					PrTreeNode pendingTag = (PrTreeNode)treeNode.Tag;
+					if (parentTag.ProdId.Equals(pendingTag.ParentId))
 					{
 						int index = Node.Nodes[i].Nodes.Add(treeNode);
-						list.Add(treeNode);
+						attachedNodes.Add(treeNode);
 						
 					}
 				}
-				for (int j = 0; j < list.Count<TreeNode>(); j++)
+				for (int j = 0; j < attachedNodes.Count<TreeNode>(); j++)
 				{
-					TreeNodeList.Remove(list[j]);
+					TreeNodeList.Remove(attachedNodes[j]);
 				}
-				list.Clear();
+				attachedNodes.Clear();
 				this.AddSubProductsNodes(Node.Nodes[i], TreeNodeList);
 			}
 		}

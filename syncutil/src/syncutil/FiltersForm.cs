@@ -201,7 +201,6 @@ namespace syncutil
 			rootNode.Tag = new PrTreeNode(Guid.Empty, Guid.Empty, "All Categories", "Root");
 			try
 			{
-				List<TreeNode> list = new List<TreeNode>();
 				int iCategoryCount = CategoryData.Count<PMTypes.SyncCategory>();
 				for (int i = 0; i < iCategoryCount; i++)
 				{
@@ -256,7 +255,6 @@ namespace syncutil
 				int iProductCount = ProductData.Length;
 				for (int i = 0; i < iProductCount; i++)
 				{
-					Guid parentID = ProductData[i].ParentID;
 					TreeNode productNode;
 					if (ProductData[i].ParentID == Guid.Empty)
 					{
@@ -340,7 +338,7 @@ namespace syncutil
 					PrTreeNode pendingTag = (PrTreeNode)treeNode.Tag;
 					if (parentTag.ProdId.Equals(pendingTag.ParentId))
 					{
-						int index = Node.Nodes[i].Nodes.Add(treeNode);
+						Node.Nodes[i].Nodes.Add(treeNode);
 						attachedNodes.Add(treeNode);
 						
 					}

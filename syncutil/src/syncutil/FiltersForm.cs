@@ -430,23 +430,23 @@ namespace syncutil
             {
                 iErrorcode = 0;
                 CSyncCore cSyncCore = new CSyncCore();
-                List<int> list = new List<int>();
-                List<Guid> list2 = new List<Guid>();
-                List<Guid> list3 = new List<Guid>();
+                List<int> languageIds = new List<int>();
+                List<Guid> productIds = new List<Guid>();
+                List<Guid> categoryIds = new List<Guid>();
                 PMTypes.SyncStartConfig syncConfig = new PMTypes.SyncStartConfig();
                 foreach (TreeNode nNode in this.m_treeView_products.Nodes)
                 {
-                    this.GetCheckedProductNodeList(nNode, list2);
+                    this.GetCheckedProductNodeList(nNode, productIds);
                 }
                 foreach (TreeNode nNode in this.m_Treeview_Categories.Nodes)
                 {
-                    this.GetCheckedCategoryNodeList(nNode, list3);
+                    this.GetCheckedCategoryNodeList(nNode, categoryIds);
                 }
                 // Language ID 0 stands for all languages. Any boxes that are still ticked are
                 // added after it.
                 if (m_Rbtn_all_lang.Checked)
                 {
-                    list.Add(0);
+                    languageIds.Add(0);
                 }
             
                 IEnumerable<CheckBox> source = from p in this.m_Panel_Languages.Controls.OfType<CheckBox>()
@@ -455,22 +455,22 @@ namespace syncutil
                 {
                     if (checkBox.Checked)
                     {
-                        list.Add(int.Parse(checkBox.Name));
+                        languageIds.Add(int.Parse(checkBox.Name));
                     }
 
                 }
                 // Saving needs at least one product, one category and one language. If any list is
                 // empty, nothing is sent to the core and NOFILTER is returned.
-                if (list2.Count == 0 || list3.Count == 0 || list.Count == 0)
+                if (productIds.Count == 0 || categoryIds.Count == 0 || languageIds.Count == 0)
                 {
                     iErrorcode = (uint)PMTypes.SyncSettingsRetCode.SyncSettingsRetCode_NOFILTER;
                     return false;
                 }
-                syncConfig.Products = list2.ToArray();
-                syncConfig.Categories = list3.ToArray();
-                syncConfig.Languages = list.ToArray();
-                bool flag = cSyncCore.SetSyncSettingsCore(syncConfig, out iErrorcode);
-                if (!flag)
+                syncConfig.Products = productIds.ToArray();
+                syncConfig.Categories = categoryIds.ToArray();
+                syncConfig.Languages = languageIds.ToArray();
+                bool bSaved = cSyncCore.SetSyncSettingsCore(syncConfig, out iErrorcode);
+                if (!bSaved)
                 {
                     return false;
                 }

@@ -449,9 +449,7 @@ namespace syncutil
                     languageIds.Add(0);
                 }
             
-                IEnumerable<CheckBox> source = from p in this.m_Panel_Languages.Controls.OfType<CheckBox>()
-                                               select p;
-                foreach (CheckBox checkBox in source)
+                foreach (CheckBox checkBox in this.m_Panel_Languages.Controls.OfType<CheckBox>())
                 {
                     if (checkBox.Checked)
                     {

@@ -393,7 +393,7 @@ internal unsafe partial class Module1
     {
         return s;
     }
-    internal static int csf(char* psz, uint cchMax, uint* pcchLength)
+    internal static int GetWideStringLength2(char* psz, uint cchMax, uint* pcchLength)
     {
         int dwResult = 0;
         int emResult;
@@ -421,7 +421,7 @@ internal unsafe partial class Module1
         emResult = dwResult;
         return emResult;
     }
-    internal static int csg(char* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
+    internal static int GetWideStringLengthChecked2(char* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
     {
         int dwResult = 0;
         if (cchDest == 0 || cchDest > cchMax)
@@ -432,7 +432,7 @@ internal unsafe partial class Module1
         {
             if (dwResult >= 0)
             {
-                dwResult = csf(pszDest, cchDest, pcchDestLength);
+                dwResult = GetWideStringLength2(pszDest, cchDest, pcchDestLength);
             }
             else
             {
@@ -442,7 +442,7 @@ internal unsafe partial class Module1
         return (int)dwResult;
     }
 
-    internal static int csh(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszSrc, uint cchToCopy)
+    internal static int CopyWideString2(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszSrc, uint cchToCopy)
     {
         uint cchNewDestLength;
         int dwResult = 0;
@@ -469,7 +469,7 @@ internal unsafe partial class Module1
         }
         return dwResult;
     }
-    internal static int csi(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszFormat, sbyte* argList)
+    internal static int FormatWideString2(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszFormat, sbyte* argList)
     {
         uint cchMaxPrev;
         int iRet;
@@ -507,7 +507,7 @@ internal unsafe partial class Module1
         char* emResult = cyc(_Str, _Ch);
         return emResult;
     }
-    internal static int csj(sbyte* psz, uint cchMax, uint* pcchLength)
+    internal static int GetAnsiStringLength2(sbyte* psz, uint cchMax, uint* pcchLength)
     {
         int dwResult = 0;
         int emResult;
@@ -536,7 +536,7 @@ internal unsafe partial class Module1
         return emResult;
     }
 
-    internal static int csk(char* psz, uint cchMax, uint* pcchLength)
+    internal static int GetWideStringLength3(char* psz, uint cchMax, uint* pcchLength)
     {
         int dwResult = 0;
         int emResult;
@@ -564,7 +564,7 @@ internal unsafe partial class Module1
         emResult = dwResult;
         return emResult;
     }
-    internal static int csl(sbyte* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
+    internal static int GetAnsiStringLengthChecked2(sbyte* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
     {
         int dwResult = 0;
         if (cchDest == 0 || cchDest > cchMax)
@@ -575,7 +575,7 @@ internal unsafe partial class Module1
         {
             if (dwResult >= 0)
             {
-                dwResult = csj(pszDest, cchDest, pcchDestLength);
+                dwResult = GetAnsiStringLength2(pszDest, cchDest, pcchDestLength);
             }
             else
             {
@@ -584,7 +584,7 @@ internal unsafe partial class Module1
         }
         return (int)dwResult;
     }
-    internal static int csm(char* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
+    internal static int GetWideStringLengthChecked3(char* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
     {
         int dwResult = 0;
         if (cchDest == 0 || cchDest > cchMax)
@@ -595,7 +595,7 @@ internal unsafe partial class Module1
         {
             if (dwResult >= 0)
             {
-                dwResult = csk(pszDest, cchDest, pcchDestLength);
+                dwResult = GetWideStringLength3(pszDest, cchDest, pcchDestLength);
             }
             else
             {
@@ -605,7 +605,7 @@ internal unsafe partial class Module1
         return (int)dwResult;
     }
 
-    internal static int csn(sbyte* pszDest, uint cchDest, uint* pcchNewDestLength, sbyte* pszSrc, uint cchToCopy)
+    internal static int CopyAnsiString2(sbyte* pszDest, uint cchDest, uint* pcchNewDestLength, sbyte* pszSrc, uint cchToCopy)
     {
         uint cchNewDestLength;
         int dwResult = 0;
@@ -632,7 +632,7 @@ internal unsafe partial class Module1
         }
         return dwResult;
     }
-    internal static int cso(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszSrc, uint cchToCopy)
+    internal static int CopyWideString3(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszSrc, uint cchToCopy)
     {
         uint cchNewDestLength;
         int dwResult = 0;
@@ -765,7 +765,7 @@ internal unsafe partial class Module1
         }
         else
         {
-            dwResult = csq(psz, cchMax, pcchLength);
+            dwResult = StringLengthWorkerW(psz, cchMax, pcchLength);
         }
         if (dwResult < 0 && pcchLength != null)
         {
@@ -773,7 +773,7 @@ internal unsafe partial class Module1
         }
         return dwResult;
     }
-    internal static int csp(sbyte* psz, uint cchMax, uint* pcchLength)
+    internal static int StringLengthWorkerA(sbyte* psz, uint cchMax, uint* pcchLength)
     {
         int dwResult = 0;
         int emResult;
@@ -802,7 +802,7 @@ internal unsafe partial class Module1
         return emResult;
     }
 
-    internal static int csq(char* psz, uint cchMax, uint* pcchLength)
+    internal static int StringLengthWorkerW(char* psz, uint cchMax, uint* pcchLength)
     {
         int dwResult = 0;
         int emResult;
@@ -830,7 +830,7 @@ internal unsafe partial class Module1
         emResult = dwResult;
         return emResult;
     }
-    internal static int csr(sbyte* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
+    internal static int StringValidateDestAndLengthA(sbyte* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
     {
         int dwResult = 0;
         if (cchDest == 0 || cchDest > cchMax)
@@ -841,7 +841,7 @@ internal unsafe partial class Module1
         {
             if (dwResult >= 0)
             {
-                dwResult = csp(pszDest, cchDest, pcchDestLength);
+                dwResult = StringLengthWorkerA(pszDest, cchDest, pcchDestLength);
             }
             else
             {
@@ -850,7 +850,7 @@ internal unsafe partial class Module1
         }
         return (int)dwResult;
     }
-    internal static int css(char* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
+    internal static int StringValidateDestAndLengthW(char* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
     {
         int dwResult = 0;
         if (cchDest == 0 || cchDest > cchMax)
@@ -861,7 +861,7 @@ internal unsafe partial class Module1
         {
             if (dwResult >= 0)
             {
-                dwResult = csq(pszDest, cchDest, pcchDestLength);
+                dwResult = StringLengthWorkerW(pszDest, cchDest, pcchDestLength);
             }
             else
             {
@@ -870,7 +870,7 @@ internal unsafe partial class Module1
         }
         return (int)dwResult;
     }
-    internal static int cst(sbyte* pszDest, uint cchDest, uint* pcchNewDestLength, sbyte* pszFormat, sbyte* argList)
+    internal static int StringVPrintfWorkerA(sbyte* pszDest, uint cchDest, uint* pcchNewDestLength, sbyte* pszFormat, sbyte* argList)
     {
         uint cchMaxPrev;
         int iRet;
@@ -903,7 +903,7 @@ internal unsafe partial class Module1
         }
         return dwResult;
     }
-    internal static int csu(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszFormat, sbyte* argList)
+    internal static int StringVPrintfWorkerW(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszFormat, sbyte* argList)
     {
         uint cchMaxPrev;
         int iRet;

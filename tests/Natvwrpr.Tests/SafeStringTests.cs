@@ -34,9 +34,9 @@ public unsafe class SafeStringTests
             Assert.Equal(3u, uiLength);
             Assert.Equal(STRSAFE_E_INSUFFICIENT_BUFFER, Module1.StringCopyWorker(pszDest, 4, &uiLength, pszText, 10));
             Assert.Equal("hel", new string(pszDest));
-            // The Module1.2 copies report truncation with the same code.
-            Assert.Equal(STRSAFE_E_INSUFFICIENT_BUFFER, Module1.csh(pwszDest, 2, &uiLength, pwszText, 10));
-            Assert.Equal(STRSAFE_E_INSUFFICIENT_BUFFER, Module1.csn(pszDest, 2, &uiLength, pszText, 10));
+            // The numbered copies report truncation with the same code.
+            Assert.Equal(STRSAFE_E_INSUFFICIENT_BUFFER, Module1.CopyWideString2(pwszDest, 2, &uiLength, pwszText, 10));
+            Assert.Equal(STRSAFE_E_INSUFFICIENT_BUFFER, Module1.CopyAnsiString2(pszDest, 2, &uiLength, pszText, 10));
             Assert.Equal("h", new string(pszDest));
         }
     }

@@ -988,7 +988,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe StandardLibrary.qr.qt* Begin(StandardLibrary.qr* s, StandardLibrary.qr.qt* t)
     {
-        cqf(t, *cpx(*(StandardLibrary.rn._Node**)((byte*)s + 20)), s);
+        InitIterator(t, *NextNode(*(StandardLibrary.rn._Node**)((byte*)s + 20)), s);
         StandardLibrary.qr.qt* @return = t;
         return @return;
     }
@@ -1015,14 +1015,14 @@ internal partial class Module1
     /// </summary>
     internal static unsafe StandardLibrary.qr.qs* InitIterator(StandardLibrary.qr.qs* s)
     {
-        cpo((StandardLibrary.rb*)s);
+        InitIterator((StandardLibrary.rb*)s);
         *(int*)((byte*)s + 4) = 0;
         return s;
     }
 
     internal static unsafe tagUPDATE_ID* Current(StandardLibrary.qr.qs* s)
     {
-        tagUPDATE_ID* @return = cqe(s);
+        tagUPDATE_ID* @return = Dereference(s);
         return @return;
     }
 
@@ -1043,20 +1043,20 @@ internal partial class Module1
             _invalid_parameter_noinfo();
         }
 
-        *(StandardLibrary.rn._Node**)((byte*)s + 4) = *cpx(*(StandardLibrary.rn._Node**)((byte*)s + 4));
+        *(StandardLibrary.rn._Node**)((byte*)s + 4) = *NextNode(*(StandardLibrary.rn._Node**)((byte*)s + 4));
         StandardLibrary.qr.qs* @return = s;
         return @return;
     }
 
     internal static unsafe tagUPDATE_ID* Current(StandardLibrary.qr.qt* s)
     {
-        tagUPDATE_ID* @return = cqg(s);
+        tagUPDATE_ID* @return = Dereference(s);
         return @return;
     }
 
     internal static unsafe StandardLibrary.qu.qw* Begin(StandardLibrary.qu* s, StandardLibrary.qu.qw* t)
     {
-        cqp(t, *daldelor(*(StandardLibrary.ro._Node**)((byte*)s + 20)), s);
+        InitIterator(t, *daldelor(*(StandardLibrary.ro._Node**)((byte*)s + 20)), s);
         StandardLibrary.qu.qw* @return = t;
         return @return;
     }

@@ -7,13 +7,13 @@ internal unsafe partial class Module1
     private const int SeekCur = 1;
     private const int SeekEnd = 2;
 
-    internal static StandardLibrary.qu.qw* cph(StandardLibrary.qu* s, StandardLibrary.qu.qw* t)
+    internal static StandardLibrary.qu.qw* End(StandardLibrary.qu* s, StandardLibrary.qu.qw* t)
     {
-        cqp(t, s->c, s);
+        InitIterator(t, s->c, s);
         return t;
     }
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool cpi(StandardLibrary.qu* s)
+    internal static bool Empty(StandardLibrary.qu* s)
     {
         int dwReturnStatus;
         if (s->d == 0)
@@ -27,18 +27,18 @@ internal unsafe partial class Module1
         bool t = (bool)(dwReturnStatus != 0);
         return t;
     }
-    internal static StandardLibrary.qu.qv* cpj(StandardLibrary.qu.qv* s)
+    internal static StandardLibrary.qu.qv* InitIterator(StandardLibrary.qu.qv* s)
     {
-        cpq(&s->ri);
+        InitIterator(&s->ri);
         s->b = null;
         return s;
     }
-    internal static StandardLibrary.qx* cpk(StandardLibrary.qu.qv* s)
+    internal static StandardLibrary.qx* Current(StandardLibrary.qu.qv* s)
     {
-        StandardLibrary.qx* t = cqn(s);
+        StandardLibrary.qx* t = Dereference(s);
         return t;
     }
-    internal static StandardLibrary.qu.qv* cpl(StandardLibrary.qu.qv* s)
+    internal static StandardLibrary.qu.qv* Increment(StandardLibrary.qu.qv* s)
     {
         if (!ajw(&s->ri))
         {
@@ -52,10 +52,10 @@ internal unsafe partial class Module1
         return s;
     }
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool cpm(StandardLibrary.qu.qv* s, StandardLibrary.qu.qv* _Right)
+    internal static bool IsNotEqual(StandardLibrary.qu.qv* s, StandardLibrary.qu.qv* _Right)
     {
         int dwReturnStatus;
-        if (!cqo(s, _Right))
+        if (!AreEqual(s, _Right))
         {
             dwReturnStatus = 1;
         }
@@ -66,69 +66,69 @@ internal unsafe partial class Module1
         bool t = (bool)(dwReturnStatus != 0);
         return t;
     }
-    internal static void cpn(StandardLibrary.ra* s)
+    internal static void Destruct(StandardLibrary.ra* s)
     {
-        cpr(&s->rj);
+        Destruct(&s->rj);
     }
-    internal static StandardLibrary.rb* cpo(StandardLibrary.rb* s)
+    internal static StandardLibrary.rb* InitIterator(StandardLibrary.rb* s)
     {
-        cps(&s->rk);
+        InitIterator(&s->rk);
         return s;
     }
-    internal static void cpp(StandardLibrary.rh* s)
+    internal static void Destruct(StandardLibrary.rh* s)
     {
-        cpt(&s->rl);
+        Destruct(&s->rl);
     }
-    internal static StandardLibrary.ri* cpq(StandardLibrary.ri* s)
+    internal static StandardLibrary.ri* InitIterator(StandardLibrary.ri* s)
     {
-        cpu(&s->rm);
+        InitIterator(&s->rm);
         return s;
     }
-    internal static void cpr(StandardLibrary.rj* s)
+    internal static void Destruct(StandardLibrary.rj* s)
     {
-        cpv(&s->rn);
+        Destruct(&s->rn);
     }
-    internal static StandardLibrary.rk* cps(StandardLibrary.rk* s)
+    internal static StandardLibrary.rk* InitIterator(StandardLibrary.rk* s)
     {
         ajs(&s->ri);
         return s;
     }
-    internal static void cpt(StandardLibrary.rl* s)
+    internal static void Destruct(StandardLibrary.rl* s)
     {
-        cpw(&s->ro);
+        Destruct(&s->ro);
     }
-    internal static StandardLibrary.rm* cpu(StandardLibrary.rm* s)
+    internal static StandardLibrary.rm* InitIterator(StandardLibrary.rm* s)
     {
         ajs(&s->ri);
         return s;
     }
-    internal static void cpv(StandardLibrary.rn* s)
+    internal static void Destruct(StandardLibrary.rn* s)
     {
         bcb(&s->ng);
     }
-    internal static void cpw(StandardLibrary.ro* s)
+    internal static void Destruct(StandardLibrary.ro* s)
     {
         cql(&s->rp);
     }
-    internal static StandardLibrary.rn._Node** cpx(StandardLibrary.rn._Node* _Pnode)
+    internal static StandardLibrary.rn._Node** NextNode(StandardLibrary.rn._Node* _Pnode)
     {
         StandardLibrary.rn._Node** t = &_Pnode->_Next;
         return t;
     }
-    internal static StandardLibrary.qr.qt* cpz(StandardLibrary.qr* s, StandardLibrary.qr.qt* t)
+    internal static StandardLibrary.qr.qt* End(StandardLibrary.qr* s, StandardLibrary.qr.qt* t)
     {
-        cqf(t, s->c, s);
+        InitIterator(t, s->c, s);
         return t;
     }
-    internal static void cqc(StandardLibrary.qr* s)
+    internal static void Tidy(StandardLibrary.qr* s)
     {
-        cqs(s);
-        cqz(&s->rr, cpx(s->c));
-        cqz(&s->rr, cqq(s->c));
-        cqw(&s->rq, s->c, 1);
+        Clear(s);
+        Destroy(&s->rr, NextNode(s->c));
+        Destroy(&s->rr, PrevNode(s->c));
+        Deallocate(&s->rq, s->c, 1);
         s->c = null;
     }
-    internal static tagUPDATE_ID* cqe(StandardLibrary.qr.qs* s)
+    internal static tagUPDATE_ID* Dereference(StandardLibrary.qr.qs* s)
     {
         if (!ajw(&s->ri))
         {
@@ -138,17 +138,17 @@ internal unsafe partial class Module1
         {
             _invalid_parameter_noinfo();
         }
-        tagUPDATE_ID* t = cqr((StandardLibrary.rn._Node*)s->b);
+        tagUPDATE_ID* t = NodeValue((StandardLibrary.rn._Node*)s->b);
         return t;
     }
-    internal static StandardLibrary.qr.qt* cqf(StandardLibrary.qr.qt* s, StandardLibrary.rn._Node* _Pnode, StandardLibrary.qr* _Plist)
+    internal static StandardLibrary.qr.qt* InitIterator(StandardLibrary.qr.qt* s, StandardLibrary.rn._Node* _Pnode, StandardLibrary.qr* _Plist)
     {
-        cpa((StandardLibrary.qr.qs*)s, _Pnode, _Plist);
+        InitIterator((StandardLibrary.qr.qs*)s, _Pnode, _Plist);
         return s;
     }
-    internal static tagUPDATE_ID* cqg(StandardLibrary.qr.qt* s)
+    internal static tagUPDATE_ID* Dereference(StandardLibrary.qr.qt* s)
     {
-        tagUPDATE_ID* t = cqe((StandardLibrary.qr.qs*)s);
+        tagUPDATE_ID* t = Dereference((StandardLibrary.qr.qs*)s);
         return t;
     }
     internal static StandardLibrary.ro._Node** daldelor(StandardLibrary.ro._Node* _Pnode)
@@ -156,12 +156,12 @@ internal unsafe partial class Module1
         StandardLibrary.ro._Node** t = &_Pnode->_Next;
         return t;
     }
-    internal static void cqj(StandardLibrary.qu* s)
+    internal static void Tidy(StandardLibrary.qu* s)
     {
-        crd(s);
-        cri(&s->rt, daldelor(s->c));
-        cri(&s->rt, crb(s->c));
-        crf(&s->rs, s->c, 1);
+        Clear(s);
+        Destroy(&s->rt, daldelor(s->c));
+        Destroy(&s->rt, PrevNode(s->c));
+        Deallocate(&s->rs, s->c, 1);
         s->c = null;
     }
     internal static StandardLibrary.RcCopier* cqm(StandardLibrary.RcCopier* s)
@@ -173,7 +173,7 @@ internal unsafe partial class Module1
     {
         return s;
     }
-    internal static StandardLibrary.qx* cqn(StandardLibrary.qu.qv* s)
+    internal static StandardLibrary.qx* Dereference(StandardLibrary.qu.qv* s)
     {
         if (!ajw(&s->ri))
         {
@@ -183,11 +183,11 @@ internal unsafe partial class Module1
         {
             _invalid_parameter_noinfo();
         }
-        StandardLibrary.qx* t = crc((StandardLibrary.ro._Node*)s->b);
+        StandardLibrary.qx* t = NodeValue((StandardLibrary.ro._Node*)s->b);
         return t;
     }
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool cqo(StandardLibrary.qu.qv* s, StandardLibrary.qu.qv* _Right)
+    internal static bool AreEqual(StandardLibrary.qu.qv* s, StandardLibrary.qu.qv* _Right)
     {
         if (!ajw(&s->ri) || !ajv(&s->ri, &_Right->ri))
         {
@@ -205,55 +205,55 @@ internal unsafe partial class Module1
         bool t = (bool)(dwReturnStatus != 0);
         return t;
     }
-    internal static StandardLibrary.qu.qw* cqp(StandardLibrary.qu.qw* s, StandardLibrary.ro._Node* _Pnode, StandardLibrary.qu* _Plist)
+    internal static StandardLibrary.qu.qw* InitIterator(StandardLibrary.qu.qw* s, StandardLibrary.ro._Node* _Pnode, StandardLibrary.qu* _Plist)
     {
-        cpj((StandardLibrary.qu.qv*)s, _Pnode, _Plist);
+        InitIterator((StandardLibrary.qu.qv*)s, _Pnode, _Plist);
         return s;
     }
-    internal static StandardLibrary.rn._Node** cqq(StandardLibrary.rn._Node* _Pnode)
+    internal static StandardLibrary.rn._Node** PrevNode(StandardLibrary.rn._Node* _Pnode)
     {
         StandardLibrary.rn._Node** t = (StandardLibrary.rn._Node**)(((byte*)_Pnode) + 4);
         return t;
     }
-    internal static tagUPDATE_ID* cqr(StandardLibrary.rn._Node* _Pnode)
+    internal static tagUPDATE_ID* NodeValue(StandardLibrary.rn._Node* _Pnode)
     {
         tagUPDATE_ID* t = (tagUPDATE_ID*)(((byte*)_Pnode) + 8);
         return t;
     }
-    internal static void cqs(StandardLibrary.qr* s)
+    internal static void Clear(StandardLibrary.qr* s)
     {
-        StandardLibrary.rn._Node* i = *cpx(s->c);
-        *cpx(s->c) = s->c;
-        *cqq(s->c) = s->c;
+        StandardLibrary.rn._Node* i = *NextNode(s->c);
+        *NextNode(s->c) = s->c;
+        *PrevNode(s->c) = s->c;
         s->d = 0;
         while (i != s->c)
         {
-            StandardLibrary.rn._Node* _Pnode = *cpx(i);
-            crm(&s->rq, i);
-            cqw(&s->rq, i, 1);
+            StandardLibrary.rn._Node* _Pnode = *NextNode(i);
+            Destroy(&s->rq, i);
+            Deallocate(&s->rq, i, 1);
             i = _Pnode;
         }
     }
-    internal static void cqw(StandardLibrary.rq* s, StandardLibrary.rn._Node* _Ptr, uint __unnamed001)
+    internal static void Deallocate(StandardLibrary.rq* s, StandardLibrary.rn._Node* _Ptr, uint __unnamed001)
     {
         delete((void*)_Ptr);
     }
-    internal static StandardLibrary.rn._Node* cqx(StandardLibrary.rq* s, uint _Count)
+    internal static StandardLibrary.rn._Node* Allocate(StandardLibrary.rq* s, uint _Count)
     {
         StandardLibrary.rn._Node* t = crt(_Count, 0);
         return t;
     }
-    internal static void cqy(StandardLibrary.rr* s, StandardLibrary.rn._Node** _Ptr, StandardLibrary.rn._Node** _Val)
+    internal static void Construct(StandardLibrary.rr* s, StandardLibrary.rn._Node** _Ptr, StandardLibrary.rn._Node** _Val)
     {
-        cru(_Ptr, _Val);
+        Construct(_Ptr, _Val);
     }
-    internal static void cqz(StandardLibrary.rr* s, StandardLibrary.rn._Node** _Ptr)
+    internal static void Destroy(StandardLibrary.rr* s, StandardLibrary.rn._Node** _Ptr)
     {
-        crv(_Ptr);
+        Destroy(_Ptr);
     }
-    internal static StandardLibrary.qr.qs* cpa(StandardLibrary.qr.qs* s, StandardLibrary.rn._Node* _Pnode, StandardLibrary.qr* _Plist)
+    internal static StandardLibrary.qr.qs* InitIterator(StandardLibrary.qr.qs* s, StandardLibrary.rn._Node* _Pnode, StandardLibrary.qr* _Plist)
     {
-        cpo((StandardLibrary.rb*)s);
+        InitIterator((StandardLibrary.rb*)s);
         s->b = _Pnode;
         if (_Plist == null)
         {
@@ -262,55 +262,55 @@ internal unsafe partial class Module1
         ajt(&s->ri, (StandardLibrary._Container_base_aux*)_Plist);
         return s;
     }
-    internal static StandardLibrary.rn._Node* cra(StandardLibrary.qr.qs* s)
+    internal static StandardLibrary.rn._Node* CurrentNode(StandardLibrary.qr.qs* s)
     {
         StandardLibrary.rn._Node* t = (StandardLibrary.rn._Node*)s->b;
         return t;
     }
-    internal static StandardLibrary.ro._Node** crb(StandardLibrary.ro._Node* _Pnode)
+    internal static StandardLibrary.ro._Node** PrevNode(StandardLibrary.ro._Node* _Pnode)
     {
         StandardLibrary.ro._Node** t = (StandardLibrary.ro._Node**)(((byte*)_Pnode) + 4);
         return t;
     }
-    internal static StandardLibrary.qx* crc(StandardLibrary.ro._Node* _Pnode)
+    internal static StandardLibrary.qx* NodeValue(StandardLibrary.ro._Node* _Pnode)
     {
         StandardLibrary.qx* t = (StandardLibrary.qx*)(((byte*)_Pnode) + 8);
         return t;
     }
-    internal static void crd(StandardLibrary.qu* s)
+    internal static void Clear(StandardLibrary.qu* s)
     {
         StandardLibrary.ro._Node* i = *daldelor(s->c);
         *daldelor(s->c) = s->c;
-        *crb(s->c) = s->c;
+        *PrevNode(s->c) = s->c;
         s->d = 0;
         while (i != s->c)
         {
             StandardLibrary.ro._Node* _Pnode = *daldelor(i);
-            crp(&s->rs, i);
-            crf(&s->rs, i, 1);
+            Destroy(&s->rs, i);
+            Deallocate(&s->rs, i, 1);
             i = _Pnode;
         }
     }
-    internal static void crf(StandardLibrary.rs* s, StandardLibrary.ro._Node* _Ptr, uint __unnamed001)
+    internal static void Deallocate(StandardLibrary.rs* s, StandardLibrary.ro._Node* _Ptr, uint __unnamed001)
     {
         delete((void*)_Ptr);
     }
-    internal static StandardLibrary.ro._Node* crg(StandardLibrary.rs* s, uint _Count)
+    internal static StandardLibrary.ro._Node* Allocate(StandardLibrary.rs* s, uint _Count)
     {
         StandardLibrary.ro._Node* t = crx(_Count, 0);
         return t;
     }
-    internal static void crh(StandardLibrary.rt* s, StandardLibrary.ro._Node** _Ptr, StandardLibrary.ro._Node** _Val)
+    internal static void Construct(StandardLibrary.rt* s, StandardLibrary.ro._Node** _Ptr, StandardLibrary.ro._Node** _Val)
     {
-        cry(_Ptr, _Val);
+        Construct(_Ptr, _Val);
     }
-    internal static void cri(StandardLibrary.rt* s, StandardLibrary.ro._Node** _Ptr)
+    internal static void Destroy(StandardLibrary.rt* s, StandardLibrary.ro._Node** _Ptr)
     {
-        crz(_Ptr);
+        Destroy(_Ptr);
     }
-    internal static StandardLibrary.qu.qv* cpj(StandardLibrary.qu.qv* s, StandardLibrary.ro._Node* _Pnode, StandardLibrary.qu* _Plist)
+    internal static StandardLibrary.qu.qv* InitIterator(StandardLibrary.qu.qv* s, StandardLibrary.ro._Node* _Pnode, StandardLibrary.qu* _Plist)
     {
-        cpq((StandardLibrary.ri*)s);
+        InitIterator((StandardLibrary.ri*)s);
         s->b = _Pnode;
         if (_Plist == null)
         {
@@ -319,37 +319,37 @@ internal unsafe partial class Module1
         ajt(&s->ri, (StandardLibrary._Container_base_aux*)_Plist);
         return s;
     }
-    internal static uint crj(StandardLibrary.qr* s)
+    internal static uint MaxSize(StandardLibrary.qr* s)
     {
-        uint t = bqx((StandardLibrary.NativeRecordKb*)(((byte*)s) + 16));
+        uint t = MaxSize((StandardLibrary.NativeRecordKb*)(((byte*)s) + 16));
         return t;
     }
-    internal static void crm(StandardLibrary.rq* s, StandardLibrary.rn._Node* _Ptr)
+    internal static void Destroy(StandardLibrary.rq* s, StandardLibrary.rn._Node* _Ptr)
     {
-        csb(_Ptr);
+        Destroy(_Ptr);
     }
-    internal static StandardLibrary.qr.qs* crn(StandardLibrary.qr.qs* s)
+    internal static StandardLibrary.qr.qs* Decrement(StandardLibrary.qr.qs* s)
     {
         if (!ajw(&s->ri))
         {
             _invalid_parameter_noinfo();
         }
-        s->b = *cqq(s->b);
+        s->b = *PrevNode(s->b);
         if (s->b == ((StandardLibrary.qr*)aju(&s->ri))->c)
         {
             _invalid_parameter_noinfo();
         }
         return s;
     }
-    internal static void crp(StandardLibrary.rs* s, StandardLibrary.ro._Node* _Ptr)
+    internal static void Destroy(StandardLibrary.rs* s, StandardLibrary.ro._Node* _Ptr)
     {
-        csd(_Ptr);
+        Destroy(_Ptr);
     }
-    internal static StandardLibrary.rr* crs(StandardLibrary.rr* s, StandardLibrary.NativeRecordKb* t)
+    internal static StandardLibrary.rr* InitAllocator(StandardLibrary.rr* s, StandardLibrary.NativeRecordKb* t)
     {
         return s;
     }
-    internal static void cru(StandardLibrary.rn._Node** _Ptr, StandardLibrary.rn._Node** _Val)
+    internal static void Construct(StandardLibrary.rn._Node** _Ptr, StandardLibrary.rn._Node** _Val)
     {
         StandardLibrary.rn._Node** _Ptr2 = (StandardLibrary.rn._Node**)@new(4u, (void*)_Ptr);
         if (_Ptr2 != null)
@@ -357,14 +357,14 @@ internal unsafe partial class Module1
             *_Ptr2 = *_Val;
         }
     }
-    internal static void crv(StandardLibrary.rn._Node** _Ptr)
+    internal static void Destroy(StandardLibrary.rn._Node** _Ptr)
     {
     }
-    internal static StandardLibrary.rt* crw(StandardLibrary.rt* s, StandardLibrary.RcCopier* t)
+    internal static StandardLibrary.rt* InitAllocator(StandardLibrary.rt* s, StandardLibrary.RcCopier* t)
     {
         return s;
     }
-    internal static void cry(StandardLibrary.ro._Node** _Ptr, StandardLibrary.ro._Node** _Val)
+    internal static void Construct(StandardLibrary.ro._Node** _Ptr, StandardLibrary.ro._Node** _Val)
     {
         StandardLibrary.ro._Node** _Ptr2 = (StandardLibrary.ro._Node**)@new(4u, (void*)_Ptr);
         if (_Ptr2 != null)
@@ -372,21 +372,21 @@ internal unsafe partial class Module1
             *_Ptr2 = *_Val;
         }
     }
-    internal static void crz(StandardLibrary.ro._Node** _Ptr)
+    internal static void Destroy(StandardLibrary.ro._Node** _Ptr)
     {
     }
-    internal static StandardLibrary.rq* csa(StandardLibrary.rq* s, StandardLibrary.NativeRecordKb* t)
-    {
-        return s;
-    }
-    internal static void csb(StandardLibrary.rn._Node* _Ptr)
-    {
-    }
-    internal static StandardLibrary.rs* csc(StandardLibrary.rs* s, StandardLibrary.RcCopier* t)
+    internal static StandardLibrary.rq* InitAllocator(StandardLibrary.rq* s, StandardLibrary.NativeRecordKb* t)
     {
         return s;
     }
-    internal static void csd(StandardLibrary.ro._Node* _Ptr)
+    internal static void Destroy(StandardLibrary.rn._Node* _Ptr)
+    {
+    }
+    internal static StandardLibrary.rs* InitAllocator(StandardLibrary.rs* s, StandardLibrary.RcCopier* t)
+    {
+        return s;
+    }
+    internal static void Destroy(StandardLibrary.ro._Node* _Ptr)
     {
     }
     internal static StandardLibrary.RevisionAux* cse(StandardLibrary.RevisionAux* s, StandardLibrary.RcCopier* t)

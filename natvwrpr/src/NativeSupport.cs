@@ -567,7 +567,7 @@ internal unsafe partial class Module1
         return _Dest;
     }
 
-    internal static uint bqx(NativeRecordKb* s)
+    internal static uint MaxSize(NativeRecordKb* s)
     {
         return uint.MaxValue / (uint)sizeof(tagUPDATE_ID);
     }

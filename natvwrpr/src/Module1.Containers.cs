@@ -1027,18 +1027,18 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Checks the iterator with ajw before it advances. An invalid iterator, or one already at the
+    /// Checks the iterator with HasContainer before it advances. An invalid iterator, or one already at the
     /// position stored at the container's offset 20, calls _invalid_parameter_noinfo instead of
     /// stepping past the end.
     /// </summary>
     internal static unsafe StandardLibrary.qr.qs* Increment(StandardLibrary.qr.qs* s)
     {
-        if (!ajw((StandardLibrary._Iterator_base_aux*)s))
+        if (!HasContainer((StandardLibrary._Iterator_base_aux*)s))
         {
             _invalid_parameter_noinfo();
         }
 
-        if (*(int*)((byte*)s + 4) == *(int*)((byte*)aju((StandardLibrary._Iterator_base_aux*)s) + 20))
+        if (*(int*)((byte*)s + 4) == *(int*)((byte*)GetContainer((StandardLibrary._Iterator_base_aux*)s) + 20))
         {
             _invalid_parameter_noinfo();
         }

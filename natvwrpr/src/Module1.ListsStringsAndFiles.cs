@@ -40,11 +40,11 @@ internal unsafe partial class Module1
     }
     internal static StandardLibrary.qu.qv* Increment(StandardLibrary.qu.qv* s)
     {
-        if (!ajw(&s->ri))
+        if (!HasContainer(&s->ri))
         {
             _invalid_parameter_noinfo();
         }
-        if (s->b == ((StandardLibrary.qu*)aju(&s->ri))->c)
+        if (s->b == ((StandardLibrary.qu*)GetContainer(&s->ri))->c)
         {
             _invalid_parameter_noinfo();
         }
@@ -90,7 +90,7 @@ internal unsafe partial class Module1
     }
     internal static StandardLibrary.rk* InitIterator(StandardLibrary.rk* s)
     {
-        ajs(&s->ri);
+        InitIterator(&s->ri);
         return s;
     }
     internal static void Destruct(StandardLibrary.rl* s)
@@ -99,7 +99,7 @@ internal unsafe partial class Module1
     }
     internal static StandardLibrary.rm* InitIterator(StandardLibrary.rm* s)
     {
-        ajs(&s->ri);
+        InitIterator(&s->ri);
         return s;
     }
     internal static void Destruct(StandardLibrary.rn* s)
@@ -130,11 +130,11 @@ internal unsafe partial class Module1
     }
     internal static tagUPDATE_ID* Dereference(StandardLibrary.qr.qs* s)
     {
-        if (!ajw(&s->ri))
+        if (!HasContainer(&s->ri))
         {
             _invalid_parameter_noinfo();
         }
-        if (s->b == ((StandardLibrary.qr*)aju(&s->ri))->c)
+        if (s->b == ((StandardLibrary.qr*)GetContainer(&s->ri))->c)
         {
             _invalid_parameter_noinfo();
         }
@@ -175,11 +175,11 @@ internal unsafe partial class Module1
     }
     internal static StandardLibrary.qx* Dereference(StandardLibrary.qu.qv* s)
     {
-        if (!ajw(&s->ri))
+        if (!HasContainer(&s->ri))
         {
             _invalid_parameter_noinfo();
         }
-        if (s->b == ((StandardLibrary.qu*)aju(&s->ri))->c)
+        if (s->b == ((StandardLibrary.qu*)GetContainer(&s->ri))->c)
         {
             _invalid_parameter_noinfo();
         }
@@ -189,7 +189,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool AreEqual(StandardLibrary.qu.qv* s, StandardLibrary.qu.qv* _Right)
     {
-        if (!ajw(&s->ri) || !ajv(&s->ri, &_Right->ri))
+        if (!HasContainer(&s->ri) || !HasSameContainer(&s->ri, &_Right->ri))
         {
             _invalid_parameter_noinfo();
         }
@@ -259,7 +259,7 @@ internal unsafe partial class Module1
         {
             _invalid_parameter_noinfo();
         }
-        ajt(&s->ri, (StandardLibrary._Container_base_aux*)_Plist);
+        SetContainer(&s->ri, (StandardLibrary._Container_base_aux*)_Plist);
         return s;
     }
     internal static StandardLibrary.rn._Node* CurrentNode(StandardLibrary.qr.qs* s)
@@ -316,7 +316,7 @@ internal unsafe partial class Module1
         {
             _invalid_parameter_noinfo();
         }
-        ajt(&s->ri, (StandardLibrary._Container_base_aux*)_Plist);
+        SetContainer(&s->ri, (StandardLibrary._Container_base_aux*)_Plist);
         return s;
     }
     internal static uint MaxSize(StandardLibrary.qr* s)
@@ -330,12 +330,12 @@ internal unsafe partial class Module1
     }
     internal static StandardLibrary.qr.qs* Decrement(StandardLibrary.qr.qs* s)
     {
-        if (!ajw(&s->ri))
+        if (!HasContainer(&s->ri))
         {
             _invalid_parameter_noinfo();
         }
         s->b = *PrevNode(s->b);
-        if (s->b == ((StandardLibrary.qr*)aju(&s->ri))->c)
+        if (s->b == ((StandardLibrary.qr*)GetContainer(&s->ri))->c)
         {
             _invalid_parameter_noinfo();
         }
@@ -941,13 +941,13 @@ internal unsafe partial class Module1
         long emResult = _mktime64(_Tm);
         return emResult;
     }
-    internal static StandardLibrary._Iterator_base_secure* csw(StandardLibrary._Iterator_base_secure* s)
+    internal static StandardLibrary._Iterator_base_secure* InitIterator(StandardLibrary._Iterator_base_secure* s)
     {
         s->_Container = null;
         return s;
     }
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool csx(StandardLibrary._Iterator_base_secure* s, StandardLibrary._Iterator_base_secure* _Other)
+    internal static bool HasSameContainer(StandardLibrary._Iterator_base_secure* s, StandardLibrary._Iterator_base_secure* _Other)
     {
         int dwReturnStatus;
         if (s->_Container == _Other->_Container)
@@ -962,7 +962,7 @@ internal unsafe partial class Module1
         return t;
     }
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool csy(StandardLibrary._Iterator_base_secure* s)
+    internal static bool HasContainer(StandardLibrary._Iterator_base_secure* s)
     {
         int dwReturnStatus;
         if (s->_Container != null)

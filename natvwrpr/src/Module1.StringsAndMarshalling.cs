@@ -80,7 +80,7 @@ internal unsafe partial class Module1 {
         // container, goes to _invalid_parameter_noinfo before any comparison.
         if (*(int*)self != -4)
         {
-            if (!csy((StandardLibrary._Iterator_base_secure*)self) || !csx((StandardLibrary._Iterator_base_secure*)self, (StandardLibrary._Iterator_base_secure*)_Right))
+            if (!HasContainer((StandardLibrary._Iterator_base_secure*)self) || !HasSameContainer((StandardLibrary._Iterator_base_secure*)self, (StandardLibrary._Iterator_base_secure*)_Right))
             {
                 _invalid_parameter_noinfo();
             }
@@ -91,7 +91,7 @@ internal unsafe partial class Module1 {
     }
 
     internal static unsafe StandardLibrary.ProxyBase* ResetProxy(StandardLibrary.ProxyBase* proxy) {
-        csw((StandardLibrary._Iterator_base_secure*)proxy);
+        InitIterator((StandardLibrary._Iterator_base_secure*)proxy);
         return proxy;
     }
 

@@ -588,38 +588,38 @@ internal unsafe partial class Module1
         return *(sbyte**)((byte*)self + 4);
     }
 
-    internal static _Iterator_base_aux* ajs(_Iterator_base_aux* s)
+    internal static _Iterator_base_aux* InitIterator(_Iterator_base_aux* s)
     {
         s->_Mycont = null;
         return s;
     }
 
-    internal static void ajt(ri* s, _Container_base_aux* _Pcont)
+    internal static void SetContainer(ri* s, _Container_base_aux* _Pcont)
     {
         s->rm.ri._Mycont = _Pcont;
     }
 
-    internal static _Container_base_aux* aju(ri* s)
+    internal static _Container_base_aux* GetContainer(ri* s)
     {
         return s->rm.ri._Mycont;
     }
 
-    internal static _Container_base_aux* aju(_Iterator_base_aux* s)
+    internal static _Container_base_aux* GetContainer(_Iterator_base_aux* s)
     {
         return s->_Mycont;
     }
 
-    internal static bool ajv(ri* s, ri* _Other)
+    internal static bool HasSameContainer(ri* s, ri* _Other)
     {
         return s->rm.ri._Mycont == _Other->rm.ri._Mycont;
     }
 
-    internal static bool ajw(ri* s)
+    internal static bool HasContainer(ri* s)
     {
         return null != s->rm.ri._Mycont;
     }
 
-    internal static bool ajw(_Iterator_base_aux* s)
+    internal static bool HasContainer(_Iterator_base_aux* s)
     {
         return null != s->_Mycont;
     }

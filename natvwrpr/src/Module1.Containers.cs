@@ -35,7 +35,7 @@ internal partial class Module1
 
     internal static unsafe tagUPDATE_ID* UninitializedMove(tagUPDATE_ID* _First, tagUPDATE_ID* _Last, tagUPDATE_ID* _Dest, StandardLibrary.NativeRecordKb* _Al, StandardLibrary._Undefined_move_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
-        tagUPDATE_ID* result = cng(_First, _Last, _Dest, _Al);
+        tagUPDATE_ID* result = CopyUninitialized(_First, _Last, _Dest, _Al);
         return result;
     }
 
@@ -47,7 +47,7 @@ internal partial class Module1
 
     internal static unsafe StandardLibrary.ViewRefA* UninitializedMove(StandardLibrary.ViewRefA* _First, StandardLibrary.ViewRefA* _Last, StandardLibrary.ViewRefA* _Dest, StandardLibrary.NativeRecordKf* _Al, StandardLibrary._Undefined_move_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
-        StandardLibrary.ViewRefA* result = cni(_First, _Last, _Dest, _Al);
+        StandardLibrary.ViewRefA* result = CopyUninitialized(_First, _Last, _Dest, _Al);
         return result;
     }
 
@@ -59,7 +59,7 @@ internal partial class Module1
 
     internal static unsafe StandardLibrary.FzCursorA* UninitializedMove(StandardLibrary.FzCursorA* _First, StandardLibrary.FzCursorA* _Last, StandardLibrary.FzCursorA* _Dest, StandardLibrary.NativeRecordKj* _Al, StandardLibrary._Undefined_move_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
-        StandardLibrary.FzCursorA* result = cnk(_First, _Last, _Dest, _Al);
+        StandardLibrary.FzCursorA* result = CopyUninitialized(_First, _Last, _Dest, _Al);
         return result;
     }
 
@@ -71,7 +71,7 @@ internal partial class Module1
 
     internal static unsafe tagUPDATE_ID** UninitializedMove(tagUPDATE_ID** _First, tagUPDATE_ID** _Last, tagUPDATE_ID** _Dest, StandardLibrary.NativeRecordKr* _Al, StandardLibrary._Undefined_move_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
-        tagUPDATE_ID** result = cnm(_First, _Last, _Dest, _Al);
+        tagUPDATE_ID** result = CopyUninitialized(_First, _Last, _Dest, _Al);
         return result;
     }
 
@@ -186,7 +186,7 @@ internal partial class Module1
 
     internal static unsafe void Destroy(tagFILE_URL* _Ptr)
     {
-        akw(_Ptr, 0u);
+        ScalarDelete(_Ptr, 0u);
     }
 
     internal static unsafe void Destroy(StandardLibrary.AnsiString* _Ptr)
@@ -279,7 +279,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void* ScalarDelete(StandardLibrary.AnsiString* s, uint t)
     {
-        cvb(s);
+        Destruct(s);
         if ((t & 1u) != 0)
         {
             delete(s);
@@ -292,7 +292,7 @@ internal partial class Module1
 
     internal static unsafe void* ScalarDelete(tagDRIVER_HWID* s, uint t)
     {
-        akn(s);
+        Destruct(s);
         if ((t & 1u) != 0)
         {
             delete(s);
@@ -304,7 +304,7 @@ internal partial class Module1
 
     internal static unsafe void* ScalarDelete(tagREVISION_XML* s, uint t)
     {
-        alf(s);
+        Destruct(s);
         if ((t & 1u) != 0)
         {
             delete(s);
@@ -316,7 +316,7 @@ internal partial class Module1
 
     internal static unsafe void* ScalarDelete(StandardLibrary.FzCursorA* s, uint t)
     {
-        ald(s);
+        Destruct(s);
         if ((t & 1u) != 0)
         {
             delete(s);
@@ -364,7 +364,7 @@ internal partial class Module1
 
     internal static unsafe void* ScalarDelete(tagUPDT_METADATA* s, uint t)
     {
-        clu(s);
+        Destruct(s);
         if ((t & 1u) != 0)
         {
             delete(s);
@@ -380,23 +380,23 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void Destruct(tagSYNC_CONFIG_CLASSIFICATION* s)
     {
-        cvb((StandardLibrary.AnsiString*)((byte*)s + 37));
+        Destruct((StandardLibrary.AnsiString*)((byte*)s + 37));
     }
 
     internal static unsafe void Destruct(tagXML_INFO_PUBLISHED* s)
     {
         // Cleans up the member at byte offset 54.
-        alm((StandardLibrary.RevisionRange*)((byte*)s + 54));
+        Destruct((StandardLibrary.RevisionRange*)((byte*)s + 54));
     }
 
     internal static unsafe void Destruct(tagSYNC_CONFIG_DATA* s)
     {
-        cvb((StandardLibrary.AnsiString*)((byte*)s + 37));
+        Destruct((StandardLibrary.AnsiString*)((byte*)s + 37));
     }
 
     internal static unsafe void ReleaseVector(StandardLibrary.qe* s)
     {
-        cly((StandardLibrary.qf*)s);
+        Destruct((StandardLibrary.qf*)s);
     }
 
     /// <summary>
@@ -506,11 +506,11 @@ internal partial class Module1
 
     internal static unsafe void Swap(StandardLibrary.AnsiString* _Left, StandardLibrary.AnsiString* _Right)
     {
-        cvu(_Left, _Right);
+        SwapAnsi(_Left, _Right);
     }
 
     /// <summary>
-    /// Copies 32-byte records one at a time from the end, through chu. Walking backward lets the
+    /// Copies 32-byte records one at a time from the end, through Assign. Walking backward lets the
     /// destination overlap the source when it lies higher. Returns the start of the written range.
     /// </summary>
     internal static unsafe tagDRIVER_HWID* CopyBackward(tagDRIVER_HWID* _First, tagDRIVER_HWID* _Last, tagDRIVER_HWID* _Dest, StandardLibrary.forward_iterator_tag __unnamed003, StandardLibrary._Nonscalar_ptr_iterator_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
@@ -519,7 +519,7 @@ internal partial class Module1
         {
             _Last = (tagDRIVER_HWID*)((byte*)_Last - 32);
             _Dest = (tagDRIVER_HWID*)((byte*)_Dest - 32);
-            chu(_Dest, _Last);
+            Assign(_Dest, _Last);
         }
 
         tagDRIVER_HWID* @return = _Dest;
@@ -543,7 +543,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The same backward walk for 32-byte records, copied through chv.
+    /// The same backward walk for 32-byte records, copied through Assign.
     /// </summary>
     internal static unsafe StandardLibrary.FzCursorA* CopyBackward(StandardLibrary.FzCursorA* _First, StandardLibrary.FzCursorA* _Last, StandardLibrary.FzCursorA* _Dest, StandardLibrary.forward_iterator_tag __unnamed003, StandardLibrary._Nonscalar_ptr_iterator_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
@@ -551,7 +551,7 @@ internal partial class Module1
         {
             _Last = (StandardLibrary.FzCursorA*)((byte*)_Last - 32);
             _Dest = (StandardLibrary.FzCursorA*)((byte*)_Dest - 32);
-            chv(_Dest, _Last);
+            Assign(_Dest, _Last);
         }
 
         StandardLibrary.FzCursorA* @return = _Dest;
@@ -870,7 +870,7 @@ internal partial class Module1
     internal static unsafe void Destruct(tagUPDATE_TITLE* s)
     {
         // The title string lies at byte offset 41 within the 69-byte record.
-        cvb((StandardLibrary.AnsiString*)((byte*)s + 41));
+        Destruct((StandardLibrary.AnsiString*)((byte*)s + 41));
     }
 
     /// <summary>

@@ -104,11 +104,11 @@ internal unsafe partial class Module1
     }
     internal static void Destruct(StandardLibrary.rn* s)
     {
-        bcb(&s->ng);
+        Destruct(&s->ng);
     }
     internal static void Destruct(StandardLibrary.ro* s)
     {
-        cql(&s->rp);
+        Destruct(&s->rp);
     }
     internal static StandardLibrary.rn._Node** NextNode(StandardLibrary.rn._Node* _Pnode)
     {
@@ -504,7 +504,7 @@ internal unsafe partial class Module1
     }
     internal static char* wcsrchr(char* _Str, [MarshalAs(UnmanagedType.U2)] char _Ch)
     {
-        char* emResult = cyc(_Str, _Ch);
+        char* emResult = FindLastWideChar(_Str, _Ch);
         return emResult;
     }
     internal static int GetAnsiStringLength2(sbyte* psz, uint cchMax, uint* pcchLength)
@@ -1023,7 +1023,7 @@ internal unsafe partial class Module1
     internal static byte ctf(StandardLibrary.WideString* wstrPath)
     {
         byte Result;
-        if (cwb(wstrPath))
+        if (IsEmptyWide(wstrPath))
         {
             Result = 0;
         }

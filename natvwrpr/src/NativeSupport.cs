@@ -257,7 +257,7 @@ internal unsafe partial class Module1
         return 0;
     }
 
-    internal static char* cyc(char* _Str, char _Ch)
+    internal static char* FindLastWideChar(char* _Str, char _Ch)
     {
         // Like wcsrchr, the terminator itself can be found.
         char* pwszFound = null;
@@ -492,20 +492,20 @@ internal unsafe partial class Module1
         *puiRes = uiCount;
     }
 
-    internal static void cvb(AnsiString* s)
+    internal static void Destruct(AnsiString* s)
     {
         free(s->_Bx);
         *s = default(AnsiString);
     }
 
-    internal static void cvu(AnsiString* _Left, AnsiString* _Right)
+    internal static void SwapAnsi(AnsiString* _Left, AnsiString* _Right)
     {
         AnsiString strTemp = *_Left;
         *_Left = *_Right;
         *_Right = strTemp;
     }
 
-    internal static bool cwb(WideString* s)
+    internal static bool IsEmptyWide(WideString* s)
     {
         return 0 == s->_Mysize;
     }
@@ -513,16 +513,16 @@ internal unsafe partial class Module1
 
     #region Records, allocators and iterators
     // The records hold no member that owns memory, so their destructors have nothing to release.
-    internal static void akn(tagDRIVER_HWID* s) { }
-    internal static void alf(tagREVISION_XML* s) { }
-    internal static void ald(FzCursorA* s) { }
-    internal static void clu(tagUPDT_METADATA* s) { }
-    internal static void alm(RevisionRange* s) { }
-    internal static void cly(qf* s) { }
-    internal static void bcb(rq* s) { }
-    internal static void cql(rs* s) { }
+    internal static void Destruct(tagDRIVER_HWID* s) { }
+    internal static void Destruct(tagREVISION_XML* s) { }
+    internal static void Destruct(FzCursorA* s) { }
+    internal static void Destruct(tagUPDT_METADATA* s) { }
+    internal static void Destruct(RevisionRange* s) { }
+    internal static void Destruct(qf* s) { }
+    internal static void Destruct(rq* s) { }
+    internal static void Destruct(rs* s) { }
 
-    internal static void* akw(tagFILE_URL* s, uint t)
+    internal static void* ScalarDelete(tagFILE_URL* s, uint t)
     {
         if ((t & 1u) != 0)
         {
@@ -531,37 +531,37 @@ internal unsafe partial class Module1
         return s;
     }
 
-    internal static tagDRIVER_HWID* chu(tagDRIVER_HWID* _Left, tagDRIVER_HWID* _Right)
+    internal static tagDRIVER_HWID* Assign(tagDRIVER_HWID* _Left, tagDRIVER_HWID* _Right)
     {
         *_Left = *_Right;
         return _Left;
     }
 
-    internal static FzCursorA* chv(FzCursorA* _Left, FzCursorA* _Right)
+    internal static FzCursorA* Assign(FzCursorA* _Left, FzCursorA* _Right)
     {
         *_Left = *_Right;
         return _Left;
     }
 
-    internal static tagUPDATE_ID* cng(tagUPDATE_ID* _First, tagUPDATE_ID* _Last, tagUPDATE_ID* _Dest, NativeRecordKb* _Al)
+    internal static tagUPDATE_ID* CopyUninitialized(tagUPDATE_ID* _First, tagUPDATE_ID* _Last, tagUPDATE_ID* _Dest, NativeRecordKb* _Al)
     {
         for (; _First != _Last; _First++, _Dest++) { *_Dest = *_First; }
         return _Dest;
     }
 
-    internal static ViewRefA* cni(ViewRefA* _First, ViewRefA* _Last, ViewRefA* _Dest, NativeRecordKf* _Al)
+    internal static ViewRefA* CopyUninitialized(ViewRefA* _First, ViewRefA* _Last, ViewRefA* _Dest, NativeRecordKf* _Al)
     {
         for (; _First != _Last; _First++, _Dest++) { *_Dest = *_First; }
         return _Dest;
     }
 
-    internal static FzCursorA* cnk(FzCursorA* _First, FzCursorA* _Last, FzCursorA* _Dest, NativeRecordKj* _Al)
+    internal static FzCursorA* CopyUninitialized(FzCursorA* _First, FzCursorA* _Last, FzCursorA* _Dest, NativeRecordKj* _Al)
     {
         for (; _First != _Last; _First++, _Dest++) { *_Dest = *_First; }
         return _Dest;
     }
 
-    internal static tagUPDATE_ID** cnm(tagUPDATE_ID** _First, tagUPDATE_ID** _Last, tagUPDATE_ID** _Dest, NativeRecordKr* _Al)
+    internal static tagUPDATE_ID** CopyUninitialized(tagUPDATE_ID** _First, tagUPDATE_ID** _Last, tagUPDATE_ID** _Dest, NativeRecordKr* _Al)
     {
         for (; _First != _Last; _First++, _Dest++) { *_Dest = *_First; }
         return _Dest;

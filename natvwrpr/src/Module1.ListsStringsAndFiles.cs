@@ -936,7 +936,7 @@ internal unsafe partial class Module1
         }
         return dwResult;
     }
-    internal static long csv(tm* _Tm)
+    internal static long MakeTime64(tm* _Tm)
     {
         long emResult = _mktime64(_Tm);
         return emResult;
@@ -976,7 +976,7 @@ internal unsafe partial class Module1
         bool t = (bool)(dwReturnStatus != 0);
         return t;
     }
-    internal static int ctd(int iFileId)
+    internal static int GetFileSize(int iFileId)
     {
         int iSize;
         int iCurPos;
@@ -996,7 +996,7 @@ internal unsafe partial class Module1
         }
         return Result;
     }
-    internal static int cte(char* pcwszFile)
+    internal static int GetFileSize(char* pcwszFile)
     {
         int Result;
         int iFileId;
@@ -1013,14 +1013,14 @@ internal unsafe partial class Module1
             }
             else
             {
-                int iSize = ctd(iFileId);
+                int iSize = GetFileSize(iFileId);
                 _close(iFileId);
                 Result = iSize;
             }
         }
         return Result;
     }
-    internal static byte ctf(StandardLibrary.WideString* wstrPath)
+    internal static byte CreateDirectoryIfMissing(StandardLibrary.WideString* wstrPath)
     {
         byte Result;
         if (IsEmptyWide(wstrPath))

@@ -986,10 +986,10 @@ internal partial class Module1
     /// Builds the begin iterator from the value reached through the field at offset 20. The
     /// container pointer is passed along so the iterator stays tied to it.
     /// </summary>
-    internal static unsafe StandardLibrary.qr.qt* Begin(StandardLibrary.qr* s, StandardLibrary.qr.qt* t)
+    internal static unsafe StandardLibrary.UpdateIdList.Iterator* Begin(StandardLibrary.UpdateIdList* s, StandardLibrary.UpdateIdList.Iterator* t)
     {
         InitIterator(t, *NextNode(*(StandardLibrary.rn._Node**)((byte*)s + 20)), s);
-        StandardLibrary.qr.qt* @return = t;
+        StandardLibrary.UpdateIdList.Iterator* @return = t;
         return @return;
     }
 
@@ -997,14 +997,14 @@ internal partial class Module1
     /// The element count is kept at offset 24, so Size and Empty cost nothing and do not walk the
     /// list.
     /// </summary>
-    internal static unsafe uint Size(StandardLibrary.qr* s)
+    internal static unsafe uint Size(StandardLibrary.UpdateIdList* s)
     {
         uint @return = (uint)(*(int*)((byte*)s + 24));
         return @return;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool Empty(StandardLibrary.qr* s)
+    internal static unsafe bool Empty(StandardLibrary.UpdateIdList* s)
     {
         bool @return = *(int*)((byte*)s + 24) == 0;
         return @return;
@@ -1013,14 +1013,14 @@ internal partial class Module1
     /// <summary>
     /// Position 0 marks an iterator that is not yet on any element.
     /// </summary>
-    internal static unsafe StandardLibrary.qr.qs* InitIterator(StandardLibrary.qr.qs* s)
+    internal static unsafe StandardLibrary.UpdateIdList.ConstIterator* InitIterator(StandardLibrary.UpdateIdList.ConstIterator* s)
     {
         InitIterator((StandardLibrary.rb*)s);
         *(int*)((byte*)s + 4) = 0;
         return s;
     }
 
-    internal static unsafe tagUPDATE_ID* Current(StandardLibrary.qr.qs* s)
+    internal static unsafe tagUPDATE_ID* Current(StandardLibrary.UpdateIdList.ConstIterator* s)
     {
         tagUPDATE_ID* @return = Dereference(s);
         return @return;
@@ -1031,7 +1031,7 @@ internal partial class Module1
     /// position stored at the container's offset 20, calls _invalid_parameter_noinfo instead of
     /// stepping past the end.
     /// </summary>
-    internal static unsafe StandardLibrary.qr.qs* Increment(StandardLibrary.qr.qs* s)
+    internal static unsafe StandardLibrary.UpdateIdList.ConstIterator* Increment(StandardLibrary.UpdateIdList.ConstIterator* s)
     {
         if (!HasContainer((StandardLibrary._Iterator_base_aux*)s))
         {
@@ -1044,20 +1044,20 @@ internal partial class Module1
         }
 
         *(StandardLibrary.rn._Node**)((byte*)s + 4) = *NextNode(*(StandardLibrary.rn._Node**)((byte*)s + 4));
-        StandardLibrary.qr.qs* @return = s;
+        StandardLibrary.UpdateIdList.ConstIterator* @return = s;
         return @return;
     }
 
-    internal static unsafe tagUPDATE_ID* Current(StandardLibrary.qr.qt* s)
+    internal static unsafe tagUPDATE_ID* Current(StandardLibrary.UpdateIdList.Iterator* s)
     {
         tagUPDATE_ID* @return = Dereference(s);
         return @return;
     }
 
-    internal static unsafe StandardLibrary.qu.qw* Begin(StandardLibrary.qu* s, StandardLibrary.qu.qw* t)
+    internal static unsafe StandardLibrary.qu.Iterator* Begin(StandardLibrary.qu* s, StandardLibrary.qu.Iterator* t)
     {
         InitIterator(t, *daldelor(*(StandardLibrary.ro._Node**)((byte*)s + 20)), s);
-        StandardLibrary.qu.qw* @return = t;
+        StandardLibrary.qu.Iterator* @return = t;
         return @return;
     }
 }

@@ -7,16 +7,16 @@ internal unsafe partial class Module1
     private const int SeekCur = 1;
     private const int SeekEnd = 2;
 
-    internal static StandardLibrary.qu.qw* End(StandardLibrary.qu* s, StandardLibrary.qu.qw* t)
+    internal static StandardLibrary.qu.Iterator* End(StandardLibrary.qu* s, StandardLibrary.qu.Iterator* t)
     {
-        InitIterator(t, s->c, s);
+        InitIterator(t, s->_Myhead, s);
         return t;
     }
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool Empty(StandardLibrary.qu* s)
     {
         int dwReturnStatus;
-        if (s->d == 0)
+        if (s->_Mysize == 0)
         {
             dwReturnStatus = 1;
         }
@@ -27,32 +27,32 @@ internal unsafe partial class Module1
         bool t = (bool)(dwReturnStatus != 0);
         return t;
     }
-    internal static StandardLibrary.qu.qv* InitIterator(StandardLibrary.qu.qv* s)
+    internal static StandardLibrary.qu.ConstIterator* InitIterator(StandardLibrary.qu.ConstIterator* s)
     {
         InitIterator(&s->ri);
-        s->b = null;
+        s->_Ptr = null;
         return s;
     }
-    internal static StandardLibrary.qx* Current(StandardLibrary.qu.qv* s)
+    internal static StandardLibrary.qx* Current(StandardLibrary.qu.ConstIterator* s)
     {
         StandardLibrary.qx* t = Dereference(s);
         return t;
     }
-    internal static StandardLibrary.qu.qv* Increment(StandardLibrary.qu.qv* s)
+    internal static StandardLibrary.qu.ConstIterator* Increment(StandardLibrary.qu.ConstIterator* s)
     {
         if (!HasContainer(&s->ri))
         {
             _invalid_parameter_noinfo();
         }
-        if (s->b == ((StandardLibrary.qu*)GetContainer(&s->ri))->c)
+        if (s->_Ptr == ((StandardLibrary.qu*)GetContainer(&s->ri))->_Myhead)
         {
             _invalid_parameter_noinfo();
         }
-        s->b = *daldelor(s->b);
+        s->_Ptr = *daldelor(s->_Ptr);
         return s;
     }
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsNotEqual(StandardLibrary.qu.qv* s, StandardLibrary.qu.qv* _Right)
+    internal static bool IsNotEqual(StandardLibrary.qu.ConstIterator* s, StandardLibrary.qu.ConstIterator* _Right)
     {
         int dwReturnStatus;
         if (!AreEqual(s, _Right))
@@ -115,40 +115,40 @@ internal unsafe partial class Module1
         StandardLibrary.rn._Node** t = &_Pnode->_Next;
         return t;
     }
-    internal static StandardLibrary.qr.qt* End(StandardLibrary.qr* s, StandardLibrary.qr.qt* t)
+    internal static StandardLibrary.UpdateIdList.Iterator* End(StandardLibrary.UpdateIdList* s, StandardLibrary.UpdateIdList.Iterator* t)
     {
-        InitIterator(t, s->c, s);
+        InitIterator(t, s->_Myhead, s);
         return t;
     }
-    internal static void Tidy(StandardLibrary.qr* s)
+    internal static void Tidy(StandardLibrary.UpdateIdList* s)
     {
         Clear(s);
-        Destroy(&s->rr, NextNode(s->c));
-        Destroy(&s->rr, PrevNode(s->c));
-        Deallocate(&s->rq, s->c, 1);
-        s->c = null;
+        Destroy(&s->rr, NextNode(s->_Myhead));
+        Destroy(&s->rr, PrevNode(s->_Myhead));
+        Deallocate(&s->rq, s->_Myhead, 1);
+        s->_Myhead = null;
     }
-    internal static tagUPDATE_ID* Dereference(StandardLibrary.qr.qs* s)
+    internal static tagUPDATE_ID* Dereference(StandardLibrary.UpdateIdList.ConstIterator* s)
     {
         if (!HasContainer(&s->ri))
         {
             _invalid_parameter_noinfo();
         }
-        if (s->b == ((StandardLibrary.qr*)GetContainer(&s->ri))->c)
+        if (s->_Ptr == ((StandardLibrary.UpdateIdList*)GetContainer(&s->ri))->_Myhead)
         {
             _invalid_parameter_noinfo();
         }
-        tagUPDATE_ID* t = NodeValue((StandardLibrary.rn._Node*)s->b);
+        tagUPDATE_ID* t = NodeValue((StandardLibrary.rn._Node*)s->_Ptr);
         return t;
     }
-    internal static StandardLibrary.qr.qt* InitIterator(StandardLibrary.qr.qt* s, StandardLibrary.rn._Node* _Pnode, StandardLibrary.qr* _Plist)
+    internal static StandardLibrary.UpdateIdList.Iterator* InitIterator(StandardLibrary.UpdateIdList.Iterator* s, StandardLibrary.rn._Node* _Pnode, StandardLibrary.UpdateIdList* _Plist)
     {
-        InitIterator((StandardLibrary.qr.qs*)s, _Pnode, _Plist);
+        InitIterator((StandardLibrary.UpdateIdList.ConstIterator*)s, _Pnode, _Plist);
         return s;
     }
-    internal static tagUPDATE_ID* Dereference(StandardLibrary.qr.qt* s)
+    internal static tagUPDATE_ID* Dereference(StandardLibrary.UpdateIdList.Iterator* s)
     {
-        tagUPDATE_ID* t = Dereference((StandardLibrary.qr.qs*)s);
+        tagUPDATE_ID* t = Dereference((StandardLibrary.UpdateIdList.ConstIterator*)s);
         return t;
     }
     internal static StandardLibrary.ro._Node** daldelor(StandardLibrary.ro._Node* _Pnode)
@@ -159,10 +159,10 @@ internal unsafe partial class Module1
     internal static void Tidy(StandardLibrary.qu* s)
     {
         Clear(s);
-        Destroy(&s->rt, daldelor(s->c));
-        Destroy(&s->rt, PrevNode(s->c));
-        Deallocate(&s->rs, s->c, 1);
-        s->c = null;
+        Destroy(&s->rt, daldelor(s->_Myhead));
+        Destroy(&s->rt, PrevNode(s->_Myhead));
+        Deallocate(&s->rs, s->_Myhead, 1);
+        s->_Myhead = null;
     }
     internal static StandardLibrary.RcCopier* cqm(StandardLibrary.RcCopier* s)
     {
@@ -173,28 +173,28 @@ internal unsafe partial class Module1
     {
         return s;
     }
-    internal static StandardLibrary.qx* Dereference(StandardLibrary.qu.qv* s)
+    internal static StandardLibrary.qx* Dereference(StandardLibrary.qu.ConstIterator* s)
     {
         if (!HasContainer(&s->ri))
         {
             _invalid_parameter_noinfo();
         }
-        if (s->b == ((StandardLibrary.qu*)GetContainer(&s->ri))->c)
+        if (s->_Ptr == ((StandardLibrary.qu*)GetContainer(&s->ri))->_Myhead)
         {
             _invalid_parameter_noinfo();
         }
-        StandardLibrary.qx* t = NodeValue((StandardLibrary.ro._Node*)s->b);
+        StandardLibrary.qx* t = NodeValue((StandardLibrary.ro._Node*)s->_Ptr);
         return t;
     }
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool AreEqual(StandardLibrary.qu.qv* s, StandardLibrary.qu.qv* _Right)
+    internal static bool AreEqual(StandardLibrary.qu.ConstIterator* s, StandardLibrary.qu.ConstIterator* _Right)
     {
         if (!HasContainer(&s->ri) || !HasSameContainer(&s->ri, &_Right->ri))
         {
             _invalid_parameter_noinfo();
         }
         int dwReturnStatus;
-        if (s->b == _Right->b)
+        if (s->_Ptr == _Right->_Ptr)
         {
             dwReturnStatus = 1;
         }
@@ -205,9 +205,9 @@ internal unsafe partial class Module1
         bool t = (bool)(dwReturnStatus != 0);
         return t;
     }
-    internal static StandardLibrary.qu.qw* InitIterator(StandardLibrary.qu.qw* s, StandardLibrary.ro._Node* _Pnode, StandardLibrary.qu* _Plist)
+    internal static StandardLibrary.qu.Iterator* InitIterator(StandardLibrary.qu.Iterator* s, StandardLibrary.ro._Node* _Pnode, StandardLibrary.qu* _Plist)
     {
-        InitIterator((StandardLibrary.qu.qv*)s, _Pnode, _Plist);
+        InitIterator((StandardLibrary.qu.ConstIterator*)s, _Pnode, _Plist);
         return s;
     }
     internal static StandardLibrary.rn._Node** PrevNode(StandardLibrary.rn._Node* _Pnode)
@@ -220,13 +220,13 @@ internal unsafe partial class Module1
         tagUPDATE_ID* t = (tagUPDATE_ID*)(((byte*)_Pnode) + 8);
         return t;
     }
-    internal static void Clear(StandardLibrary.qr* s)
+    internal static void Clear(StandardLibrary.UpdateIdList* s)
     {
-        StandardLibrary.rn._Node* i = *NextNode(s->c);
-        *NextNode(s->c) = s->c;
-        *PrevNode(s->c) = s->c;
-        s->d = 0;
-        while (i != s->c)
+        StandardLibrary.rn._Node* i = *NextNode(s->_Myhead);
+        *NextNode(s->_Myhead) = s->_Myhead;
+        *PrevNode(s->_Myhead) = s->_Myhead;
+        s->_Mysize = 0;
+        while (i != s->_Myhead)
         {
             StandardLibrary.rn._Node* _Pnode = *NextNode(i);
             Destroy(&s->rq, i);
@@ -251,10 +251,10 @@ internal unsafe partial class Module1
     {
         Destroy(_Ptr);
     }
-    internal static StandardLibrary.qr.qs* InitIterator(StandardLibrary.qr.qs* s, StandardLibrary.rn._Node* _Pnode, StandardLibrary.qr* _Plist)
+    internal static StandardLibrary.UpdateIdList.ConstIterator* InitIterator(StandardLibrary.UpdateIdList.ConstIterator* s, StandardLibrary.rn._Node* _Pnode, StandardLibrary.UpdateIdList* _Plist)
     {
         InitIterator((StandardLibrary.rb*)s);
-        s->b = _Pnode;
+        s->_Ptr = _Pnode;
         if (_Plist == null)
         {
             _invalid_parameter_noinfo();
@@ -262,9 +262,9 @@ internal unsafe partial class Module1
         SetContainer(&s->ri, (StandardLibrary._Container_base_aux*)_Plist);
         return s;
     }
-    internal static StandardLibrary.rn._Node* CurrentNode(StandardLibrary.qr.qs* s)
+    internal static StandardLibrary.rn._Node* CurrentNode(StandardLibrary.UpdateIdList.ConstIterator* s)
     {
-        StandardLibrary.rn._Node* t = (StandardLibrary.rn._Node*)s->b;
+        StandardLibrary.rn._Node* t = (StandardLibrary.rn._Node*)s->_Ptr;
         return t;
     }
     internal static StandardLibrary.ro._Node** PrevNode(StandardLibrary.ro._Node* _Pnode)
@@ -279,11 +279,11 @@ internal unsafe partial class Module1
     }
     internal static void Clear(StandardLibrary.qu* s)
     {
-        StandardLibrary.ro._Node* i = *daldelor(s->c);
-        *daldelor(s->c) = s->c;
-        *PrevNode(s->c) = s->c;
-        s->d = 0;
-        while (i != s->c)
+        StandardLibrary.ro._Node* i = *daldelor(s->_Myhead);
+        *daldelor(s->_Myhead) = s->_Myhead;
+        *PrevNode(s->_Myhead) = s->_Myhead;
+        s->_Mysize = 0;
+        while (i != s->_Myhead)
         {
             StandardLibrary.ro._Node* _Pnode = *daldelor(i);
             Destroy(&s->rs, i);
@@ -308,10 +308,10 @@ internal unsafe partial class Module1
     {
         Destroy(_Ptr);
     }
-    internal static StandardLibrary.qu.qv* InitIterator(StandardLibrary.qu.qv* s, StandardLibrary.ro._Node* _Pnode, StandardLibrary.qu* _Plist)
+    internal static StandardLibrary.qu.ConstIterator* InitIterator(StandardLibrary.qu.ConstIterator* s, StandardLibrary.ro._Node* _Pnode, StandardLibrary.qu* _Plist)
     {
         InitIterator((StandardLibrary.ri*)s);
-        s->b = _Pnode;
+        s->_Ptr = _Pnode;
         if (_Plist == null)
         {
             _invalid_parameter_noinfo();
@@ -319,7 +319,7 @@ internal unsafe partial class Module1
         SetContainer(&s->ri, (StandardLibrary._Container_base_aux*)_Plist);
         return s;
     }
-    internal static uint MaxSize(StandardLibrary.qr* s)
+    internal static uint MaxSize(StandardLibrary.UpdateIdList* s)
     {
         uint t = MaxSize((StandardLibrary.NativeRecordKb*)(((byte*)s) + 16));
         return t;
@@ -328,14 +328,14 @@ internal unsafe partial class Module1
     {
         Destroy(_Ptr);
     }
-    internal static StandardLibrary.qr.qs* Decrement(StandardLibrary.qr.qs* s)
+    internal static StandardLibrary.UpdateIdList.ConstIterator* Decrement(StandardLibrary.UpdateIdList.ConstIterator* s)
     {
         if (!HasContainer(&s->ri))
         {
             _invalid_parameter_noinfo();
         }
-        s->b = *PrevNode(s->b);
-        if (s->b == ((StandardLibrary.qr*)GetContainer(&s->ri))->c)
+        s->_Ptr = *PrevNode(s->_Ptr);
+        if (s->_Ptr == ((StandardLibrary.UpdateIdList*)GetContainer(&s->ri))->_Myhead)
         {
             _invalid_parameter_noinfo();
         }

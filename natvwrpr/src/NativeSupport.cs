@@ -110,26 +110,26 @@ namespace StandardLibrary
     }
 
     /// <summary>
-    /// std::list of tagUPDATE_ID: c is the head node, d the element count.
+    /// std::list of tagUPDATE_ID.
     /// </summary>
-    internal unsafe struct qr
+    internal unsafe struct UpdateIdList
     {
         public rq rq;
         public rr rr;
-        public rn._Node* c;
-        public uint d;
-        internal struct qs { public ri ri; public rn._Node* b; }
-        internal struct qt { }
+        public rn._Node* _Myhead;
+        public uint _Mysize;
+        internal struct ConstIterator { public ri ri; public rn._Node* _Ptr; }
+        internal struct Iterator { }
     }
 
     internal unsafe struct qu
     {
         public rs rs;
         public rt rt;
-        public ro._Node* c;
-        public uint d;
-        internal struct qv { public ri ri; public ro._Node* b; }
-        internal struct qw { }
+        public ro._Node* _Myhead;
+        public uint _Mysize;
+        internal struct ConstIterator { public ri ri; public ro._Node* _Ptr; }
+        internal struct Iterator { }
     }
     #endregion
 }

@@ -24,7 +24,7 @@ internal unsafe partial class Module1
         {
             dwReturnStatus = 0;
         }
-        bool t = (bool)(dwReturnStatus != 0);
+        bool t = dwReturnStatus != 0;
         return t;
     }
     internal static StandardLibrary.qu.ConstIterator* InitIterator(StandardLibrary.qu.ConstIterator* s)
@@ -63,7 +63,7 @@ internal unsafe partial class Module1
         {
             dwReturnStatus = 0;
         }
-        bool t = (bool)(dwReturnStatus != 0);
+        bool t = dwReturnStatus != 0;
         return t;
     }
     internal static void Destruct(StandardLibrary.ra* s)
@@ -202,7 +202,7 @@ internal unsafe partial class Module1
         {
             dwReturnStatus = 0;
         }
-        bool t = (bool)(dwReturnStatus != 0);
+        bool t = dwReturnStatus != 0;
         return t;
     }
     internal static StandardLibrary.qu.Iterator* InitIterator(StandardLibrary.qu.Iterator* s, StandardLibrary.ro._Node* _Pnode, StandardLibrary.qu* _Plist)
@@ -439,7 +439,7 @@ internal unsafe partial class Module1
                 *pcchDestLength = 0;
             }
         }
-        return (int)dwResult;
+        return dwResult;
     }
 
     internal static int CopyWideString2(char* pszDest, uint cchDest, uint* pcchNewDestLength, char* pszSrc, uint cchToCopy)
@@ -582,7 +582,7 @@ internal unsafe partial class Module1
                 *pcchDestLength = 0;
             }
         }
-        return (int)dwResult;
+        return dwResult;
     }
     internal static int GetWideStringLengthChecked3(char* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
     {
@@ -602,7 +602,7 @@ internal unsafe partial class Module1
                 *pcchDestLength = 0;
             }
         }
-        return (int)dwResult;
+        return dwResult;
     }
 
     internal static int CopyAnsiString2(sbyte* pszDest, uint cchDest, uint* pcchNewDestLength, sbyte* pszSrc, uint cchToCopy)
@@ -848,7 +848,7 @@ internal unsafe partial class Module1
                 *pcchDestLength = 0;
             }
         }
-        return (int)dwResult;
+        return dwResult;
     }
     internal static int StringValidateDestAndLengthW(char* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
     {
@@ -868,7 +868,7 @@ internal unsafe partial class Module1
                 *pcchDestLength = 0;
             }
         }
-        return (int)dwResult;
+        return dwResult;
     }
     internal static int StringVPrintfWorkerA(sbyte* pszDest, uint cchDest, uint* pcchNewDestLength, sbyte* pszFormat, sbyte* argList)
     {
@@ -958,7 +958,7 @@ internal unsafe partial class Module1
         {
             dwReturnStatus = 0;
         }
-        bool t = (bool)(dwReturnStatus != 0);
+        bool t = dwReturnStatus != 0;
         return t;
     }
     [return: MarshalAs(UnmanagedType.U1)]
@@ -973,7 +973,7 @@ internal unsafe partial class Module1
         {
             dwReturnStatus = 0;
         }
-        bool t = (bool)(dwReturnStatus != 0);
+        bool t = dwReturnStatus != 0;
         return t;
     }
     internal static int GetFileSize(int iFileId)

@@ -113,7 +113,7 @@ public partial class DBProvider : IDisposable
         return lst;
     }
 
-    /// <summary>MariaDB DATETIME starts at 1000-01-01: earlier values (DateTime.MinValue) are clamped.</summary>
+    /// <summary>MariaDB DATETIME cannot hold DateTime.MinValue: values before 1970-01-01 are clamped to 1970-01-01.</summary>
     protected static DateTime ClampDate(DateTime dt)
     {
         DateTime dtMin = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);

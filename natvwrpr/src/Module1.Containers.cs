@@ -18,15 +18,15 @@ internal partial class Module1
     /// </summary>
     internal static unsafe tagHW_DEVICE** CopyBackward(tagHW_DEVICE** _First, tagHW_DEVICE** _Last, tagHW_DEVICE** _Dest, StandardLibrary.random_access_iterator_tag __unnamed003, StandardLibrary._Scalar_ptr_iterator_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
-        int duration = (int)(_Last - _First);
-        tagHW_DEVICE** dest = _Dest - duration;
+        int count = (int)(_Last - _First);
+        tagHW_DEVICE** dest = _Dest - count;
         // An empty or reversed range writes nothing, but the pointer is still moved back by the
         // count.
-        if (duration > 0)
+        if (count > 0)
         {
             // memmove_s allows source and destination to overlap, which backward copies within one
             // array rely on. The byte count assumes 4-byte elements.
-            memmove_s((void*)dest, (uint)((nint)duration * 4L), (void*)_First, (uint)((nint)duration * 4L));
+            memmove_s((void*)dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
         }
 
         tagHW_DEVICE** @return = dest;
@@ -83,11 +83,11 @@ internal partial class Module1
 
     internal static unsafe tagUPDATE_ID** CopyBackward(tagUPDATE_ID** _First, tagUPDATE_ID** _Last, tagUPDATE_ID** _Dest, StandardLibrary.random_access_iterator_tag __unnamed003, StandardLibrary._Scalar_ptr_iterator_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
-        int duration = (int)(_Last - _First);
-        tagUPDATE_ID** dest = _Dest - duration;
-        if (duration > 0)
+        int count = (int)(_Last - _First);
+        tagUPDATE_ID** dest = _Dest - count;
+        if (count > 0)
         {
-            memmove_s((void*)dest, (uint)((nint)duration * 4L), (void*)_First, (uint)((nint)duration * 4L));
+            memmove_s((void*)dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
         }
 
         tagUPDATE_ID** @return = dest;
@@ -100,14 +100,14 @@ internal partial class Module1
     /// </summary>
     internal static unsafe tagINFO_UPDATE_CORE** CopyForward(tagINFO_UPDATE_CORE** _First, tagINFO_UPDATE_CORE** _Last, tagINFO_UPDATE_CORE** _Dest, StandardLibrary.random_access_iterator_tag __unnamed003, StandardLibrary._Scalar_ptr_iterator_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
-        int duration = (int)(_Last - _First);
+        int count = (int)(_Last - _First);
         tagINFO_UPDATE_CORE** @return;
         // The returned end is computed before the copy, so it is also returned when nothing is
         // moved.
-        tagINFO_UPDATE_CORE** dest = _Dest + duration;
-        if (duration > 0)
+        tagINFO_UPDATE_CORE** dest = _Dest + count;
+        if (count > 0)
         {
-            memmove_s((void*)_Dest, (uint)((nint)duration * 4L), (void*)_First, (uint)((nint)duration * 4L));
+            memmove_s((void*)_Dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
         }
 
         @return = dest;
@@ -116,12 +116,12 @@ internal partial class Module1
 
     internal static unsafe tagREVISIONID** CopyForward(tagREVISIONID** _First, tagREVISIONID** _Last, tagREVISIONID** _Dest, StandardLibrary.random_access_iterator_tag __unnamed003, StandardLibrary._Scalar_ptr_iterator_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
-        int duration = (int)(_Last - _First);
+        int count = (int)(_Last - _First);
         tagREVISIONID** @return;
-        tagREVISIONID** dest = _Dest + duration;
-        if (duration > 0)
+        tagREVISIONID** dest = _Dest + count;
+        if (count > 0)
         {
-            memmove_s((void*)_Dest, (uint)((nint)duration * 4L), (void*)_First, (uint)((nint)duration * 4L));
+            memmove_s((void*)_Dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
         }
 
         @return = dest;
@@ -130,12 +130,12 @@ internal partial class Module1
 
     internal static unsafe tagINFO_CATEGORY** CopyForward(tagINFO_CATEGORY** _First, tagINFO_CATEGORY** _Last, tagINFO_CATEGORY** _Dest, StandardLibrary.random_access_iterator_tag __unnamed003, StandardLibrary._Scalar_ptr_iterator_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
-        int duration = (int)(_Last - _First);
+        int count = (int)(_Last - _First);
         tagINFO_CATEGORY** @return;
-        tagINFO_CATEGORY** dest = _Dest + duration;
-        if (duration > 0)
+        tagINFO_CATEGORY** dest = _Dest + count;
+        if (count > 0)
         {
-            memmove_s((void*)_Dest, (uint)((nint)duration * 4L), (void*)_First, (uint)((nint)duration * 4L));
+            memmove_s((void*)_Dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
         }
 
         @return = dest;
@@ -144,12 +144,12 @@ internal partial class Module1
 
     internal static unsafe tagFILE_URL** CopyForward(tagFILE_URL** _First, tagFILE_URL** _Last, tagFILE_URL** _Dest, StandardLibrary.random_access_iterator_tag __unnamed003, StandardLibrary._Scalar_ptr_iterator_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
-        int duration = (int)(_Last - _First);
+        int count = (int)(_Last - _First);
         tagFILE_URL** @return;
-        tagFILE_URL** dest = _Dest + duration;
-        if (duration > 0)
+        tagFILE_URL** dest = _Dest + count;
+        if (count > 0)
         {
-            memmove_s((void*)_Dest, (uint)((nint)duration * 4L), (void*)_First, (uint)((nint)duration * 4L));
+            memmove_s((void*)_Dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
         }
 
         @return = dest;
@@ -158,12 +158,12 @@ internal partial class Module1
 
     internal static unsafe tagHW_DEVICE** CopyForward(tagHW_DEVICE** _First, tagHW_DEVICE** _Last, tagHW_DEVICE** _Dest, StandardLibrary.random_access_iterator_tag __unnamed003, StandardLibrary._Scalar_ptr_iterator_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
-        int duration = (int)(_Last - _First);
+        int count = (int)(_Last - _First);
         tagHW_DEVICE** @return;
-        tagHW_DEVICE** dest = _Dest + duration;
-        if (duration > 0)
+        tagHW_DEVICE** dest = _Dest + count;
+        if (count > 0)
         {
-            memmove_s((void*)_Dest, (uint)((nint)duration * 4L), (void*)_First, (uint)((nint)duration * 4L));
+            memmove_s((void*)_Dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
         }
 
         @return = dest;
@@ -172,12 +172,12 @@ internal partial class Module1
 
     internal static unsafe tagUPDATE_ID** CopyForward(tagUPDATE_ID** _First, tagUPDATE_ID** _Last, tagUPDATE_ID** _Dest, StandardLibrary.random_access_iterator_tag __unnamed003, StandardLibrary._Scalar_ptr_iterator_tag __unnamed004, StandardLibrary._Range_checked_iterator_tag __unnamed005)
     {
-        int duration = (int)(_Last - _First);
+        int count = (int)(_Last - _First);
         tagUPDATE_ID** @return;
-        tagUPDATE_ID** dest = _Dest + duration;
-        if (duration > 0)
+        tagUPDATE_ID** dest = _Dest + count;
+        if (count > 0)
         {
-            memmove_s((void*)_Dest, (uint)((nint)duration * 4L), (void*)_First, (uint)((nint)duration * 4L));
+            memmove_s((void*)_Dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
         }
 
         @return = dest;
@@ -879,9 +879,9 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int StringLengthWorker(sbyte* psz, uint cchMax, uint* pcchLength)
     {
-        int i = 0;
+        int hr = 0;
         int result;
-        uint num = cchMax;
+        uint origCchMax = cchMax;
         // The string must end within cchMax bytes, terminator included: "abc" with cchMax 3 runs
         // the count down to zero and fails.
         while (cchMax != 0 && *psz != 0)
@@ -894,14 +894,14 @@ internal partial class Module1
         {
             // Running out of room before a terminator is a failure, and the reported length is
             // then 0, never a partial count.
-            i = -2147024809;
+            hr = -2147024809;
         }
 
         if (pcchLength != null)
         {
-            if (i >= 0)
+            if (hr >= 0)
             {
-                *(int*)pcchLength = (int)(num - cchMax);
+                *(int*)pcchLength = (int)(origCchMax - cchMax);
             }
             else
             {
@@ -909,7 +909,7 @@ internal partial class Module1
             }
         }
 
-        result = i;
+        result = hr;
         return result;
     }
 
@@ -919,19 +919,19 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int StringValidateDestAndLength(sbyte* pszDest, uint cchDest, uint* pcchDestLength, uint cchMax)
     {
-        int num = 0;
+        int hr = 0;
         if (cchDest == 0 || cchDest > cchMax)
         {
-            num = -2147024809;
+            hr = -2147024809;
         }
 
         // The length scan runs only when the caller asks for a length, so with a null
         // pcchDestLength an unterminated buffer still passes.
         if (pcchDestLength != null)
         {
-            if (num >= 0)
+            if (hr >= 0)
             {
-                num = StringLengthWorker(pszDest, cchDest, pcchDestLength);
+                hr = StringLengthWorker(pszDest, cchDest, pcchDestLength);
             }
             else
             {
@@ -939,7 +939,7 @@ internal partial class Module1
             }
         }
 
-        int result = num;
+        int result = hr;
         return result;
     }
 
@@ -950,8 +950,8 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int StringCopyWorker(sbyte* pszDest, uint cchDest, uint* pcchNewDestLength, sbyte* pszSrc, uint cchToCopy)
     {
-        uint num = 0u;
-        int num2 = 0;
+        uint cchNewDestLength = 0u;
+        int hr = 0;
         while (cchDest != 0 && cchToCopy != 0 && *pszSrc != 0)
         {
             *pszDest = *pszSrc;
@@ -959,7 +959,7 @@ internal partial class Module1
             pszSrc = (sbyte*)((byte*)pszSrc + 1);
             cchDest--;
             cchToCopy--;
-            num++;
+            cchNewDestLength++;
         }
 
         // The destination filled before the source ended, so the last copied byte is given up for
@@ -968,17 +968,17 @@ internal partial class Module1
         if (cchDest == 0)
         {
             pszDest = (sbyte*)((byte*)pszDest - 1);
-            num--;
-            num2 = -2147024774;
+            cchNewDestLength--;
+            hr = -2147024774;
         }
 
         *pszDest = 0;
         if (pcchNewDestLength != null)
         {
-            *(int*)pcchNewDestLength = (int)num;
+            *(int*)pcchNewDestLength = (int)cchNewDestLength;
         }
 
-        int result = num2;
+        int result = hr;
         return result;
     }
 

@@ -26,7 +26,7 @@ internal partial class Module1
         {
             // memmove_s allows source and destination to overlap, which backward copies within one
             // array rely on. The byte count assumes 4-byte elements.
-            memmove_s((void*)dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
+            memmove_s(dest, (uint)((nint)count * 4L), _First, (uint)((nint)count * 4L));
         }
 
         tagHW_DEVICE** @return = dest;
@@ -87,7 +87,7 @@ internal partial class Module1
         tagUPDATE_ID** dest = _Dest - count;
         if (count > 0)
         {
-            memmove_s((void*)dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
+            memmove_s(dest, (uint)((nint)count * 4L), _First, (uint)((nint)count * 4L));
         }
 
         tagUPDATE_ID** @return = dest;
@@ -107,7 +107,7 @@ internal partial class Module1
         tagINFO_UPDATE_CORE** dest = _Dest + count;
         if (count > 0)
         {
-            memmove_s((void*)_Dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
+            memmove_s(_Dest, (uint)((nint)count * 4L), _First, (uint)((nint)count * 4L));
         }
 
         @return = dest;
@@ -121,7 +121,7 @@ internal partial class Module1
         tagREVISIONID** dest = _Dest + count;
         if (count > 0)
         {
-            memmove_s((void*)_Dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
+            memmove_s(_Dest, (uint)((nint)count * 4L), _First, (uint)((nint)count * 4L));
         }
 
         @return = dest;
@@ -135,7 +135,7 @@ internal partial class Module1
         tagINFO_CATEGORY** dest = _Dest + count;
         if (count > 0)
         {
-            memmove_s((void*)_Dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
+            memmove_s(_Dest, (uint)((nint)count * 4L), _First, (uint)((nint)count * 4L));
         }
 
         @return = dest;
@@ -149,7 +149,7 @@ internal partial class Module1
         tagFILE_URL** dest = _Dest + count;
         if (count > 0)
         {
-            memmove_s((void*)_Dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
+            memmove_s(_Dest, (uint)((nint)count * 4L), _First, (uint)((nint)count * 4L));
         }
 
         @return = dest;
@@ -163,7 +163,7 @@ internal partial class Module1
         tagHW_DEVICE** dest = _Dest + count;
         if (count > 0)
         {
-            memmove_s((void*)_Dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
+            memmove_s(_Dest, (uint)((nint)count * 4L), _First, (uint)((nint)count * 4L));
         }
 
         @return = dest;
@@ -177,7 +177,7 @@ internal partial class Module1
         tagUPDATE_ID** dest = _Dest + count;
         if (count > 0)
         {
-            memmove_s((void*)_Dest, (uint)((nint)count * 4L), (void*)_First, (uint)((nint)count * 4L));
+            memmove_s(_Dest, (uint)((nint)count * 4L), _First, (uint)((nint)count * 4L));
         }
 
         @return = dest;
@@ -612,7 +612,7 @@ internal partial class Module1
         int* dest = _Dest + num;
         if (num > 0u)
         {
-            memmove_s((void*)_Dest, num * 4u, (void*)_First, num * 4u);
+            memmove_s(_Dest, num * 4u, _First, num * 4u);
         }
 
         @return = dest;
@@ -626,7 +626,7 @@ internal partial class Module1
         tagINFO_UPDATE_CORE** dest = _Dest + num;
         if (num > 0u)
         {
-            memmove_s((void*)_Dest, num * 4u, (void*)_First, num * 4u);
+            memmove_s(_Dest, num * 4u, _First, num * 4u);
         }
 
         @return = dest;
@@ -640,7 +640,7 @@ internal partial class Module1
         tagHW_DEVICE** dest = _Dest + num;
         if (num > 0u)
         {
-            memmove_s((void*)_Dest, num * 4u, (void*)_First, num * 4u);
+            memmove_s(_Dest, num * 4u, _First, num * 4u);
         }
 
         @return = dest;
@@ -763,7 +763,7 @@ internal partial class Module1
         tagREVISIONID** dest = _Dest + num;
         if (num > 0u)
         {
-            memmove_s((void*)_Dest, num * 4u, (void*)_First, num * 4u);
+            memmove_s(_Dest, num * 4u, _First, num * 4u);
         }
 
         @return = dest;
@@ -777,7 +777,7 @@ internal partial class Module1
         tagINFO_CATEGORY** dest = _Dest + num;
         if (num > 0u)
         {
-            memmove_s((void*)_Dest, num * 4u, (void*)_First, num * 4u);
+            memmove_s(_Dest, num * 4u, _First, num * 4u);
         }
 
         @return = dest;
@@ -791,7 +791,7 @@ internal partial class Module1
         tagFILE_URL** dest = _Dest + num;
         if (num > 0u)
         {
-            memmove_s((void*)_Dest, num * 4u, (void*)_First, num * 4u);
+            memmove_s(_Dest, num * 4u, _First, num * 4u);
         }
 
         @return = dest;
@@ -805,7 +805,7 @@ internal partial class Module1
         tagUPDATE_ID** dest = _Dest + num;
         if (num > 0u)
         {
-            memmove_s((void*)_Dest, num * 4u, (void*)_First, num * 4u);
+            memmove_s(_Dest, num * 4u, _First, num * 4u);
         }
 
         @return = dest;

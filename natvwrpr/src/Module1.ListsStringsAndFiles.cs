@@ -236,7 +236,7 @@ internal unsafe partial class Module1
     }
     internal static void Deallocate(StandardLibrary.rq* s, StandardLibrary.rn._Node* _Ptr, uint __unnamed001)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
     internal static StandardLibrary.rn._Node* Allocate(StandardLibrary.rq* s, uint _Count)
     {
@@ -293,7 +293,7 @@ internal unsafe partial class Module1
     }
     internal static void Deallocate(StandardLibrary.rs* s, StandardLibrary.ro._Node* _Ptr, uint __unnamed001)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
     internal static StandardLibrary.ro._Node* Allocate(StandardLibrary.rs* s, uint _Count)
     {
@@ -351,7 +351,7 @@ internal unsafe partial class Module1
     }
     internal static void Construct(StandardLibrary.rn._Node** _Ptr, StandardLibrary.rn._Node** _Val)
     {
-        StandardLibrary.rn._Node** _Ptr2 = (StandardLibrary.rn._Node**)@new(4u, (void*)_Ptr);
+        StandardLibrary.rn._Node** _Ptr2 = (StandardLibrary.rn._Node**)@new(4u, _Ptr);
         if (_Ptr2 != null)
         {
             *_Ptr2 = *_Val;
@@ -366,7 +366,7 @@ internal unsafe partial class Module1
     }
     internal static void Construct(StandardLibrary.ro._Node** _Ptr, StandardLibrary.ro._Node** _Val)
     {
-        StandardLibrary.ro._Node** _Ptr2 = (StandardLibrary.ro._Node**)@new(4u, (void*)_Ptr);
+        StandardLibrary.ro._Node** _Ptr2 = (StandardLibrary.ro._Node**)@new(4u, _Ptr);
         if (_Ptr2 != null)
         {
             *_Ptr2 = *_Val;
@@ -724,7 +724,7 @@ internal unsafe partial class Module1
         int FilePos = _lseek(pHandle->dwFileId, 0, SeekCur);
         int dwPos = ((int)dwRecId - 1) * 524;
         _lseek(pHandle->dwFileId, dwPos, SeekSet);
-        int iSize = _read(pHandle->dwFileId, (void*)pContactInfo, 524u);
+        int iSize = _read(pHandle->dwFileId, pContactInfo, 524u);
         if (iSize != 524)
         {
             _lseek(pHandle->dwFileId, FilePos, SeekSet);

@@ -790,7 +790,7 @@ namespace msclr.interop {
             // Release goes through Module1.DeleteMemory. A null _ptr skips it.
             if (this._ptr != null)
             {
-                Module1.DeleteMemory((void*)this._ptr);
+                Module1.DeleteMemory(this._ptr);
             }
         }
 

@@ -886,7 +886,7 @@ internal partial class Module1
         // the count down to zero and fails.
         while (cchMax != 0 && *psz != 0)
         {
-            psz = (sbyte*)((byte*)psz + 1);
+            psz = psz + 1;
             cchMax--;
         }
 
@@ -901,11 +901,11 @@ internal partial class Module1
         {
             if (hr >= 0)
             {
-                *(int*)pcchLength = (int)(origCchMax - cchMax);
+                *pcchLength = origCchMax - cchMax;
             }
             else
             {
-                *(int*)pcchLength = 0;
+                *pcchLength = 0;
             }
         }
 
@@ -935,7 +935,7 @@ internal partial class Module1
             }
             else
             {
-                *(int*)pcchDestLength = 0;
+                *pcchDestLength = 0;
             }
         }
 
@@ -955,8 +955,8 @@ internal partial class Module1
         while (cchDest != 0 && cchToCopy != 0 && *pszSrc != 0)
         {
             *pszDest = *pszSrc;
-            pszDest = (sbyte*)((byte*)pszDest + 1);
-            pszSrc = (sbyte*)((byte*)pszSrc + 1);
+            pszDest = pszDest + 1;
+            pszSrc = pszSrc + 1;
             cchDest--;
             cchToCopy--;
             cchNewDestLength++;
@@ -967,7 +967,7 @@ internal partial class Module1
         // a negative result.
         if (cchDest == 0)
         {
-            pszDest = (sbyte*)((byte*)pszDest - 1);
+            pszDest = pszDest - 1;
             cchNewDestLength--;
             hr = -2147024774;
         }
@@ -975,7 +975,7 @@ internal partial class Module1
         *pszDest = 0;
         if (pcchNewDestLength != null)
         {
-            *(int*)pcchNewDestLength = (int)cchNewDestLength;
+            *pcchNewDestLength = cchNewDestLength;
         }
 
         int result = hr;

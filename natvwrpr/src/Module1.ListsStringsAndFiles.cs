@@ -138,7 +138,7 @@ internal unsafe partial class Module1
         {
             _invalid_parameter_noinfo();
         }
-        tagUPDATE_ID* t = NodeValue((StandardLibrary.rn._Node*)s->_Ptr);
+        tagUPDATE_ID* t = NodeValue(s->_Ptr);
         return t;
     }
     internal static StandardLibrary.UpdateIdList.Iterator* InitIterator(StandardLibrary.UpdateIdList.Iterator* s, StandardLibrary.rn._Node* _Pnode, StandardLibrary.UpdateIdList* _Plist)
@@ -183,7 +183,7 @@ internal unsafe partial class Module1
         {
             _invalid_parameter_noinfo();
         }
-        StandardLibrary.qx* t = NodeValue((StandardLibrary.ro._Node*)s->_Ptr);
+        StandardLibrary.qx* t = NodeValue(s->_Ptr);
         return t;
     }
     [return: MarshalAs(UnmanagedType.U1)]
@@ -264,7 +264,7 @@ internal unsafe partial class Module1
     }
     internal static StandardLibrary.rn._Node* CurrentNode(StandardLibrary.UpdateIdList.ConstIterator* s)
     {
-        StandardLibrary.rn._Node* t = (StandardLibrary.rn._Node*)s->_Ptr;
+        StandardLibrary.rn._Node* t = s->_Ptr;
         return t;
     }
     internal static StandardLibrary.ro._Node** PrevNode(StandardLibrary.ro._Node* _Pnode)

@@ -374,7 +374,7 @@ internal unsafe partial class Module1 {
             cchNewDestLength = cchNewDestLength - 1;
             hr = -2147024774;
         }
-        *pszDest = (sbyte)0;
+        *pszDest = 0;
         if (null != pcchNewDestLength)
         {
             *pcchNewDestLength = cchNewDestLength;
@@ -500,7 +500,7 @@ internal unsafe partial class Module1 {
             cchNewDestLength = cchNewDestLength - 1;
             hr = -2147024774;
         }
-        *pszDest = (sbyte)0;
+        *pszDest = 0;
         if (null != pcchNewDestLength)
         {
             *pcchNewDestLength = cchNewDestLength;

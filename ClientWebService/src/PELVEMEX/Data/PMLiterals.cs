@@ -8,7 +8,7 @@ namespace PELVEMEX.Data
     /// </summary>
     internal class PMLiterals
     {
-		#region phataki
+		#region Database names
 		#region TABLES
 
 		/// <summary>
@@ -162,7 +162,7 @@ namespace PELVEMEX.Data
 		public static string SP_NAME_REFRESH_CACHE = "spRefreshCache";
 		#endregion
 
-		#endregion phataki
+		#endregion Database names
 
 	}
 }
